@@ -1,7 +1,7 @@
 namespace Obroria.Patterns
 {
     using System;
-    using Obroria.Collections.FixedStack;
+    using static Obroria.Collections.FixedStack;
 
     /// <summary>
     /// Represents a stack for <see cref="Command"/>s. The most recent command that has been done is on the top.. If commands

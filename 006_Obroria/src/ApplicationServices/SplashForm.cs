@@ -13,7 +13,7 @@ namespace Obroria.ApplicationServices
 	/// Splash window driven by a 50 ms timer. It fades in, paces its bar with fractions stored on
 	/// the previous launch, then fades out and stores new ones.
 	/// </summary>
-	internal class SplashForm : System.Windows.Forms.Form
+	public class SplashForm : System.Windows.Forms.Form
 	{
 		#region Constants
 
