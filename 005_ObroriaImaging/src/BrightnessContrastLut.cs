@@ -42,7 +42,7 @@ namespace Obroria.Imaging
             get { return _brightness; }
             set
             {
-                if (_brightness < 0 || _brightness > 1)
+                if (value < 0 || value > 1)
                     throw new ArgumentException();
                 if (_brightness != value)
                 {
@@ -60,7 +60,7 @@ namespace Obroria.Imaging
             }
             set
             {
-                if (_contrast < 0 || _contrast > 1)
+                if (value < 0 || value > 1)
                     throw new ArgumentException();
                 if (_contrast != value)
                 {

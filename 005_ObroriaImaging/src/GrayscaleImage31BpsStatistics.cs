@@ -260,7 +260,7 @@ namespace Obroria.Imaging
             int i = 0;
             // Skip the sorted values below the low threshold. The first value at or above it marks
             // where the counted run begins.
-            while (scanline[i] < localHighThreshold)
+            while (scanline[i] <= localHighThreshold)
             {
                 if (scanline[i] < localLowThreshold)
                 {

@@ -124,14 +124,16 @@ namespace Obroria.Imaging
 			// Sum up all partitions to the centroid
 			double sumX = partitionData[partitionCount].SumX;
 			double sumY = partitionData[partitionCount].SumY;
+			int count = partitionData[partitionCount].PixelCount;
 			for (int i = 0; i < partitionCount; i++)
 			{
 				sumX += partitionData[i].SumX;
 				sumY += partitionData[i].SumY;
+				count += partitionData[i].PixelCount;
 			}
 
 			// Add 0.5 and return
-			return new PointF ((float)(sumX / this.Count + 0.5), (float)(sumY / this.Count + 0.5));
+			return new PointF ((float)(sumX / count + 0.5), (float)(sumY / count + 0.5));
 		}
 
 		/// <summary>
@@ -141,8 +143,8 @@ namespace Obroria.Imaging
 		{
 			// Thresholds are rounded inward, as in the histogram statistics, so non-integer bounds
 			// exclude the partial grey value.
-			double low = Math.Ceiling (this.LowThreshold);
-			double high = Math.Floor (this.HighThreshold);
+			double low = Math.Ceiling (lowThreshold);
+			double high = Math.Floor (highThreshold);
 			int x = this.RegionOfInterest.X;
 			int width = this.RegionOfInterest.Width;
 			int y = this.RegionOfInterest.Y;
@@ -150,6 +152,7 @@ namespace Obroria.Imaging
 
 			long sumX = 0;
 			long sumY = 0;
+			int count = 0;
 
 			// Each call allocates its own row buffer, so parallel partitions never share one.
 			int[] row = new int[width];
@@ -172,6 +175,7 @@ namespace Obroria.Imaging
 
 						sumX += xpos;
 						sumY += ypos;
+						count++;
 					}
 				}
 			}
@@ -199,12 +203,15 @@ namespace Obroria.Imaging
 
 						sumX += xpos;
 						sumY += ypos;
+						count++;
 					}
 				}
 			}
 
-			statistics[partitionIndex].SumX = sumX + x * this.Count;
-			statistics[partitionIndex].SumY = sumY + y * this.Count;
+			// xpos is relative to the region and ypos is an image row, so only x is shifted.
+			statistics[partitionIndex].SumX = sumX + (long)x * count;
+			statistics[partitionIndex].SumY = sumY;
+			statistics[partitionIndex].PixelCount = count;
 		}
 	}
 }

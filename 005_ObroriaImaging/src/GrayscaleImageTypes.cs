@@ -424,26 +424,41 @@ namespace Obroria.Imaging
         #region SplitImage
         public IGrayscaleImage[] SplitImageInterleavedVertical()
         {
-            // An odd final column is dropped by shrinking this image's Width before the two halves
-            // are created.
-            if (Width%2 == 1)
-                Width -= 1;
+            // An odd final column is dropped; this image keeps its size.
+            int width = Width - Width%2;
             var image = new[]
             {
-                (GrayscaleImage<T>) CreateFromTemplate(this, new Size(Width/2, Height)),
-                (GrayscaleImage<T>) CreateFromTemplate(this, new Size(Width/2, Height))
+                (GrayscaleImage<T>) CreateFromTemplate(this, new Size(width/2, Height)),
+                (GrayscaleImage<T>) CreateFromTemplate(this, new Size(width/2, Height))
             };
 
             T[] column = new T[Height];
             // Even columns go to the first image and odd columns to the second, each at half the x
             // position.
-            for (int x = 0; x < Width; x += 2)
+            for (int x = 0; x < width; x += 2)
             {
                 GetColumn(x, 0, column);
                 image[0].SetColumn(x/2, 0, column);
                 GetColumn(x + 1, 0, column);
                 image[1].SetColumn(x/2, 0, column);
             }
+            return image;
+        }
+
+        public IGrayscaleImage[] SplitImageInterleavedHorizontal()
+        {
+            // An odd final row is dropped; this image keeps its size.
+            int height = Height - Height%2;
+            var image = new[]
+            {
+                (GrayscaleImage<T>) CreateFromTemplate(this, new Size(Width, height/2)),
+                (GrayscaleImage<T>) CreateFromTemplate(this, new Size(Width, height/2))
+            };
+
+            // Even rows go to the first image and odd rows to the second, each at half the y
+            // position.
+            for (int y = 0; y < height; y++)
+                Array.Copy(Data, y*Width, image[y%2].Data, (y/2)*Width, Width);
             return image;
         }
         #endregion

@@ -564,8 +564,10 @@ namespace Obroria.Imaging
             // filter the image
             IImagingImage filteredImage = ((IImagingImageOperator)filter).Apply(this, roi);
 
-            // copy the filtered image back to the original image
-            filteredImage.CopyTo(this, roi.X, roi.Y);
+            // copy the filtered part back to the original image; the Rank/2 wide image border,
+            // which the filter leaves unfiltered, keeps its pixels
+            Rectangle area = Rectangle.Intersect(new Rectangle(roi.X, roi.Y, roi.Width, roi.Height), Rectangle.Inflate(Bounds, -filter.Rank / 2, -filter.Rank / 2));
+            filteredImage.CopyTo(area.X - roi.X, area.Y - roi.Y, area.Width, area.Height, this, area.X, area.Y);
         }
 
 

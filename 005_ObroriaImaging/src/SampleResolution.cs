@@ -7,6 +7,11 @@ namespace Obroria.Imaging {
   public enum SampleResolution {
 
     /// <summary>
+    /// 1 bit per sample.
+    /// </summary>
+    One = 1,
+
+    /// <summary>
     /// Enum values equal the bits per sample, except Float, which is 128.
     /// </summary>
     Byte = 8,
@@ -25,6 +30,11 @@ namespace Obroria.Imaging {
     /// 31 bit samples
     /// </summary>
     ThirtyOne = 31,
+
+    /// <summary>
+    /// 32 bits per sample.
+    /// </summary>
+    ThirtyTwo = 32,
 
     /// <summary>
     /// Floating Point samples

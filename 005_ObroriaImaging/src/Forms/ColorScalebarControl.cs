@@ -74,7 +74,7 @@ namespace Obroria.Imaging.Forms
             Graphics g = e.Graphics;
             // Angle 0 makes the gradient run horizontally across the client area. A new brush is
             // created on every paint.
-            Brush brush = new LinearGradientBrush(ClientRectangle, _color1, _color2, 0);
+            Brush brush = new LinearGradientBrush(ClientRectangle, _color1, _color2, 0f);
             g.FillRectangle(brush, ClientRectangle);
 
             base.OnPaint(e);

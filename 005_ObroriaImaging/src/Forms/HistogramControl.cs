@@ -522,10 +522,11 @@ namespace Obroria.Imaging.Forms
 
                 if (Mode == HistogramMode.Line)
                 {
-                    float lastX = 0;
-                    float lastY = 0;
                     foreach (int i in histogramIndexes)
                     {
+                        // Each histogram's curve starts on its own, without a riser from the last.
+                        float lastX = 0;
+                        float lastY = 0;
                         Color color = GraphColors[i];
                         using (Pen pen = new Pen(color))
                         {

@@ -126,9 +126,14 @@ namespace Obroria.Imaging.IO
             if (fieldType != TiffFieldType.Ascii)
                 throw new ArgumentException();
 
-            // The string is stored with a trailing NUL, and always in the value buffer, even when
-            // it would fit in 4 bytes.
+            // The string is stored with a trailing NUL; up to 4 bytes fit in the entry itself,
+            // longer strings go to the value buffer.
             List<byte> arr = EncodeString(value);
+            if (arr.Count <= 4)
+            {
+                _entries.Add(new IfdLowLevelEntry(tag, TiffFieldType.Ascii, arr.Count, arr.ToArray(), this.BitConverter));
+                return;
+            }
             _entries.Add(new IfdOffsetValueEntry(tag, TiffFieldType.Ascii, arr.Count, _offset, this.BitConverter));
             _valuesBuffer.AddRange(arr);
             _offset += arr.Count;

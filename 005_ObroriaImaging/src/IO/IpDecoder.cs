@@ -21,6 +21,7 @@ namespace Obroria.Imaging.IO
         /// Initialize runs.
         /// </summary>
         private long _propertiesPosition = -1;
+        private long _textPosition;
         /// <summary>
         /// Byte offset where pixel data starts, taken from the HEADER key.
         /// </summary>
@@ -88,7 +89,7 @@ namespace Obroria.Imaging.IO
             _reader = new StreamReader(this.Stream, System.Text.Encoding.GetEncoding(1252));
             // ReadLine returns null on an empty stream, so TrimEnd then throws
             // NullReferenceException.
-            string type = _reader.ReadLine().TrimEnd();
+            string type = ReadLine().TrimEnd();
             if (type == "OBRORIA micron Data File")
                 _isIpx = true;
 
@@ -112,9 +113,8 @@ namespace Obroria.Imaging.IO
             // end is known.
             _headerLength = int.MaxValue;
             String line;
-            // Stream.Position advances in buffer-sized steps, so the HEADER bound only stops the
-            // loop roughly; the COMMENT break or end of file usually ends it.
-            while (this.Stream.Position < _headerLength && (line = _reader.ReadLine()) != null)
+            // Lines are read up to the HEADER bound, the COMMENT break or the end of file.
+            while (_textPosition < _headerLength && (line = ReadLine()) != null)
             {
                 // The comment takes up the rest of the header, so parsing ends once it is read.
                 if (line.StartsWith("COMMENT"))
@@ -328,12 +328,28 @@ namespace Obroria.Imaging.IO
         /// Reads from the current position to the header end, or to the end of file if that comes
         /// first, and cuts the text at the first NUL character.
         /// </summary>
+        // Reads one line and counts the characters taken. Code page 1252 has one byte per
+        // character, so the count is the file position of the text read, which the buffered
+        // Stream.Position is not.
+        private string ReadLine()
+        {
+            var line = new System.Text.StringBuilder();
+            int c;
+            while ((c = _reader.Read()) != -1)
+            {
+                _textPosition++;
+                if (c == '\n')
+                    return line.ToString().TrimEnd('\r');
+                line.Append((char)c);
+            }
+            return line.Length > 0 ? line.ToString() : null;
+        }
+
         protected string ReadComment()
         {
             long end = Math.Min((long)_headerLength, this.Stream.Length);
-            // Uses the stream position, which can be ahead of what the reader has handed out
-            // because of its buffering.
-            int count = (int)Math.Max(0L, end - this.Stream.Position);
+            // The comment runs from the text read so far to the header end.
+            int count = (int)Math.Max(0L, end - _textPosition);
             char[] chbuffer = new char[count];
             _reader.ReadBlock(chbuffer, 0, count);
             int len = chbuffer.Length;

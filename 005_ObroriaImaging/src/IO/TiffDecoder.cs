@@ -83,7 +83,7 @@ namespace Obroria.Imaging.IO
             }
             catch (Exception)
             {
-                throw;
+                _isTiff = false;
             }
             return _isTiff;
         }

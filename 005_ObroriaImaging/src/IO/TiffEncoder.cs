@@ -199,7 +199,7 @@ namespace Obroria.Imaging.IO
 				if (tiffInfo.PageName != null)
 					ifd.AddTag(TiffTag.PageName, tiffInfo.PageName);
 				if (tiffInfo.PageNo != -1)
-					ifd.AddTag(TiffTag.PageNumber, (tiffInfo.PageCount<<16)|tiffInfo.PageNo);
+					ifd.AddTag(TiffTag.PageNumber, new[] { tiffInfo.PageNo, tiffInfo.PageCount });
 				if (tiffInfo.ScannerManufacturer != null)
 					ifd.AddTag(TiffTag.Make, tiffInfo.ScannerManufacturer);
 				if (tiffInfo.ScannerModel != null)

@@ -82,7 +82,7 @@ namespace Obroria.Imaging.Operators
                             index++;
                         }
 
-                        values[index++] = (float)System.Math.Pow(source.GetPixel(srcX + 1, srcY + matrixY), sqrRankInverce);
+                        values[index++] = (float)System.Math.Pow(source.GetPixel(srcX + center, srcY + matrixY), sqrRankInverce);
                     }
 
                     // compute pixel

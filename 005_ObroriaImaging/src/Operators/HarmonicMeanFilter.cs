@@ -80,7 +80,7 @@ namespace Obroria.Imaging.Operators
                         }
 
                         // Reads the column that enters the window on the right.
-                        values[index++] = source.GetPixel(srcX + 1, srcY + matrixY);
+                        values[index++] = source.GetPixel(srcX + center, srcY + matrixY);
                     }
 
                     // compute pixel

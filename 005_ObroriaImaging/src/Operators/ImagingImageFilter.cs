@@ -89,10 +89,10 @@ namespace Obroria.Imaging.Operators
             int startY  = Math.Max( yStart, Rank / 2 );
             // Example: width 10 and rank 3 give stopX 8 at most, so the kernel's right column
             // stays inside the image.
-            int stopX   = Math.Min( roi.Right, image.Width - 1 - Rank / 2 );
-            // stopY is inclusive: for a band starting at row 0 with height 4 it allows 5 rows (0
-            // to 4), so neighbouring bands overlap by one row.
-            int stopY   = Math.Min( yStart + yHeight, image.Height - 1 - Rank / 2 );
+            int stopX   = Math.Min( roi.Right - 1, image.Width - 1 - Rank / 2 );
+            // stopY is inclusive: for a band starting at row 0 with height 4 it allows rows 0
+            // to 3.
+            int stopY   = Math.Min( yStart + yHeight - 1, image.Height - 1 - Rank / 2 );
 
             // Inclusive bounds, so one is added; example: startX 1 and stopX 8 give width 8.
             int width   = stopX - startX + 1;
@@ -266,16 +266,15 @@ namespace Obroria.Imaging.Operators
                 dst[offset + x] = (byte) ComputePixel( rgb, threadLocalData );
 
                 // loop while not border pixels
-                elements = destOffset + wid + x;
+                elements = destOffset + m * wid + x;
 
                 // Walks down the column one output row at a time; y is the destination index.
                 for ( int y = ( destTop + 1 ) * wid2 + destLeft + x, i = 1; i < height; i++, y += wid2 )
                 {
-                    // Overwrites only the oldest kernel row as a ring buffer. Example with m=3:
-                    // steps 1, 2, 3 overwrite rows 0, 1, 2, then wrap. The window rows therefore
-                    // lose their spatial order, which is fine only for order-independent
-                    // operations such as rank filters.
-                    k = ( ( i - 1 ) % m ) * m;
+                    // Moves the kernel rows up by one and reads the new bottom row, so the window
+                    // keeps its spatial order for position-weighted filters.
+                    Array.Copy( rgb, m, rgb, 0, m * ( m - 1 ) );
+                    k = ( m - 1 ) * m;
 
                     // Copies one kernel row of m contiguous pixels.
                     for ( int j = 0; j < m; j++ )
@@ -358,14 +357,15 @@ namespace Obroria.Imaging.Operators
                 dst[offset + x] = (ushort) ComputePixel( rgb, threadLocalData );
 
                 // loop while not border pixels
-                elements = destOffset + wid + x;
+                elements = destOffset + m * wid + x;
 
                 // Walks down the column one output row at a time; y is the destination index.
                 for ( int y = ( destTop + 1 ) * wid2 + destLeft + x, i = 1; i < height; i++, y += wid2 )
                 {
-                    // Replaces only the oldest kernel row as a ring buffer, so the window rows are
-                    // not in spatial order; this suits only order-independent operations.
-                    k = ( ( i - 1 ) % m ) * m;
+                    // Moves the kernel rows up by one and reads the new bottom row, keeping the
+                    // spatial order.
+                    Array.Copy( rgb, m, rgb, 0, m * ( m - 1 ) );
+                    k = ( m - 1 ) * m;
 
                     // Copies one kernel row of m contiguous pixels.
                     for ( int j = 0; j < m; j++ )
@@ -448,14 +448,15 @@ namespace Obroria.Imaging.Operators
                 dst[offset + x] = ComputePixel( rgb, threadLocalData );
 
                 // loop while not border pixels
-                elements = destOffset + wid + x;
+                elements = destOffset + m * wid + x;
 
                 // Walks down the column one output row at a time; y is the destination index.
                 for ( int y = ( destTop + 1 ) * wid2 + destLeft + x, i = 1; i < height; i++, y += wid2 )
                 {
-                    // Replaces only the oldest kernel row as a ring buffer, so the window rows are
-                    // not in spatial order; this suits only order-independent operations.
-                    k = ( ( i - 1 ) % m ) * m;
+                    // Moves the kernel rows up by one and reads the new bottom row, keeping the
+                    // spatial order.
+                    Array.Copy( rgb, m, rgb, 0, m * ( m - 1 ) );
+                    k = ( m - 1 ) * m;
 
                     // Copies one kernel row of m contiguous pixels.
                     for ( int j = 0; j < m; j++ )
@@ -534,10 +535,10 @@ namespace Obroria.Imaging.Operators
                 while ( offset2 < boundary )
                 {
                     // The cast truncates the result to 8 bits.
-                    dst[offset2++] = (byte) ComputePixel(
+                    dst[offset2++] = (byte) Math.Min( 255, ComputePixel(
                         src[offset + ul], src[offset + um], src[offset + ur],
                         src[offset + ml], src[offset + mm], src[offset + mr],
-                        src[offset + bl], src[offset + bm], src[offset + br], threadLocalData );
+                        src[offset + bl], src[offset + bm], src[offset + br], threadLocalData ) );
 
                     // The source centre moves in step with the destination index.
                     offset++;
@@ -614,10 +615,10 @@ namespace Obroria.Imaging.Operators
                 while ( offset2 < boundary )
                 {
                     // The cast truncates the result to 16 bits.
-                    dst[offset2++] = (ushort) ComputePixel(
+                    dst[offset2++] = (ushort) Math.Min( 65535, ComputePixel(
                         src[offset + ul], src[offset + um], src[offset + ur],
                         src[offset + ml], src[offset + mm], src[offset + mr],
-                        src[offset + bl], src[offset + bm], src[offset + br], threadLocalData );
+                        src[offset + bl], src[offset + bm], src[offset + br], threadLocalData ) );
 
                     // The source centre moves in step with the destination index.
                     offset++;

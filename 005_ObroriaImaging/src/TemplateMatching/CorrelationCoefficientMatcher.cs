@@ -18,7 +18,9 @@ namespace Obroria.Imaging.TemplateMatching {
       // calculate statistics for imageTemplate once for reuse every match
       ImagingImageStatistics statistics = template.GetStatistics(templateRoi);
       _meanTemplate = statistics.Mean;
-      _sigmaTemplate = statistics.StandardDeviation;
+      // The statistics give the sample deviation (n - 1); the window's deviation below is the
+      // population one (n), so the template's is converted to match.
+      _sigmaTemplate = statistics.StandardDeviation * Math.Sqrt((statistics.Count - 1.0) / statistics.Count);
     }
 
     protected override void ProcessMatcher(IGrayscaleImage image, RegionOfInterest roi, IGrayscaleImage template,
@@ -58,9 +60,8 @@ namespace Obroria.Imaging.TemplateMatching {
               // image: calculate all summs
 
               double p = image.GetPixel(imageX + tx, imageY + ty);
-              // The template is read from its origin, so the offset of templateRoi is not applied
-              // here. The mean and sigma are taken from templateRoi.
-              double t = template.GetPixel(tx, ty);
+              // The template is read inside templateRoi, where its mean and sigma are taken from.
+              double t = template.GetPixel(templateRoi.X + tx, templateRoi.Y + ty);
 
               sumPixel += p;
               sumPixelSquared += p*p;

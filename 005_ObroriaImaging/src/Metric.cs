@@ -1,0 +1,14 @@
+namespace Obroria.Imaging
+{
+    /// <summary>
+    /// The length unit of a magnification.
+    /// </summary>
+    public enum Metric
+    {
+        Empty,
+        Angstroem,
+        Nano,
+        Micro,
+        Milli
+    }
+}
