@@ -90,12 +90,13 @@ namespace Obroria.Api.DentalScanner741
             {
                 this.CheckInit();
                 Si.GetSession(SessionName).LogMessage("IPAddress " + value);
-                // The old device is disposed and a new one is built. _device is already null when
-                // the arguments below are evaluated, so SubnetMask and Port return the
-                // DentalScannerDevice defaults (port 6668), not the previous device's values.
+                // The old device is disposed and a new one is built with the previous device's
+                // subnet mask and port.
+                var subnetMask = this.SubnetMask;
+                var port = this.Port;
                 this._device.Dispose();
                 this._device = null;
-                this.Initialize(value, this.SubnetMask, this.Port, this.LogFilePath);
+                this.Initialize(value, subnetMask, port, this.LogFilePath);
             }
         }
 
@@ -122,12 +123,12 @@ namespace Obroria.Api.DentalScanner741
             {
                 this.CheckInit();
                 Si.GetSession(SessionName).LogMessage("SubnetMask " + value);
-                // As in the IpAddress setter, the other arguments are read after _device is
-                // cleared. IpAddress yields DentalScannerDevice.DefaultIpAddress and Port yields
-                // 6668.
+                // As in the IpAddress setter, the other arguments come from the previous device.
+                var ipAddress = this.IpAddress;
+                var port = this.Port;
                 this._device.Dispose();
                 this._device = null;
-                this.Initialize(this.IpAddress, value, this.Port, this.LogFilePath);
+                this.Initialize(ipAddress, value, port, this.LogFilePath);
             }
         }
 
@@ -165,11 +166,12 @@ namespace Obroria.Api.DentalScanner741
                     throw new ArgumentException("Invalid port.");
                 }
 
-                // IpAddress and SubnetMask are read after _device is cleared, so they supply the
-                // device defaults rather than the current settings.
+                // IpAddress and SubnetMask come from the previous device.
+                var ipAddress = this.IpAddress;
+                var subnetMask = this.SubnetMask;
                 this._device.Dispose();
                 this._device = null;
-                this.Initialize(this.IpAddress, this.SubnetMask, value, this.LogFilePath);
+                this.Initialize(ipAddress, subnetMask, value, this.LogFilePath);
             }
         }
 
@@ -516,7 +518,7 @@ namespace Obroria.Api.DentalScanner741
         public void Initialize(IPAddress ipAddress, string logFilePath)
         {
             this.LogFilePath = logFilePath;
-            this.Initialize(ipAddress, this.SubnetMask, this.Port, logFilePath);
+            this.Initialize(ipAddress, this._device != null ? this.SubnetMask : DentalScannerDevice.DefaultSubNetMask, this._device != null ? this.Port : DentalScannerDevice.DefaultPort, logFilePath);
         }
 
         ///<summary>Initializes the connection to the dental scanner with the specified IP address and port.</summary>
@@ -526,7 +528,7 @@ namespace Obroria.Api.DentalScanner741
         public void Initialize(IPAddress ipAddress, int port, string logFilePath)
         {
             this.LogFilePath = logFilePath;
-            this.Initialize(ipAddress, this.SubnetMask, port, logFilePath);
+            this.Initialize(ipAddress, this._device != null ? this.SubnetMask : DentalScannerDevice.DefaultSubNetMask, port, logFilePath);
         }
 
         /// <summary>Initializes the connection to the dental scanner with the specified network settings.</summary>

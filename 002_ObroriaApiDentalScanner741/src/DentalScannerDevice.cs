@@ -916,7 +916,7 @@ namespace Obroria.Api.DentalScanner741
                 throw new ArgumentException("Path without exception is null");
             }
 
-            return string.Format("{0}\\{1}.tif", sDir, filename);
+            return Path.Combine(sDir, filename + ".tif");
         }
 
         private void AssertFlatFieldCorrectionVersionCorrectness()
@@ -1733,21 +1733,21 @@ namespace Obroria.Api.DentalScanner741
             }
 
             var src = new Bitmap(imageIn);
-            // The uploaded pixels are RGB565, two bytes per pixel.
-            var im16Bit = new Bitmap(src.Width, src.Height, System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
-            using (Graphics Gr = Graphics.FromImage(im16Bit))
+            // The uploaded pixels are RGB565, two bytes per pixel (little-endian), rows top-down and
+            // padded to 4 bytes: the pixel rows of a 16-bit BMP of the vertically flipped image.
+            // They are built by hand, since drawing into a Format16bppRgb565 bitmap fails under
+            // libgdiplus.
+            var im16Bit = src;
+            var stride = (src.Width * 2 + 3) & ~3;
+            var pixels = new byte[stride * src.Height];
+            for (var i = 0; i < src.Width * src.Height; i++)
             {
-                Gr.DrawImage(src, new Point(0, 0));
+                var c = src.GetPixel(i % src.Width, i / src.Width);
+                var rgb565 = (c.R >> 3) << 11 | (c.G >> 2) << 5 | c.B >> 3;
+                pixels[i / src.Width * stride + i % src.Width * 2] = (byte)rgb565;
+                pixels[i / src.Width * stride + i % src.Width * 2 + 1] = (byte)(rgb565 >> 8);
             }
-            // Rotate180FlipX is the same as a vertical flip alone.
-            im16Bit.RotateFlip(RotateFlipType.Rotate180FlipX);
-
-            var stream = new MemoryStream();
-            im16Bit.Save(stream, System.Drawing.Imaging.ImageFormat.Bmp);
-            // Drops the BMP headers so only pixel rows remain. BMP pads each row to 4 bytes and
-            // stores rows bottom-up, and the vertical flip above turns that into the original
-            // top-down order.
-            stream = new MemoryStream(stream.ToArray().Skip(66).ToArray()); // bmp in memory has a seperate header, which messes up everything. ({ B, M, number of bytes in the file, reserved, reserved, offset})
+            var stream = new MemoryStream(pixels);
 
             byte[] data;
             using (var compresseddestination = new MemoryStream())

@@ -97,5 +97,15 @@ namespace Obroria.Api.DentalScanner741
     /// Follows FirmwareUpdateFailed and so has the value 25.
     /// </summary>
     LostImageFound,
+
+    /// <summary>
+    /// The scanner reports an internal state without a state of its own while a host holds it.
+    /// </summary>
+    IsSelected,
+
+    /// <summary>
+    /// The scanner reports an internal state without a state of its own while no host holds it.
+    /// </summary>
+    IsDeselected,
   }
 }

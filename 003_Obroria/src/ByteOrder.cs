@@ -13,6 +13,16 @@ namespace Obroria
         /// <summary>
         /// Big endian.
         /// </summary>
-        BigEndian
+        BigEndian,
+
+        /// <summary>
+        /// Least significant byte first (same as <see cref="LittleEndian"/>).
+        /// </summary>
+        LeastFirst = LittleEndian,
+
+        /// <summary>
+        /// Most significant byte first (same as <see cref="BigEndian"/>).
+        /// </summary>
+        MostFirst = BigEndian
     }
 }

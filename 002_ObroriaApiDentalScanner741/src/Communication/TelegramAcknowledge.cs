@@ -6,6 +6,7 @@ namespace Obroria.Api.DentalScanner741.Communication
   internal enum TelegramAcknowledge : byte
   {
     Ok = 0,
+    OK = Ok,
     Failed1,
     Failed2,
     /// <summary>

@@ -4,7 +4,7 @@ using System.Text;
 
 namespace Obroria.Api.DentalScanner741.Communication
 {
-    internal class Utilities
+    internal static class Utilities
     {
         #region 16-bit methods
 
@@ -115,7 +115,7 @@ namespace Obroria.Api.DentalScanner741.Communication
         /// </summary>
         /// <param name="source">The source.</param>
         /// <param name="startidx">The startidx.</param>
-        public static byte ToUInt8(byte[] source, int startidx)
+        public static byte ToUInt8(this byte[] source, int startidx)
         {
             return source[startidx];
         }
@@ -143,7 +143,7 @@ namespace Obroria.Api.DentalScanner741.Communication
         /// </summary>
         /// <param name="source">The source.</param>
         /// <param name="startidx">The startidx.</param>
-        public static UInt16 ToUInt16(byte[] source, int startidx)
+        public static UInt16 ToUInt16(this byte[] source, int startidx)
         {
             byte[] val = new byte[2];
             // Reads two bytes from startidx, so there must be at least startidx plus 2 bytes;
@@ -179,7 +179,7 @@ namespace Obroria.Api.DentalScanner741.Communication
         /// </summary>
         /// <param name="source">The source.</param>
         /// <param name="startidx">The startidx.</param>
-        public static UInt32 ToUInt32(byte[] source, int startidx)
+        public static UInt32 ToUInt32(this byte[] source, int startidx)
         {
             byte[] temp = new byte[4];
             Array.Copy(source, startidx, temp, 0, 4);

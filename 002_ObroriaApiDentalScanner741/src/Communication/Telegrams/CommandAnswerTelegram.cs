@@ -63,12 +63,22 @@ namespace Obroria.Api.DentalScanner741.Communication.Telegrams
                 ErrorCode = DequeueByte(dataTemp);
                 Acknowledge = (TelegramAcknowledge)ErrorCode;
             }
-            else if (dataTemp.ToArray()[0] == 3 && dataTemp.Count > 2 && dataTemp.ToArray()[3] > 0)
+            else if (dataTemp.ToArray()[0] == 3 && dataTemp.Count > 3 && dataTemp.ToArray()[3] > 0)
             {
                 Acknowledge = (TelegramAcknowledge)dataTemp.ToArray()[3];
             }
             else
                 Acknowledge = (TelegramAcknowledge)ErrorCode ;
+
+            // A command answer [3][0][cmd][ack]: the command and acknowledge bytes are consumed
+            // here, the answer classes read the payload after them.
+            if (Type == TelegramType.Command)
+            {
+                for (var i = 0; i < 2 && data.Count > 0; i++)
+                {
+                    DequeueByte(data);
+                }
+            }
         }
 
         public override void CheckTelegram()

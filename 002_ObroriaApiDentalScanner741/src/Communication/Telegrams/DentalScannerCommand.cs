@@ -94,6 +94,30 @@ namespace Obroria.Api.DentalScanner741.Communication.Telegrams
     WriteEepromParamPage = 0xE8,
 
     GetStatus = 0xD0,
+    SetResolutionMode = 0xAA,
+    SetImagePlateType = 0xAE,
+    /// <summary>
+    /// Sets the image plate size.
+    /// </summary>
+    StartAcquisiton = 0xAF,
+    SetNetworkSettings = 0x62,
+    ResetDevice = 0xFD,
+    HardwareResetNoAnswer = 0xFD,
+    EraseLed = 0xD7,
+    FlatfieldCorrection = 0xDE,
+    /// <summary>
+    /// Sent as alive subtype 253 (release the scanner).
+    /// </summary>
+    AbortBindingHost = 0xFD,
+    TransmissionConf = 0x71,
+    DisplayImage = 0x70,
+    ErrorInit = 0xB0,
+    /// <summary>
+    /// Display settings (subcommands 0x08 brightness, 0x09 standby time, 0x0D standby on) share
+    /// 0x70 with Standby and DisplayImage.
+    /// </summary>
+    SetSettings = 0x70,
+    ClearDeviceErrors = 0xB4,
     GetMotorPositions = 0xD1,
     SetDefaultParamPageValues = 0xD2,
     SetLaser = 0xD3,

@@ -307,13 +307,9 @@ namespace Obroria.Api.DentalScanner741.Communication.Telegrams
             return new SetBuzzerOnTelegram(onOff);
         }
 
-        /// <summary>
-        /// This method builds a buzzer telegram, not a proximity telegram; SetProximetySensorOn
-        /// builds the proximity one.
-        /// </summary>
-        internal static SetBuzzerOnTelegram SetProximityOn(bool onOff)
+        internal static SetProximityOnTelegram SetProximityOn(bool onOff)
         {
-            return new SetBuzzerOnTelegram(onOff);
+            return new SetProximityOnTelegram(onOff);
         }
 
         internal static SetKeyboardOnTelegram SetKeyboardOn(bool onOff)
@@ -356,14 +352,14 @@ namespace Obroria.Api.DentalScanner741.Communication.Telegrams
         /// The byte length is cast to TelegramLength; user data longer than that length throws
         /// ArgumentOutOfRangeException.
         /// </summary>
-        public static WriteUserAreaTelegram WrieUserArea(byte[] userArea, ushort blockPosition, byte length)
+        public static WriteUserAreaTelegram WrieUserArea(byte[] userArea, ushort offset, byte length)
         {
-            return new WriteUserAreaTelegram(userArea, blockPosition, (TelegramLength)length);
+            return new WriteUserAreaTelegram(userArea, offset, (TelegramLength)length);
         }
 
-        public static ReadUserAreaTelegram ReadUserArea(ushort blockPosition, byte length)
+        public static ReadUserAreaTelegram ReadUserArea(ushort offset, byte length)
         {
-            return new ReadUserAreaTelegram(blockPosition, (TelegramLength)length);
+            return new ReadUserAreaTelegram(offset, (TelegramLength)length);
         }
 
         /// <summary>

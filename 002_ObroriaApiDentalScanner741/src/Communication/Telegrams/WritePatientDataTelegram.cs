@@ -58,7 +58,7 @@ namespace Obroria.Api.DentalScanner741.Communication.Telegrams
         #region Constructor
 
         public WritePatientDataTelegram(byte[] data)
-            : base(TelegramType.Usertelegramm, (byte)SubType.Write)
+            : base(TelegramType.Usertelegramm, TelegramTypes.SubtypeWrite)
         {
             this.Data = data;
         }
