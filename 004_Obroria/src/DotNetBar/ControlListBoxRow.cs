@@ -216,7 +216,6 @@ namespace Obroria.DotNetBar
             {
                 child.MouseDown += ControlListBoxItemMouseDown;
                 child.MouseUp += ControlListBoxItemMouseUp;
-                control.Click -= EmbeddedControlClick;
 
                 SubscribeChildControlsMouseButtonEvents(child);
             }

@@ -144,6 +144,8 @@ namespace Obroria.DotNetBar
                 else
                     _parent.SelectedIndex = -1;                            // list is empty
             }
+            else if (_selectedIndexAtRemove != -1)  // another item removed -> keep the selected one, one up if it was below
+                _parent.SelectedIndex = _selectedIndexAtRemove > index ? _selectedIndexAtRemove - 1 : _selectedIndexAtRemove;
         }
 
         protected override void OnClear() {

@@ -203,7 +203,7 @@ namespace Obroria.DotNetBar
 
 		protected override void OnClientSizeChanged(EventArgs e)
 		{
-			base.OnSizeChanged(e);
+			base.OnClientSizeChanged(e);
 
 			if (SizeMode != PictureBoxSizeMode.AutoSize)
 				AdjustScrollbarsAndZoomFactor();

@@ -80,7 +80,8 @@ namespace Obroria.DotNetBar
 		private int ColumnsCount
 		{
 			// One hour per row, capped at the item count, e.g. 30-minute steps give 2 columns.
-			get { return Math.Min(60 / TimeStep, ItemsCount); }
+			// Steps longer than an hour give one column.
+			get { return Math.Min(Math.Max(1, 60 / TimeStep), ItemsCount); }
 		}
 		private int RowsCount
 		{

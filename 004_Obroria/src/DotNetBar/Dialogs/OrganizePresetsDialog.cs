@@ -144,7 +144,7 @@ namespace Obroria.DotNetBar.Dialogs
 			this._deleteButton.AccessibleRole = System.Windows.Forms.AccessibleRole.PushButton;
 			this._deleteButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
 			this._deleteButton.ColorTable = DevComponents.DotNetBar.eButtonColor.OrangeWithBackground;
-			this._deleteButton.Image = Resources.Delete_16x16;
+			this._deleteButton.Image = Properties.Resources.Delete_16x16;
 			this._deleteButton.Location = new System.Drawing.Point(12, 289);
 			this._deleteButton.Name = "_deleteButton";
 			this._deleteButton.Size = new System.Drawing.Size(28, 23);

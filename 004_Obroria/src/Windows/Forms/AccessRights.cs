@@ -9,6 +9,7 @@ namespace Obroria.Windows.Forms
 	public enum AccessRights
 	{
 		User = 0x0001,
+		Arguable = 0x0002,
 		Service = 0x0002,
 		Development = 0x0004,
 	}

@@ -110,7 +110,7 @@ namespace Obroria.Windows.Forms
 			// Flags keep the form hidden, unmoved, unresized and inactive so only the dialog is
 			// visible to the user.
 			Native.SetWindowPos(form.Handle, IntPtr.Zero, 0, 0, 0, 0,
-				SetWindowPosFlags.IgnroreResize | SetWindowPosFlags.IgnoreMove | SetWindowPosFlags.DoNotActivate
+				SetWindowPosFlags.IgnoreResize | SetWindowPosFlags.IgnoreMove | SetWindowPosFlags.DoNotActivate
 				| SetWindowPosFlags.HideWindow | SetWindowPosFlags.DoNotChangeOwnerZOrder);
 			// Set only after the form is shown, so activation messages from showing it are not
 			// mistaken for the dialog's.

@@ -30,7 +30,7 @@ namespace Obroria.Windows.Forms
             var result = this.AcceptCore();
             if (result)
                 this.Changed = false;
-            return true;
+            return result;
         }
 
         public virtual bool HandleErrors()

@@ -1,4 +1,3 @@
-using Obroria.Windows.Forms.Native;
 using Obroria.Windows.Platform;
 using System.Windows.Forms;
 

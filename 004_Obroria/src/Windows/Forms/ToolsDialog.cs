@@ -1,5 +1,4 @@
 using System;
-using Obroria.Windows.Forms.Native;
 using System.Windows.Forms;
 
 namespace Obroria.Windows.Forms
@@ -19,9 +18,9 @@ namespace Obroria.Windows.Forms
 		{
 			InitializeComponent();
 
-			// Takes the tree out of the form's controls. Fill docking applies once it is placed in
-			// another container.
-			_treeView.Parent = null;
+			// Moves the tree from the form's controls into the navigation pane's panel, which it
+			// fills.
+			_treeView.Parent = _navigationPanePanel;
 			_treeView.Dock = DockStyle.Fill;
 		}
 

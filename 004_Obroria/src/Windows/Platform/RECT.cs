@@ -1,0 +1,23 @@
+using System.Runtime.InteropServices;
+
+namespace Obroria.Windows.Platform
+{
+	[StructLayout(LayoutKind.Sequential)]
+	public struct RECT
+	{
+		public int Left;
+		public int Top;
+		public int Right;
+		public int Bottom;
+
+		public int Width
+		{
+			get { return Right - Left; }
+		}
+
+		public int Height
+		{
+			get { return Bottom - Top; }
+		}
+	}
+}
