@@ -9,10 +9,26 @@ namespace Obroria.ComponentModel
 	/// </summary>
 	public class Worker : BackgroundWorker
 	{
+		// Unset from RunWorkerAsync until DoWork has ended.
 		private readonly ManualResetEvent _done = new ManualResetEvent(true);
 		protected volatile bool _signal;
 
 		public object Tag { get; set; }
+
+		public new void RunWorkerAsync()
+		{
+			RunWorkerAsync(null);
+		}
+
+		/// <summary>Resets the signals before the run starts, so a Cancel right after this call waits for DoWork.</summary>
+		public new void RunWorkerAsync(object argument)
+		{
+			if(!IsBusy){
+				_done.Reset();
+				_signal = false;
+			}
+			base.RunWorkerAsync(argument);
+		}
 
 		/// <summary>Cancels the work and waits without limit until DoWork has ended.</summary>
 		public void Cancel()
@@ -42,8 +58,6 @@ namespace Obroria.ComponentModel
 
 		protected override void OnDoWork(DoWorkEventArgs e)
 		{
-			_done.Reset();
-			_signal = false;
 			try{
 				base.OnDoWork(e);
 			}

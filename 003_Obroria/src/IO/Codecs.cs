@@ -162,7 +162,7 @@ namespace Obroria.IO
 		/// </summary>
 		public void Encode(T document, string fileName, Codec<T> codec)
 		{
-			if (document.Equals(default(T)))
+			if (Equals(document, default(T)))
 				throw new ArgumentNullException();
 			if (codec == null)
 				throw new ArgumentNullException();

@@ -464,6 +464,7 @@ namespace Obroria.Patterns
 
                 // This is set before the command runs, so a command that throws still counts as
                 // previous for the next update check.
+                var previousCommand = _previousCommand;
                 _previousCommand = command;
 
                 // The log entry is written before Initialize and Do, so a command that fails is
@@ -489,7 +490,7 @@ namespace Obroria.Patterns
                     throw;
                 }
 
-                result = !isUpdateCommand ? command.Do() : command.Update(_previousCommand);
+                result = !isUpdateCommand ? command.Do() : command.Update(previousCommand);
 
                 if (command.ReportsProgress)
                 {

@@ -222,7 +222,7 @@ namespace Obroria.Patterns
             {
                 // The enumeration ends on the slot just before _toptop, which is the last undone
                 // command.
-                if (_index == _stack._toptop - 1)
+                if (_stack.NextIndex(_index) == _stack._toptop)
                     return false;
                 _index = _stack.NextIndex(_index);
                 return true;

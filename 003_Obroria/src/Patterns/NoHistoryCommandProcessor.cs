@@ -14,7 +14,7 @@ namespace Obroria.Patterns
         /// Instantiates a new <see cref="NoHistoryCommandProcessor"/> with <see cref="CommandProcessor.Capacity"/> 0.
         /// </summary>
         public NoHistoryCommandProcessor()
-            : base(0)
+            : base(0, 0)
         {
         }
         #endregion

@@ -42,10 +42,10 @@ namespace Obroria.Patterns
         {
             get
             {
-                // The serializer is cached and rebuilt only when none exists yet, or it was built
-                // without known types and KnownCommands has since been set.
+                // The serializer is cached and rebuilt only when none exists yet, or KnownCommands
+                // has changed since it was built.
                 if (_logSerializer == null
-                    || (_logSerializer.KnownTypes == null && KnownCommands != null))
+                    || (KnownCommands != null && !KnownCommands.SequenceEqual(_logSerializer.KnownTypes)))
                 {
                     _logSerializer = new DataContractSerializer(typeof(LogEntry), KnownCommands);
                 }
