@@ -84,7 +84,7 @@ namespace Api.Tests
             Assert.Equal(ScannerState.Locked, scanner.State);
             Assert.True(scanner.IsConnected);
             Assert.Equal(Loopback, scanner.ConnectedPcIpAddress);
-            Assert.Contains(_device.Lines, l => l.Contains("host name: " + Environment.MachineName));
+            WaitFor(() => _device.Lines.Any(l => l.Contains("host name: " + Environment.MachineName)), "host name");
 
             var second = NewScanner();
             Assert.False(second.InitializeAndSelect(Loopback, Mask, _device.Port, _dir));
@@ -249,6 +249,7 @@ namespace Api.Tests
 
             Assert.Equal(55, scanner.DisplayBacklightBrightness);
             Assert.Equal(1200, scanner.DiplayStandByTime);
+            WaitFor(() => _device.Lines.Contains("   display LED 200"), "display LED");
             var log = _device.Lines;
             Assert.Contains("   page 5 stored", log);
             Assert.Contains("   display shows page 5", log);
@@ -277,6 +278,7 @@ namespace Api.Tests
             Assert.Equal(ImagePlateResolutionMode.FastReadMode, scanner.ResolutionMode);
             Assert.Equal(2, scanner.ButtonSensitivity);
             WaitFor(() => scanner.Gain == 720 && scanner.Resolution == 44 && scanner.ImagePlateType == 2, "polled settings");
+            WaitFor(() => _device.Lines.Any(l => l.StartsWith("   network settings after restart")), "network settings");
             var log = _device.Lines;
             Assert.Contains("   image plate size 3", log);
             Assert.Contains("   buzzer False", log);
@@ -333,7 +335,7 @@ namespace Api.Tests
 
             WaitForState(scanner, ScannerState.FirmwareUpdatePassed);
             WaitForState(scanner, ScannerState.Locked);
-            Assert.Contains("9/1 firmware upload, 5000 bytes", _device.Lines);
+            WaitFor(() => _device.Lines.Contains("9/1 firmware upload, 5000 bytes"), "firmware upload");
             scanner.ManualMode(true);
             WaitForState(scanner, ScannerState.ManualMode);
             Assert.Throws<DeviceNotStartedException>(() => scanner.UpdateFirmware(firmware));
@@ -364,7 +366,7 @@ namespace Api.Tests
             Assert.True(scanner.ReleaseDevice());
 
             Assert.False(scanner.IsConnected);
-            Assert.Contains("1/253 unlock: bound to none", _device.Lines);
+            WaitFor(() => _device.Lines.Contains("1/253 unlock: bound to none"), "unlock");
             scanner.Dispose();
             Assert.True(NewScanner().InitializeAndSelect(Loopback, Mask, _device.Port, _dir));
         }
