@@ -14,5 +14,10 @@ namespace Obroria.Api.DentalScanner741
     FoilDetected =  32,
     Near1    =    16,
     Near2    =    64,
+    /// <summary> Keys the plug-in (DentalScannerWrapper) names that have no counterpart here. </summary>
+    btnSettings =  128,
+    btnInfo  =   256,
+    InBotKey =   512,
+    InvalidMove = 1024,
   }
 }

@@ -107,5 +107,23 @@ namespace Obroria.Api.DentalScanner741
     /// The scanner reports an internal state without a state of its own while no host holds it.
     /// </summary>
     IsDeselected,
+
+    /// <summary>
+    /// States the plug-in (DentalScannerWrapper) names and this API has no counterpart for; the
+    /// scanner does not report them through this API.
+    /// </summary>
+    CleaningFinished,
+    SelfTest,
+    TestMode,
+    Transferring,
+    ImagePlateReadFailure,
+    Committing,
+    EraseFailure,
+    Poweroff,
+    RescueComplete,
+    RescueFailure,
+    ScanInterrupted,
+    HostConnectionLost,
+    FilterError,
   }
 }

@@ -34,9 +34,10 @@ namespace DentalScannerWrapper
     {
         #region Methods
 
+        private bool _UseSimulator = _Simulator;
         public void CreateSimulation()
         {
-
+            _UseSimulator = true;
         }
 
         /// <summary>
@@ -497,7 +498,7 @@ namespace DentalScannerWrapper
                     absFilteredBackupName = string.Format("{0}_{1:yyyy-MM-dd_HH.mm.ss}_{3}({2})" + tifExt,
                                                                     psz_xDocOutPath1, now, i.ToString(), _persistence.Filter);
                     absRawBackupName = ToValidFileName(string.Format("{0}_{1:yyyy-MM-dd_HH.mm.ss}({2})_raw" + tifExt,
-                                                                    psz_xDocOutPath1, now, (++i).ToString()));
+                                                                    psz_xDocOutPath1, now, i.ToString()));
 
                 }
                 // Invalid characters, including any that came from patient data or the filter

@@ -390,7 +390,9 @@ namespace DentalScannerWrapper
             IPAddress[] localIPs = Dns.GetHostAddresses(Dns.GetHostName());
             IScannerPollInfo poll = _Device.PollInfo;
 
-            bool lockOwner = false;
+            // A lock from the loopback address is this computer's own (the host name's addresses
+            // do not include it).
+            bool lockOwner = IPAddress.IsLoopback(poll.HostIp);
             foreach (IPAddress localIP in localIPs)
             {
                 _log.Debug("compare IP " + localIP.ToString() + " with lock-IP " + poll.HostIp.ToString());
@@ -700,7 +702,7 @@ namespace DentalScannerWrapper
             {
                 _log.Info("Screens for language " + LanguageAbbr + " not found. Fall back to English (EN)");
                 _LanguageCode = "1033"; // English
-                LanguageAbbr = "EN"; // English
+                LanguageAbbr = "en"; // English
             }
             // Rebuilt after the possible fallback so the directory always matches the final code
             // and abbreviation.
@@ -726,7 +728,7 @@ namespace DentalScannerWrapper
             // The birth date arrives as year-month-day and is stored in the current culture's
             // short date form, e.g. "1980-07-15" becomes the local short date. Fewer than three
             // parts, non-numeric parts or an invalid date throw to the caller.
-            if ((int)PatientData.DateBirth == position)
+            if ((int)PatientData.DateOfBirth == position)
             {
                 // convert Date from YYYY-MM-DD to the short date format
                 string[] dateComponents = data.Split('-');

@@ -118,6 +118,7 @@ namespace DentalScannerWrapper
                 if (success)
                 {
                     success = SoftwareUpdate();
+                    DotNetPluginReady = true;
                 }
             }
             else
@@ -219,6 +220,7 @@ namespace DentalScannerWrapper
                 // The workflow is set before `Init()` runs, so `Init()` and `Start()` already see
                 // `Workflow.ConstCheck`.
                 _Workflow = Workflow.ConstCheck;
+                ConstCheckImage = null;
                 if (Init())
                     success = Start();
                 else
@@ -642,7 +644,7 @@ namespace DentalScannerWrapper
                 String screenPath = CentralPluginDirectory + _ScreenDirectory + "\\DisplayMemoryPage_" +
                                     page.ToString() + ".xio";
                 // Unlike `BitmapFromFile`, this constructor opens the file directly.
-                Bitmap src = new Bitmap(screenPath);
+                Bitmap src = BitmapFromFile(screenPath);
                 Bitmap screen = new Bitmap(
                     src.Clone(new Rectangle(0, 0, src.Width, src.Height),
                         PixelFormat.Format16bppRgb565));

@@ -156,8 +156,8 @@ namespace DentalScannerWrapper
                 rectSection.Width = DisplaySize.Width;
                 rectSection.Height = this.PraxisDataSection.Height + this.PatientDataSection.Height + this.SeparatorSection.Height;
 
-                string sourceFile = this.CentralPluginDirectory + this._ScreenDirectory + @"\DisplayMemoryPage_" + 9 + ".xio";
-                Bitmap memPageBMP = new Bitmap(sourceFile);
+                string sourceFile = CentralPluginDirectory + this._ScreenDirectory + @"\DisplayMemoryPage_" + 9 + ".xio";
+                Bitmap memPageBMP = BitmapFromFile(sourceFile);
                 // The page 9 background is converted to RGB565 first. The strip is then cut from
                 // that converted copy, so _DataSectionBitmap has the same pixel format.
                 Bitmap clonedPageBMP = new Bitmap(memPageBMP.Clone(new Rectangle(0, 0, memPageBMP.Width, memPageBMP.Height), PixelFormat.Format16bppRgb565));
@@ -251,7 +251,7 @@ namespace DentalScannerWrapper
                 // The saved copy is what CreateAndDownloadEraseFoileErrorScreens and later starts
                 // can find on disk under the page id.
                 sourceFile = CentralPluginDirectory + _ScreenDirectory + @"\DisplayMemoryPage_" + _ScreenImageHostLostLock + ".xio";
-                memPageBMP.Save(sourceFile);
+                SaveBitmap(memPageBMP, sourceFile);
 
                 //LAN Connection lost
                 Point ptLANPoint = new Point(0, 0);
@@ -265,7 +265,7 @@ namespace DentalScannerWrapper
                 _Device.SetDisplayPage(_ScreenImageLinkLostLock, ptLANPoint, imageLinkLostLockBMP, -1, -1, -1, -1);
 
                 sourceFile = CentralPluginDirectory + _ScreenDirectory + @"\DisplayMemoryPage_" + _ScreenImageLinkLostLock + ".xio";
-                memPageBMP.Save(sourceFile);
+                SaveBitmap(memPageBMP, sourceFile);
 
                 // Host lost
                 imageLinkLostLockBMP = memPageBMP = CreateMemoryPage(5, "", StringResource.DisplayMemoryPage_203_center, String.Format(StringResource.DisplayMemoryPage_203_center2, System.Environment.MachineName), "", _ScreenImageHostLost);
@@ -276,7 +276,7 @@ namespace DentalScannerWrapper
                 _Device.SetDisplayPage(_ScreenImageHostLost, hostPoint, imageLinkLostLockBMP, -1, -1, -1, -1);
 
                 sourceFile = CentralPluginDirectory + _ScreenDirectory + @"\DisplayMemoryPage_" + _ScreenImageHostLost + ".xio";
-                memPageBMP.Save(sourceFile);
+                SaveBitmap(memPageBMP, sourceFile);
 
                 //LAN Connection LinkLost
                 imageLinkLostLockBMP = memPageBMP = CreateMemoryPage(5, "", String.Format(StringResource.DisplayMemoryPage_204_center, System.Environment.MachineName), StringResource.DisplayMemoryPage_204_center2, "", _ScreenImageLinkLost);
@@ -287,7 +287,7 @@ namespace DentalScannerWrapper
                 _Device.SetDisplayPage(_ScreenImageLinkLost, hostPoint, imageLinkLostLockBMP, -1, -1, -1, -1);
 
                 sourceFile = CentralPluginDirectory + _ScreenDirectory + @"\DisplayMemoryPage_" + _ScreenImageLinkLost + ".xio";
-                memPageBMP.Save(sourceFile);
+                SaveBitmap(memPageBMP, sourceFile);
             }
             catch (Exception ex)
             {
@@ -311,12 +311,12 @@ namespace DentalScannerWrapper
             {
                 _log.Debug("CreateAndDownloadEraseFoileErrorScreens(): Creates the screens, that contain a replacement for the patient data screens in the scan workflow and downloads them to the scanner.");
                 // HostConnectionLost
-                string sourceFile = this.CentralPluginDirectory + this._ScreenDirectory + @"\DisplayMemoryPage_" + _ScreenOffsetHostConnectionLost + ".xio";
-                string sFilePointOffset = this.CentralPluginDirectory + this._ScreenDirectory + @"\DisplayMemoryPage_" + _ScreenOffsetHostConnectionLost + ".ori";
-                Bitmap bmpLostConnectionHost = new Bitmap(sourceFile);
+                string sourceFile = CentralPluginDirectory + this._ScreenDirectory + @"\DisplayMemoryPage_" + _ScreenOffsetHostConnectionLost + ".xio";
+                string sFilePointOffset = CentralPluginDirectory + this._ScreenDirectory + @"\DisplayMemoryPage_" + _ScreenOffsetHostConnectionLost + ".ori";
+                Bitmap bmpLostConnectionHost = BitmapFromFile(sourceFile);
                 // The point read from the .ori file sets where the bitmap is placed on the device
                 // page, because these bitmaps are not full-screen at (0, 0).
-                Point ptLostConnectionHost = this.ReadPointFromFile(sFilePointOffset);
+                Point ptLostConnectionHost = ReadPointFromFile(sFilePointOffset);
 
                 _log.Debug("_Device.SetDisplayPage(" + _ScreenOffsetHostConnectionLost + ptLostConnectionHost.ToString() + ", bmpLostConnectionHost, -1, -1, -1, -1)");
                 _Device.SetDisplayPage(_ScreenImageHostLostLock, ptLostConnectionHost, bmpLostConnectionHost, -1, -1, -1, -1);
@@ -325,10 +325,10 @@ namespace DentalScannerWrapper
                 _Device.SetDisplayPage(_ScreenImageHostLost, ptLostConnectionHost, bmpLostConnectionHost, -1, -1, -1, -1);
 
                 //LAN Connection lost
-                string sFileLANPage = this.CentralPluginDirectory + this._ScreenDirectory + @"\DisplayMemoryPage_" + _ScreenOffsetLANConnectionLost + ".xio";
-                string sFilePointOffsetLAN = this.CentralPluginDirectory + this._ScreenDirectory + @"\DisplayMemoryPage_" + _ScreenOffsetLANConnectionLost + ".ori"; ;
-                Bitmap bmpLostConnectionLAN = new Bitmap(sFileLANPage);
-                Point ptLostConnectionLAN = this.ReadPointFromFile(sFilePointOffsetLAN);
+                string sFileLANPage = CentralPluginDirectory + this._ScreenDirectory + @"\DisplayMemoryPage_" + _ScreenOffsetLANConnectionLost + ".xio";
+                string sFilePointOffsetLAN = CentralPluginDirectory + this._ScreenDirectory + @"\DisplayMemoryPage_" + _ScreenOffsetLANConnectionLost + ".ori"; ;
+                Bitmap bmpLostConnectionLAN = BitmapFromFile(sFileLANPage);
+                Point ptLostConnectionLAN = ReadPointFromFile(sFilePointOffsetLAN);
 
                 _log.Debug("_Device.SetDisplayPage(" + _ScreenOffsetLANConnectionLost + ptLostConnectionLAN.ToString() + ", bmpLostConnectionLAN, -1, -1, -1, -1)");
                 _Device.SetDisplayPage(_ScreenImageLinkLostLock, ptLostConnectionLAN, bmpLostConnectionLAN, -1, -1, -1, -1);
@@ -370,9 +370,9 @@ namespace DentalScannerWrapper
             try
             {
                 _log.Debug("CreateMemoryPage( " + sourcePage + "," + head + "," + bodyOrange + "," + bodyWhite + "," + foot + "," + destPage + " )");
-                string filePage = this.CentralPluginDirectory + this._ScreenDirectory + @"\_RawScreen_" + sourcePage + ".xio";
+                string filePage = CentralPluginDirectory + this._ScreenDirectory + @"\_RawScreen_" + sourcePage + ".xio";
                 _log.Debug("rawPageFile = " + filePage);
-                Bitmap memPageBMP = new Bitmap(filePage);
+                Bitmap memPageBMP = BitmapFromFile(filePage);
                 Bitmap clonedPageBMP;
                 try
                 {
@@ -460,9 +460,9 @@ namespace DentalScannerWrapper
             {
                 Bitmap bitmap = this.CreateMemoryPage(sourcePage, head, bodyOrange, bodyWhite, foot, destPage);
                 _log.Debug("SaveMemoryPage( " + sourcePage + "," + head + "," + bodyOrange + "," + bodyWhite + "," + foot + "," + destPage + " )");
-                String destFile = this.CentralPluginDirectory + this._ScreenDirectory + @"\DisplayMemoryPage_" + destPage + ".xio";
+                String destFile = CentralPluginDirectory + this._ScreenDirectory + @"\DisplayMemoryPage_" + destPage + ".xio";
                 _log.Debug("SaveMemoryPage to file " + destFile);
-                bitmap.Save(destFile);
+                SaveBitmap(bitmap, destFile);
                 return bitmap;
             }
             catch (Exception ex)
@@ -498,9 +498,9 @@ namespace DentalScannerWrapper
                 // which the row rectangles in DisplayInfoData require.
                 this.DisplayInfoData(ref bitmap, 44, strings, strings.Length, false);
 
-                String destFile = this.CentralPluginDirectory + this._ScreenDirectory + @"\DisplayMemoryPage_" + destPage + ".xio";
+                String destFile = CentralPluginDirectory + this._ScreenDirectory + @"\DisplayMemoryPage_" + destPage + ".xio";
                 _log.Debug("SaveMemoryPage to file " + destFile);
-                bitmap.Save(destFile);
+                SaveBitmap(bitmap, destFile);
 
                 return true;
             }

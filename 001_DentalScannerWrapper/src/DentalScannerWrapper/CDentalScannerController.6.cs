@@ -39,7 +39,7 @@ namespace DentalScannerWrapper
         /// </summary>
         private void DisplayTestScreen(string stateInfo)
         {
-            Bitmap image = new Bitmap(_FileNameBitmap);
+            Bitmap image = BitmapFromFile(_FileNameBitmap);
             // The clone rectangle spans the whole source image, so only the pixel format changes
             // (to Format16bppRgb565), not the size.
             Bitmap thumb = new Bitmap((Image)image.Clone(new Rectangle(0, 0, image.Width, image.Height), PixelFormat.Format16bppRgb565));
@@ -88,23 +88,23 @@ namespace DentalScannerWrapper
                     switch (screenState)
                     {
                         case ScreenState.Open:
-                            _ = LoadImageBody(_ScreenOffsetOpen);
+                            LoadImageBody(_ScreenOffsetOpen);
                             info = StringResource.SCREEN_OPEN;
                             break;
                         case ScreenState.StartClean:
-                            _ = LoadImageBody(7);//Öffnen + Start ba + Einlegen Ba
+                            LoadImageBody(7);//Öffnen + Start ba + Einlegen Ba
                             info = StringResource.SCREEN_CLEAN_START;
                             break;
                         case ScreenState.OrientationFailure:
-                            _ = LoadImageBody(_ScreenOffsetOrientationFailure);
+                            LoadImageBody(_ScreenOffsetOrientationFailure);
                             info = StringResource.SCANNER_PLATE_ORIENTATION_ERROR;
                             break;
                         case ScreenState.CleanTray:
-                            _ = LoadImageBody(_ScreenOffsetCleaning);
+                            LoadImageBody(_ScreenOffsetCleaning);
                             info = StringResource.SCREEN_CLEAN;
                             break;
                         case ScreenState.StartErase:
-                            _ = LoadImageBody(_ScreenOffsetStartErase);
+                            LoadImageBody(_ScreenOffsetStartErase);
                             info = StringResource.SCREEN_ERASE_START;
                             break;
 
@@ -112,15 +112,15 @@ namespace DentalScannerWrapper
                         // and 6 when it is off; the same choice is made for ScreenState.Insert.
                         case ScreenState.InsertErase:
                             LoadImageHead(8);
-                            _ = LoadImageBody(1 + _FoilSize);
+                            LoadImageBody(1 + _FoilSize);
 
                             if (_persistence.AutoStartScan == true)
                             {
-                                _ = LoadImageFoot(5);
+                                LoadImageFoot(5);
                             }
                             else
                             {
-                                _ = LoadImageFoot(6);
+                                LoadImageFoot(6);
                             }
 
                             info = StringResource.SCREEN_ERASE;
@@ -129,22 +129,22 @@ namespace DentalScannerWrapper
                         // uses footer 6, whatever AutoStartScan is.
                         case ScreenState.InterruptErase:
                             LoadImageHead(8);
-                            _ = LoadImageBody(1 + _FoilSize);
-                            _ = LoadImageFoot(6);
+                            LoadImageBody(1 + _FoilSize);
+                            LoadImageFoot(6);
 
                             info = StringResource.SCREEN_ERASE_INTERRUPT;
                             break;
                         // No info is set here, as for Scanning and Error, so these states raise no
                         // status text.
                         case ScreenState.Erasing:
-                            _ = LoadImageBody(_ScreenOffsetEraseInProgress);
+                            LoadImageBody(_ScreenOffsetEraseInProgress);
                             break;
                         case ScreenState.Properties:
-                            _ = LoadImageBody(_ScreenOffsetProperties);
+                            LoadImageBody(_ScreenOffsetProperties);
                             info = StringResource.SCREEN_PROPERTIES;
                             break;
                         case ScreenState.StandbyZeit:
-                            _ = LoadImageBody(_ScreenOffsetStandbyTime);
+                            LoadImageBody(_ScreenOffsetStandbyTime);
 
                             // Standby times up to 60 are shown with the minute unit, and larger
                             // values as "--". For example, 30 is shown as "30 " plus MIN, and 90
@@ -162,7 +162,7 @@ namespace DentalScannerWrapper
                             break;
                         case ScreenState.Displayhelligkeit:
                             _log.Debug("In case ScreenState.Displayhelligkeit:");
-                            _ = LoadImageBody(_ScreenOffsetDisplayLight);
+                            LoadImageBody(_ScreenOffsetDisplayLight);
                             _log.Debug("vor DisplayPropertyValue in case ScreenState.Displayhelligkeit");
                             // Shows the pending brightness value from
                             // _newDisplayBacklightBrightness, followed by the percent unit.
@@ -171,22 +171,22 @@ namespace DentalScannerWrapper
                             info = StringResource.SCREEN_PROPERTY_DISPLAY_LIGHT;
                             break;
                         case ScreenState.Tastenempfindlichkeit:
-                            _ = LoadImageBody(_ScreenOffsetKeySensibility);
+                            LoadImageBody(_ScreenOffsetKeySensibility);
                             DisplayPropertyValue(_newKeySensibility.ToString() + " ");
                             info = StringResource.SCREEN_PROPERTY_KEYPRESSURE_LEVEL;
                             break;
                         case ScreenState.Service:
-                            _ = LoadImageBody(_ScreenOffsetService);
+                            LoadImageBody(_ScreenOffsetService);
                             info = StringResource.SCREEN_SERVICE;
                             break;
                         case ScreenState.Start:
-                            _ = LoadImageBody(_ScreenOffsetStart);
+                            LoadImageBody(_ScreenOffsetStart);
 
                             // FillInfoScreen returns how many lines it prepared in
                             // _InfoScreenData. That count tells DisplayInfoData how many lines to
                             // draw onto the start body.
                             int lines = FillInfoScreen();
-                            _ = DisplayInfoData(ref _scannerScreenBody, _ScreenOffsetStart, _InfoScreenData, lines, true);
+                            DisplayInfoData(ref _scannerScreenBody, _ScreenOffsetStart, _InfoScreenData, lines, true);
 
                             info = StringResource.SCREEN_START;
                             break;
@@ -197,15 +197,15 @@ namespace DentalScannerWrapper
                             _log.Debug("_Device.DisplayPage(" + _ScreenPatientDataHeadLine.ToString() + ")");
                             _Device.DisplayPage(_ScreenPatientDataHeadLine);
                             
-                            _ = LoadImageBody(1 + _FoilSize);
+                            LoadImageBody(1 + _FoilSize);
 
                             if (_persistence.AutoStartScan == true)
                             {
-                                _ = LoadImageFoot(5);
+                                LoadImageFoot(5);
                             }
                             else
                             {
-                                _ = LoadImageFoot(6);
+                                LoadImageFoot(6);
                             }
 
                             DisplayPatientData();
@@ -214,11 +214,11 @@ namespace DentalScannerWrapper
                             info = StringResource.SCREEN_INSERT;
                             break;
                         case ScreenState.Scanning:
-                            _ = LoadImageBody(24); ;
+                            LoadImageBody(24); ;
                             break;
                         case ScreenState.Interrupt:
-                            _ = LoadImageBody(1 + _FoilSize);
-                            _ = LoadImageFoot(6);
+                            LoadImageBody(1 + _FoilSize);
+                            LoadImageFoot(6);
 
                             DisplayPatientData();
                             DisplayDemoMode(_CurrentPageBody);
@@ -229,7 +229,7 @@ namespace DentalScannerWrapper
                         // its finish button and starts _timerReady. The handler is added on every
                         // pass through this state.
                         case ScreenState.Ready:
-                            _ = LoadImageBody(_ScreenOffsetReady);
+                            LoadImageBody(_ScreenOffsetReady);
 
                             _log.Debug("_ScanDialog.EnableClose(true)");
                             _ScanDialog.EnableClose(true);
@@ -240,16 +240,16 @@ namespace DentalScannerWrapper
                             info = StringResource.SCREEN_COUNTDOWN;
                             break;
                         case ScreenState.InvalidEraseFoil:
-                            _ = LoadImageBody(_ScreenOffsetInvalidFoil); ;
+                            LoadImageBody(_ScreenOffsetInvalidFoil); ;
                             info = StringResource.SCREEN_INVALID_PLATE;
                             break;
                         // Shows the rescue page, blocks this thread for one second, then switches
                         // to the plate-size body. The status text still reports the rescue screen.
                         case ScreenState.Rescue:
-                            _ = LoadImageBody(_ScreenOffsetRescue);
+                            LoadImageBody(_ScreenOffsetRescue);
                             info = StringResource.SCREEN_RESCUE;
                             Thread.Sleep(1000);
-                            _ = LoadImageBody(1 + _FoilSize);
+                            LoadImageBody(1 + _FoilSize);
                             break;
                         // The start page depends on _ServiceImageType. An unknown type is logged
                         // and falls back to the constancy-test page and text.
@@ -257,23 +257,23 @@ namespace DentalScannerWrapper
                             switch (_ServiceImageType)
                             {
                                 case ServiceImageType.ACCEPTANCE:
-                                    _ = LoadImageBody(_ScreenOffsetConstAcceptanceStart);
+                                    LoadImageBody(_ScreenOffsetConstAcceptanceStart);
                                     info = StringResource.SCREEN_CONST_ACCEPTANCE_START;
                                     break;
 
                                 case ServiceImageType.CONSTANCY:
-                                    _ = LoadImageBody(_ScreenOffsetConstCheckStart);
+                                    LoadImageBody(_ScreenOffsetConstCheckStart);
                                     info = StringResource.SCREEN_CONST_TEST_START;
                                     break;
 
                                 case ServiceImageType.SERVICE:
-                                    _ = LoadImageBody(_ScreenOffsetConstServiceStart);
+                                    LoadImageBody(_ScreenOffsetConstServiceStart);
                                     info = StringResource.SCREEN_CONST_SERVICE_START;
                                     break;
 
                                 default:
                                     _log.Error("ScreenState " + screenState.ToString() + ": Wrong ServiceImageType: " + _ServiceImageType.ToString());
-                                    _ = LoadImageBody(_ScreenOffsetConstCheckStart);
+                                    LoadImageBody(_ScreenOffsetConstCheckStart);
                                     info = StringResource.SCREEN_CONST_TEST_START;
                                     break;
                             }
@@ -282,23 +282,23 @@ namespace DentalScannerWrapper
                             switch (_ServiceImageType)
                             {
                                 case ServiceImageType.ACCEPTANCE:
-                                    _ = LoadImageBody(_ScreenOffsetConstAcceptanceInsert);
+                                    LoadImageBody(_ScreenOffsetConstAcceptanceInsert);
                                     info = StringResource.SCREEN_CONST_ACCEPTANCE_INSERT;
                                     break;
 
                                 case ServiceImageType.CONSTANCY:
-                                    _ = LoadImageBody(_ScreenOffsetConstCheckInsert);
+                                    LoadImageBody(_ScreenOffsetConstCheckInsert);
                                     info = StringResource.SCREEN_CONST_TEST_INSERT;
                                     break;
 
                                 case ServiceImageType.SERVICE:
-                                    _ = LoadImageBody(_ScreenOffsetConstServiceInsert);
+                                    LoadImageBody(_ScreenOffsetConstServiceInsert);
                                     info = StringResource.SCREEN_CONST_SERVICE_INSERT;
                                     break;
 
                                 default:
                                     _log.Error("ScreenState " + screenState.ToString() + ": Wrong ServiceImageType: " + _ServiceImageType.ToString());
-                                    _ = LoadImageBody(_ScreenOffsetConstCheckInsert);
+                                    LoadImageBody(_ScreenOffsetConstCheckInsert);
                                     info = StringResource.SCREEN_CONST_TEST_INSERT;
                                     break;
                             }
@@ -309,23 +309,23 @@ namespace DentalScannerWrapper
                             switch (_ServiceImageType)
                             {
                                 case ServiceImageType.ACCEPTANCE:
-                                    _ = LoadImageBody(_ScreenOffsetOpen);
+                                    LoadImageBody(_ScreenOffsetOpen);
                                     info = StringResource.SCREEN_CONST_ACCEPTANCE_READY;
                                     break;
 
                                 case ServiceImageType.CONSTANCY:
-                                    _ = LoadImageBody(_ScreenOffsetOpen);
+                                    LoadImageBody(_ScreenOffsetOpen);
                                     info = StringResource.SCREEN_CONST_TEST_READY;
                                     break;
 
                                 case ServiceImageType.SERVICE:
-                                    _ = LoadImageBody(_ScreenOffsetOpen);
+                                    LoadImageBody(_ScreenOffsetOpen);
                                     info = StringResource.SCREEN_CONST_SERVICE_READY;
                                     break;
 
                                 default:
                                     _log.Error("ScreenState " + screenState.ToString() + ": Wrong ServiceImageType: " + _ServiceImageType.ToString());
-                                    _ = LoadImageBody(_ScreenOffsetOpen);
+                                    LoadImageBody(_ScreenOffsetOpen);
                                     info = StringResource.SCREEN_CONST_TEST_READY;
                                     break;
                             }
@@ -708,7 +708,7 @@ namespace DentalScannerWrapper
                 // On a lost connection, the keyboard and buzzer are switched off if the device
                 // still reports being connected. The state is then queued like any other.
                 if (
-                    (ScannerState.ConnectionLost == state) ||
+                    (ScannerState.NotAvailable == state) ||
                     (ScannerState.HostConnectionLost == state)
                     )
                 {

@@ -187,7 +187,7 @@ namespace DentalScannerWrapper
                             nextScreenState = _ScreenState;
                             break;
 
-                        case ScannerState.CleaningInProgress:
+                        case ScannerState.MovingToCleaningPosition:
                             nextScreenState = _ScreenState;
                             break;
 
@@ -288,11 +288,11 @@ namespace DentalScannerWrapper
 
                         // These transitional states keep the current screen and queue nothing.
                         case ScannerState.TestMode:
-                        case ScannerState.Initializing:
+                        case ScannerState.Initialization:
                         case ScannerState.Scanning:
                         case ScannerState.Erasing:
                         case ScannerState.Transferring:
-                        case ScannerState.Busy:
+                        case ScannerState.WaitingForImagePlateBusy:
                             nextScreenState = _ScreenState;
                             break;
 
@@ -390,7 +390,7 @@ namespace DentalScannerWrapper
                             }
                             break;
 
-                        case ScannerState.Reading:
+                        case ScannerState.Locked:
                             // Only a ConstCheck that has already requested its image treats
                             // Reading as the end and releases the plugin. Every other Reading
                             // pushes the stored settings to the device through InitialSettings.
@@ -403,12 +403,6 @@ namespace DentalScannerWrapper
                             {
                                 InitialSettings(ref nextScreenState);
                             }
-                            break;
-
-                        case ScannerState.Locked:
-                            // Doku still speachs about new state Locked
-                            _log.Error("Obroria.Api.DentalScanner741.ScannerState.Ready is invalid");
-                            nextScreenState = _ScreenState;
                             break;
 
                         // A read failure keeps the workflow's busy screen: Scanning for Scan and
@@ -533,7 +527,7 @@ namespace DentalScannerWrapper
             if (_persistence.HighResolution)
             {
                 _log.Debug("_Device.ResolutionMode = Obroria.Api.DentalScanner741.ImagePlateResolutionMode.StandardReadMod");
-                _Device.ResolutionMode = Obroria.Api.DentalScanner741.ImagePlateResolutionMode.StandardReadMod;
+                _Device.ResolutionMode = Obroria.Api.DentalScanner741.ImagePlateResolutionMode.StandardReadMode;
             }
             else
             {

@@ -69,7 +69,7 @@ namespace DentalScannerWrapper
         /// <summary>
         /// Starts as the text form of ScannerState.Available, not as the enum value itself.
         /// </summary>
-        private string _Status = ScannerState.Available.ToString();
+        private string _Status = ScannerState.Ready.ToString();
         /// <summary>
         /// Stays -1 until Init copies the persisted foil size into it.
         /// </summary>
@@ -199,7 +199,22 @@ namespace DentalScannerWrapper
             MultiwramUpdate,
             InitScanner,
             MultiwramUpdateSuccess,
-            PlateJam
+            PlateJam,
+            Invalid,
+            CleanTray,
+            InsertErase,
+            InterruptErase,
+            Erasing,
+            StandbyZeit,
+            Displayhelligkeit,
+            Tastenempfindlichkeit,
+            Insert,
+            Interrupt,
+            Scanning,
+            ConstCheckReady,
+            InvalidEraseFoil,
+            Error,
+            Test
         };
 
 #endregion
@@ -238,7 +253,12 @@ namespace DentalScannerWrapper
         {
             Scan,
             Clean,
-            Erase
+            Erase,
+            None,
+            Service,
+            Properies,
+            ConstCheck,
+            Test
         };
         public static string CentralPluginDirectory { get; private set; }
         public static string SidexisPath { get; private set; }
@@ -473,7 +493,7 @@ namespace DentalScannerWrapper
                         _haveScannerUserArray = true;
                         _log.Debug("ScannerUserArray = _Device.UserArea");
                         _ScannerUserArray = _Device.UserArea;
-                        _log.Debug("_Device.UserArea.Length == " + _Device.UserArea.Length);
+                        _log.Debug("_Device.UserArea.Length == " + _ScannerUserArray?.Length);
                         // A missing or too-short user area is replaced with a fresh zeroed array
                         // of _SizeOfScannerUserArray bytes. Byte 0 is set to '?', so the language
                         // code reads as '?' followed by a NUL.
@@ -592,7 +612,7 @@ namespace DentalScannerWrapper
         private bool _InitRun;
         private bool _ShutdownCalled;
         private bool _ShutDownCompleted;
-        private Workflow _Workflow;
+        private Workflow _Workflow = Workflow.None;
         private ServiceImageType _ServiceImageType;
 
         [DllImport("kernel32.dll", SetLastError = true)]
@@ -615,8 +635,6 @@ namespace DentalScannerWrapper
         #endregion
 
         #region DebugLog
-        private int _LogReadyLimiter = 0;
-        private int _LogCompletedLimiter = 0;
         #endregion
 
         #region ctor/dtor
@@ -678,6 +696,8 @@ namespace DentalScannerWrapper
 
             // From now on every plugin status change is also sent to LogStatusPlugin.
             this._PluginStatusChangedEvent += new PluginStatusChangedHandler(LogStatusPlugin);
+            // State() reports the last scanner status.
+            this._ScannerStatusChangedEvent += new ScannerStatusChangedHandler(status => _Status = status);
 
             InitScreenData();
             // 24 ticks of the ready timer, about 8 seconds.
@@ -746,7 +766,7 @@ namespace DentalScannerWrapper
                 _Device.Dispose();
             }
 
-            _Device = new DentalScanner();
+            _Device = _UseSimulator ? (IDentalScanner)new ScannerSimulator.DentalScanner() : new DentalScanner();
         }
 
         private void ShutdownDeviceDriver()

@@ -17,78 +17,78 @@ namespace DentalScannerWrapper
 		{
 			switch (state)
 			{
-				case ScannerState.SCANNER_NOT_AVAILABLE:
+				case ScannerState.NotAvailable:
 					return DentalScannerWrapper.Resources.StringResource.SCANNER_NOT_AVAILABLE;
 
-				case ScannerState.SCANNER_ERASING:
+				case ScannerState.Erasing:
 					return DentalScannerWrapper.Resources.StringResource.SCANNER_ERASING;
 
-				case ScannerState.SCANNER_MOVETO_CLEANPOS:
+				case ScannerState.MovingToCleaningPosition:
 					return DentalScannerWrapper.Resources.StringResource.SCANNER_MOVETO_CLEANPOS;
 
-				case ScannerState.SCANNER_ERROR:
+				case ScannerState.Error:
 					return DentalScannerWrapper.Resources.StringResource.SCANNER_ERROR;
 
-				case ScannerState.SCANNER_CLEANING:
+				case ScannerState.Cleaning:
 					return DentalScannerWrapper.Resources.StringResource.SCANNER_CLEANING;
 
-				case ScannerState.SCANNER_UNLOADING:
+				case ScannerState.Unloading:
 					return DentalScannerWrapper.Resources.StringResource.SCANNER_UNLOADING;
 
-				case ScannerState.SCANNER_PLATE_TYPE_SELECTION_ERROR:
+				case ScannerState.ImagePlateTypeSelectionFailure:
 					return DentalScannerWrapper.Resources.StringResource.SCANNER_PLATE_TYPE_SELECTION_ERROR;
 
-				case ScannerState.SCANNER_PLATE_ORIENTATION_ERROR:
+				case ScannerState.ImagePlateOrientationFailure:
 					return DentalScannerWrapper.Resources.StringResource.SCANNER_PLATE_ORIENTATION_ERROR;
 
-				case ScannerState.SCANNER_READY_FOR_SCANNING:
+				case ScannerState.ReadyForScanning:
 					return DentalScannerWrapper.Resources.StringResource.SCANNER_READY_FOR_SCANNING;
 
-				case ScannerState.SCANNER_TRAY_MOVING_OUT:
+				case ScannerState.WaitingForImagePlateBusy:
 					return DentalScannerWrapper.Resources.StringResource.SCANNER_TRAY_MOVING_OUT;
 
-				case ScannerState.SCANNER_TRAY_OPEN:
+				case ScannerState.WaitingForImagePlate:
 					return DentalScannerWrapper.Resources.StringResource.SCANNER_TRAY_OPEN;
 
-				case ScannerState.SCANNER_LOCKED:
+				case ScannerState.Locked:
 					return DentalScannerWrapper.Resources.StringResource.SCANNER_LOCKED;
 
-				case ScannerState.SCANNER_SCANNING:
+				case ScannerState.Scanning:
 					return DentalScannerWrapper.Resources.StringResource.SCANNER_SCANNING;
 
-				case ScannerState.SCANNER_INIT:
+				case ScannerState.Initialization:
 					return DentalScannerWrapper.Resources.StringResource.SCANNER_INIT;
 
-				case ScannerState.SCANNER_LOST_IMAGE_FOUND:
+				case ScannerState.LostImageFound:
 					return DentalScannerWrapper.Resources.StringResource.SCANNER_LOST_IMAGE_FOUND;
 
-				case ScannerState.SCANNER_HAVE_IMAGE:
+				case ScannerState.HaveAImage:
 					return DentalScannerWrapper.Resources.StringResource.SCANNER_HAVE_IMAGE;
 
-				case ScannerState.SCANNER_SCAN_COMPLETED:
+				case ScannerState.ScanCompleted:
 					return DentalScannerWrapper.Resources.StringResource.SCANNER_SCAN_COMPLETED;
 
-				case ScannerState.FIRMWARE_DOWNLOAD_STARTED:
+				case ScannerState.FirmwareUpdateStarted:
 					return DentalScannerWrapper.Resources.StringResource.FIRMWARE_DOWNLOAD_STARTED;
 
-				case ScannerState.FIRMWARE_DOWNLOAD_ERASING:
+				case ScannerState.FirmwareUpdateFlashErase:
 					return DentalScannerWrapper.Resources.StringResource.FIRMWARE_DOWNLOAD_ERASING;
 
-				case ScannerState.FIRMWARE_DOWNLOAD_PROGRAMMING:
+				case ScannerState.FirmwareUpdateProgramming:
 					return DentalScannerWrapper.Resources.StringResource.FIRMWARE_DOWNLOAD_PROGRAMMING;
 
-				case ScannerState.FIRMWARE_DOWNLOAD_READING_BACK:
+				case ScannerState.FirmwareUpdateVerify:
 					return DentalScannerWrapper.Resources.StringResource.FIRMWARE_DOWNLOAD_READING_BACK;
 
-				case ScannerState.FIRMWARE_DOWNLOAD_READING_SUCCESS:
+				case ScannerState.FirmwareUpdatePassed:
 					return DentalScannerWrapper.Resources.StringResource.FIRMWARE_DOWNLOAD_READING_SUCCESS;
 
 				// The filter error shares the general error text, so the user sees no difference
 				// between the two.
-				case ScannerState.SCANNER_ERROR_FILTER:
+				case ScannerState.FilterError:
 					return DentalScannerWrapper.Resources.StringResource.SCANNER_ERROR;
 
-				case ScannerState.SCANNER_READY:
+				case ScannerState.Ready:
 					return DentalScannerWrapper.Resources.StringResource.SCANNER_READY;
 			}
 

@@ -20,6 +20,13 @@ namespace ScannerSimulator
     {
         private readonly object _LockThis = new object();
 
+        /// <summary>
+        /// The simulator's fixed folder C:\Calronor\ScannerSimulator, joined with the system's
+        /// separator. Where there is no drive C: (Mono on Linux) it is the folder
+        /// C:/Calronor/ScannerSimulator below the working directory at first use.
+        /// </summary>
+        public static readonly string SimulatorFolder = Path.GetFullPath(Path.Combine("C:" + Path.DirectorySeparatorChar, "Calronor", "ScannerSimulator"));
+
         private readonly ScannerInfoDemo _info = new ScannerInfoDemo();
         private double[] _FlatfieldCorrectionVector = new double[1024];
 
@@ -51,7 +58,7 @@ namespace ScannerSimulator
                 for (var i = 0; i < 200; i++)
                 {
                     _DisplayMemory[i] = new Page();
-                    var pathpraefix = "C:\\Calronor\\ScannerSimulator\\Pages\\";
+                    var pathpraefix = Path.Combine(SimulatorFolder, "Pages") + Path.DirectorySeparatorChar;
                     var path = pathpraefix + "DisplayMemoryPage_" + i + ".xio";
                     _DisplayMemory[i].Origin = new Point(0, 0);
                     _DisplayMemory[i].Previews = new short[4];
@@ -68,10 +75,11 @@ namespace ScannerSimulator
                     }
                     else
                     {
-                        // A missing page becomes a blank 480 x 272 RGB565 bitmap and is written at
-                        // once, so the next start loads it from disk.
+                        // A missing page becomes a blank 480 x 272 bitmap and is written at
+                        // once, so the next start loads it from disk. 24 bpp, since libgdiplus
+                        // (Mono) cannot draw RGB565 bitmaps.
                         _DisplayMemory[i].Clip = new Bitmap(DisplaySize.Width, DisplaySize.Height,
-                            System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
+                            System.Drawing.Imaging.PixelFormat.Format24bppRgb);
                         System.IO.Directory.CreateDirectory(pathpraefix);
                         _DisplayMemory[i].Clip.Save(path, System.Drawing.Imaging.ImageFormat.Bmp);
                     }
@@ -109,7 +117,7 @@ namespace ScannerSimulator
                     _DisplayMemory[i] = new Page();
                 }
 
-                _KeyPressed = Key.None;
+                _KeyPressed = Key.NoKey;
                 TrayPos = SlidePos.In;
                 // The bar starts one step out. The timerProgressBar running from start walks it
                 // back and ends in the tray-in branch, which sets the tray image and stops the
@@ -341,8 +349,14 @@ namespace ScannerSimulator
             ConnectedPcIpAddressChanged(this, EventArgs.Empty);
         }
 
+        /// <summary>
+        /// Closes the simulator's window on its UI thread, which also stops its timers, so that
+        /// a device replaced by the wrapper leaves no window behind.
+        /// </summary>
         public void Dispose()
         {
+            if (IsHandleCreated)
+                Invoke(new MethodInvoker(Close));
         }
         /// <summary>
         /// Gets the gain.
@@ -398,7 +412,7 @@ namespace ScannerSimulator
         /// <returns></returns>
         public bool InitializeAndSelect(IPAddress ipAddress, IPAddress subNetMask, int port, string logFilePath)
         {
-            // Ready is set first and replaced by WaitForForegroundSelection when SelectDevice
+            // Ready is set first and replaced by Locked when SelectDevice
             // connects. If already connected, the state stays Ready and false is returned.
             _DeviceIP = ipAddress;
             _SubNetMask = subNetMask;
@@ -434,7 +448,7 @@ namespace ScannerSimulator
             if (IsConnected == false)
             {
                 IsConnected = true;
-                ChangeState(ScannerState.WaitForForegroundSelection);
+                ChangeState(ScannerState.Locked);
                 return true;
             }
             return false;
@@ -452,7 +466,7 @@ namespace ScannerSimulator
         public void RetractSlider()
         {
             MoveSlider(SlidePos.In);
-            ChangeState(ScannerState.WaitForForegroundSelection);
+            ChangeState(ScannerState.Locked);
         }
 
         private int _Resolution;
@@ -528,7 +542,7 @@ namespace ScannerSimulator
         /// </summary>
         public void Erase()
         {
-            ChangeState(ScannerState.Earasing);
+            ChangeState(ScannerState.Erasing);
             MoveSlider(SlidePos.In);
             MoveSlider(SlidePos.Out);
         }
@@ -550,7 +564,7 @@ namespace ScannerSimulator
         {
             get
             {
-                string path = "C:\\Calronor\\ScannerSimulator\\PatientData.byt";
+                string path = Path.Combine(SimulatorFolder, "PatientData.byt");
 
                 // A missing or unreadable file shows a dialog and yields a single zero byte, which
                 // AllStoredData then appends as patient data.
@@ -566,7 +580,7 @@ namespace ScannerSimulator
             }
             set
             {
-                string path = "C:\\Calronor\\ScannerSimulator\\PatientData.byt";
+                string path = Path.Combine(SimulatorFolder, "PatientData.byt");
                 try
                 {
                     System.IO.File.WriteAllBytes(path, value);
@@ -583,7 +597,7 @@ namespace ScannerSimulator
 
             get
             {
-                string path = "C:\\Calronor\\ScannerSimulator\\ScannerData.byt";
+                string path = Path.Combine(SimulatorFolder, "ScannerData.byt");
 
                 try
                 {
@@ -606,7 +620,7 @@ namespace ScannerSimulator
             }
             private set
             {
-                string path = "C:\\Calronor\\ScannerSimulator\\ScannerData.byt";
+                string path = Path.Combine(SimulatorFolder, "ScannerData.byt");
                 try
                 {
                     System.IO.File.WriteAllBytes(path, value);
@@ -651,7 +665,7 @@ namespace ScannerSimulator
             {
 
 
-                string pathpraefix = "C:\\Calronor\\ScannerSimulator\\Pages\\";
+                string pathpraefix = Path.Combine(SimulatorFolder, "Pages") + Path.DirectorySeparatorChar;
                 string path = pathpraefix + "DisplayMemoryPage_" + page + ".xio";
                 _DisplayMemory[page].Clip.Save(path);
 
@@ -868,7 +882,7 @@ namespace ScannerSimulator
         {
             // The foil buttons are disabled so no foil can be changed mid-scan. The tray is moved
             // in, and the scan completes 2 s later in timerScan_Tick.
-            ChangeState(ScannerState.LsbData);
+            ChangeState(ScannerState.Scanning);
 
             // Stopping timerWork keeps key presses from being reported while a scan runs. It
             // restarts only when the tray animation reaches either end.
@@ -879,7 +893,7 @@ namespace ScannerSimulator
             buttonFoile4.Enabled = false;
             timerScan.Enabled = true;
 
-            _KeyPressed = Key.None;
+            _KeyPressed = Key.NoKey;
 
             MoveSlider(SlidePos.In);
         }
@@ -966,7 +980,7 @@ namespace ScannerSimulator
             get
             {
 
-                string path = "C:\\Calronor\\ScannerSimulator\\UserArea.txt";
+                string path = Path.Combine(SimulatorFolder, "UserArea.txt");
 
                 // UserArea is always 1024 bytes. A file of 3 bytes or more is copied to the front
                 // and the rest is zero; e.g. 5 bytes fill 0..4 and 5..1023 stay zero. A shorter
@@ -1006,7 +1020,7 @@ namespace ScannerSimulator
             {
                 // The array is written as given, with no padding and no catch, so errors reach the
                 // caller.
-                string path = "C:\\Calronor\\ScannerSimulator\\UserArea.txt";
+                string path = Path.Combine(SimulatorFolder, "UserArea.txt");
                 System.IO.File.WriteAllBytes(path, value);
             }
 
@@ -1052,7 +1066,7 @@ namespace ScannerSimulator
 
         public IScannerPollInfo PollInfo
         {
-            get; private set;
+            get { return new ScannerPollInfoDemo(this); }
         }
 
         #endregion
@@ -1082,14 +1096,14 @@ namespace ScannerSimulator
         {
             lock (_LockThis)
             {
-                if (_KeyPressed != Key.None)
+                if (_KeyPressed != Key.NoKey)
                 {
                     var args = new EventArgs();
                     if (KeyStateChanged != null)
                     {
                         KeyStateChanged(this, args);
                     }
-                    _KeyPressed = Key.None;
+                    _KeyPressed = Key.NoKey;
                 }
 
             }
@@ -1164,13 +1178,13 @@ namespace ScannerSimulator
         }
 
         /// <summary>
-        /// The scan ends with ImageDataPrepared and ImageAvail = 1. Erase then sends the tray out,
-        /// and when it reaches the out end the state moves on to PictureDataAvailable and
-        /// LoadingPositionSlide. ImageAvail stays 1 until GetImage resets it.
+        /// The scan ends with ScanCompleted and ImageAvail = 1. Erase then sends the tray out,
+        /// and when it reaches the out end the state moves on to ScanCompleted and
+        /// WaitingForImagePlate. ImageAvail stays 1 until GetImage resets it.
         /// </summary>
         private void FoilScanCompleted()
         {
-            ChangeState(ScannerState.ImageDataPrepared);
+            ChangeState(ScannerState.ScanCompleted);
 
             ImageAvail = 1;
             ImageAvailAfterEarseChanged(this, new EventArgs());
@@ -1182,19 +1196,19 @@ namespace ScannerSimulator
             // An empty path is accepted here; GetImage then copies nothing.
             _UsedFoilFile = textBoxPath1.Text;
             textBoxInsertedFoil.Text = "Folie " + _UsedFoilFile + " ist eingelegt";
-            ChangeState(ScannerState.FoilInScanDocking);
+            ChangeState(ScannerState.ReadyForScanning);
         }
         private void buttonFoile2_Click(object sender, EventArgs e)
         {
             _UsedFoilFile = textBoxPath2.Text;
             textBoxInsertedFoil.Text = "Folie " + _UsedFoilFile + " ist eingelegt";
-            ChangeState(ScannerState.FoilInScanDocking);
+            ChangeState(ScannerState.ReadyForScanning);
         }
         private void buttonFoile3_Click(object sender, EventArgs e)
         {
             _UsedFoilFile = textBoxPath3.Text;
             textBoxInsertedFoil.Text = "Folie " + _UsedFoilFile + " ist eingelegt";
-            ChangeState(ScannerState.FoilInScanDocking);
+            ChangeState(ScannerState.ReadyForScanning);
         }
         private void buttonFoile4_Click(object sender, EventArgs e)
         {
@@ -1212,7 +1226,7 @@ namespace ScannerSimulator
                 }
                 _UsedFoilFile = _filePos.Current;
                 textBoxInsertedFoil.Text = "Folie " + _UsedFoilFile + " ist eingelegt";
-                ChangeState(ScannerState.FoilInScanDocking);
+                ChangeState(ScannerState.ReadyForScanning);
             }
             else
             {
@@ -1231,7 +1245,7 @@ namespace ScannerSimulator
                 settings.Encoding = Encoding.Unicode;
                 settings.Indent = true;
                 settings.IndentChars = ("    ");
-                using (System.Xml.XmlWriter writer = System.Xml.XmlWriter.Create("C:\\Calronor\\ScannerSimulator\\Pages\\DentalScannerSimulator.xml", settings))
+                using (System.Xml.XmlWriter writer = System.Xml.XmlWriter.Create(Path.Combine(SimulatorFolder, "Pages", "DentalScannerSimulator.xml"), settings))
                 {
                     writer.WriteStartElement("CALRONOR_SIMULATOR");
                     writer.WriteElementString("File1", textBoxPath1.Text);
@@ -1259,7 +1273,7 @@ namespace ScannerSimulator
         {
             try
             {
-                using (var reader = new System.Xml.XmlTextReader(@"C:\Calronor\ScannerSimulator\Pages\DentalScannerSimulator.xml"))
+                using (var reader = new System.Xml.XmlTextReader(Path.Combine(SimulatorFolder, "Pages", "DentalScannerSimulator.xml")))
                 {
                     reader.XmlResolver = null;
                     // MoveToContent stops on the root element and the first Read moves past it, so
@@ -1305,22 +1319,22 @@ namespace ScannerSimulator
 
         private void button0_Click(object sender, EventArgs e)
         {
-            _KeyPressed = Key.Length;
+            _KeyPressed = Key.Key0;
         }
 
         private void button1_Click(object sender, EventArgs e)
         {
-            _KeyPressed = Key.Focus;
+            _KeyPressed = Key.Key1;
         }
 
         private void button2_Click(object sender, EventArgs e)
         {
-            _KeyPressed = Key.P;
+            _KeyPressed = Key.Key2;
         }
 
         private void button3_Click(object sender, EventArgs e)
         {
-            _KeyPressed = Key.S;
+            _KeyPressed = Key.Key3;
         }
 
  
@@ -1363,10 +1377,10 @@ namespace ScannerSimulator
                     Tray.Image = Resources.Resources.TrayOut;
                     Tray.Show();
 
-                    // Subscribers see PictureDataAvailable and then LoadingPositionSlide in two
+                    // Subscribers see ScanCompleted and then WaitingForImagePlate in two
                     // separate events; only the second remains in State.
-                    ChangeState(ScannerState.PictureDataAvailable);
-                    ChangeState(ScannerState.LoadingPositionSlide);
+                    ChangeState(ScannerState.ScanCompleted);
+                    ChangeState(ScannerState.WaitingForImagePlate);
                 }
             }
             else

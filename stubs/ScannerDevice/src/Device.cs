@@ -213,6 +213,12 @@ namespace ScannerDevice
                     case "key":
                         _keyState = int.Parse(parts[1]);
                         _keyUntil = DateTime.Now.AddMilliseconds(1000);
+                        if (_state == CleaningWait)
+                        {
+                            // a key ends the cleaning: the tray goes back in
+                            Go(CleaningRetractSlider, 0, Back, 500);
+                        }
+
                         return "key " + _keyState;
                     case "lostimage":
                         _hasImage = true;
@@ -276,7 +282,8 @@ namespace ScannerDevice
                             _hasImage = true;
                             _imageAvail = 1;
                             _scanCount++;
-                            _state = ScanComplete;
+                            // the plate is then erased; the image stays until it is fetched
+                            Go(ScanComplete, 0, Erase, 1000, ErasePhysically, 1500);
                             Program.Log("scan completed, image available");
                         }
                     }
@@ -561,7 +568,7 @@ namespace ScannerDevice
                     _errorSource = 0;
                     _errorReason = 0;
                     _processPercent = 0;
-                    Go(Initialization, 0, Ready, 1000);
+                    Go(Initialization, 0, Back, 1000);
                     Program.Log("   reset");
                     return Ok(command);
                 default:

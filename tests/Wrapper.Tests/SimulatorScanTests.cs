@@ -1,0 +1,155 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using BitMiracle.LibTiff.Classic;
+using DentalScannerWrapper.Resources;
+using Host;
+using Xunit;
+
+namespace Wrapper.Tests
+{
+    /// <summary>
+    /// A scan on the plug-in's in-process scanner simulator (the host example's --simulate): the
+    /// test presses the simulator window's buttons as the user at the scanner would. Needs a display
+    /// (xvfb-run) and MONO_IOMAP=all.
+    /// </summary>
+    [Collection("Controller statics")]
+    public class SimulatorScanTests : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "Wrapper.SimulatorScanTests." + Guid.NewGuid().ToString("N"));
+        private readonly string _pluginDir;
+        private readonly StringWriter _hostOutput = new StringWriter();
+
+        public SimulatorScanTests()
+        {
+            // The plug-in makes its directory the working directory, so on Mono the simulator's
+            // folder C:\Calronor\ScannerSimulator is C:/Calronor/ScannerSimulator below it (shipped
+            // there with the plug-in: user area, foil 1 = Foil1.tif).
+            _pluginDir = Path.Combine(_dir, "PluginDirectory") + "/";
+            Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PluginDirectory"), _pluginDir);
+        }
+
+        public void Dispose()
+        {
+            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+            Directory.Delete(_dir, true);
+        }
+
+        [Fact]
+        public void ScanOnTheSimulatorHandsOverTheImageOfTheInsertedFoil()
+        {
+            var scan = new HostJob
+            {
+                Job = "scan",
+                PluginDirectory = _pluginDir,
+                HostDirectory = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + "/",
+                Patient = new[] { "Erika", "Muster", "1970-01-31", "ID42", "", "Praxis" },
+                Output = TextWriter.Synchronized(_hostOutput),
+                AutoUser = true,
+                PollInterval = 200,
+                Simulate = true,
+            };
+            bool? result = null;
+            var host = new Thread(() =>
+            {
+                var window = new Form { Text = "Host" };
+                window.Shown += (sender, e) => scan.Run(window, "Evvovik.DentalScannerWrapper", ok =>
+                {
+                    result = ok;
+                    window.Close();
+                });
+                Application.Run(window);
+            });
+            host.SetApartmentState(ApartmentState.STA);
+            host.IsBackground = true;
+            host.Start();
+
+            // the user at the simulated scanner: the start key (first key) until the tray is out,
+            // "Folie 1 einlegen", and once the image is listed the escape key (last key)
+            Form scanner = null;
+            WaitFor(() => (scanner = Application.OpenForms.OfType<ScannerSimulator.DentalScanner>().FirstOrDefault()) != null, "the simulator window");
+            WaitFor(() =>
+            {
+                if (Press(scanner, "buttonFoile1"))
+                {
+                    return true;
+                }
+                Press(scanner, "button0");
+                Thread.Sleep(300);
+                return false;
+            }, "the tray to come out");
+            WaitFor(() => Application.OpenForms.OfType<ScanDialog>().Any(dialog => dialog.ScannedImages.Count > 0), "the image to be listed");
+            // the host's user presses done in the scan dialog once the escape key has allowed it
+            WaitFor(() =>
+            {
+                if (!Application.OpenForms.OfType<ScanDialog>().Any())
+                {
+                    return true;
+                }
+                Press(scanner, "button3");
+                Thread.Sleep(300);
+                return false;
+            }, "the scan dialog to be done");
+            Assert.True(host.Join(60000), "the host did not finish: " + _hostOutput);
+
+            Assert.True(result, _hostOutput.ToString());
+            string image = scan.Images.Single();
+            Assert.Equal(Path.Combine(_pluginDir, "Scans"), Path.GetDirectoryName(image.Replace('\\', '/')));
+            Assert.Equal(Pixels(_pluginDir + "C:/Calronor/ScannerSimulator/Foil1.tif"), Pixels(image));
+        }
+
+        /// <summary> Clicks the button on the window's thread if it is enabled; returns whether it was. </summary>
+        private static bool Press(Form form, string name)
+        {
+            return (bool)form.Invoke((Func<bool>)(() =>
+            {
+                var button = (Button)form.Controls.Find(name, true)[0];
+                bool enabled = button.Enabled;
+                if (enabled)
+                {
+                    button.PerformClick();
+                }
+                return enabled;
+            }));
+        }
+
+        private void WaitFor(Func<bool> condition, string what)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(watch.ElapsedMilliseconds < 60000, "timed out waiting for " + what + "; host: " + _hostOutput);
+                Thread.Sleep(50);
+            }
+        }
+
+        private static void Copy(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (string file in Directory.GetFiles(from))
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            foreach (string dir in Directory.GetDirectories(from))
+                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
+        }
+
+        private static ushort[] Pixels(string file)
+        {
+            using (var tiff = Tiff.Open(file, "r"))
+            {
+                int width = tiff.GetField(TiffTag.IMAGEWIDTH)[0].ToInt();
+                int height = tiff.GetField(TiffTag.IMAGELENGTH)[0].ToInt();
+                var pixels = new ushort[width * height];
+                var line = new byte[tiff.ScanlineSize()];
+                for (int y = 0; y < height; y++)
+                {
+                    tiff.ReadScanline(line, y);
+                    Buffer.BlockCopy(line, 0, pixels, y * width * 2, width * 2);
+                }
+                return pixels;
+            }
+        }
+    }
+}
