@@ -165,9 +165,9 @@ namespace Api.Tests
             Assert.Equal(patient, scanner.AllStoredData.Take(5));
             Assert.Equal(10240, scanner.AllStoredData.Length);
 
-            // the fetched image is erased on the device, which then returns to Locked
+            // the fetched image is erased on the device, which then waits for the next plate
             WaitForState(scanner, ScannerState.Erasing);
-            WaitForState(scanner, ScannerState.Locked);
+            WaitForState(scanner, ScannerState.WaitingForImagePlate);
             Assert.Equal(0, scanner.ImageAvail);
         }
 

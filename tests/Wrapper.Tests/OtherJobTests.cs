@@ -43,6 +43,12 @@ namespace Wrapper.Tests
         {
             _pluginDir = Path.Combine(_dir, "PluginDirectory") + "/";
             Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PluginDirectory"), _pluginDir);
+            NewProcess();
+        }
+
+        /// <summary> The plug-in's statics as in a new host process: no device object, the user area not read. </summary>
+        private static void NewProcess()
+        {
             try
             {
                 CDentalScannerController._Device?.Dispose();
@@ -68,6 +74,7 @@ namespace Wrapper.Tests
                 {
                 }
             }
+            NewProcess();
             _device?.Dispose();
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
             Directory.Delete(_dir, true);

@@ -70,6 +70,7 @@ namespace ScannerDevice
         private int _errorSource;
         private int _errorReason;
         private int _state = Ready;
+        private bool _imageOfEarlierScan;
         private int _keyState;
         private int _plateActualSize;
         private int _plateType = 1;
@@ -221,6 +222,7 @@ namespace ScannerDevice
 
                         return "key " + _keyState;
                     case "lostimage":
+                        _imageOfEarlierScan = true;
                         _hasImage = true;
                         _imageAvail = 1;
                         _scanCount++;
@@ -603,7 +605,13 @@ namespace ScannerDevice
                     _hasImage = false;
                     _processPercent = 0;
                     _plateInserted = false;
-                    Go(Erase, 0, Back, 800);
+                    var imageOfEarlierScan = _imageOfEarlierScan;
+                    _imageOfEarlierScan = false;
+                    // a host that fetched the image of its own scan gets the tray out again for the next plate
+                    if (state == EraseImageRam && _hostIp != null && !imageOfEarlierScan)
+                        Go(Erase, 0, MoveToLoadingPosition, 800, WaitForImagePlate, 300);
+                    else
+                        Go(Erase, 0, Back, 800);
                     break;
                 case Cleaning:
                     Go(Cleaning, 0, CleaningWait, 500);
