@@ -70,14 +70,14 @@ namespace Wrapper.Tests
             // the user at the simulated scanner: the start key (first key) until the tray is out,
             // "Folie 1 einlegen", and once the image is listed the escape key (last key)
             Form scanner = null;
-            WaitFor(() => (scanner = Application.OpenForms.OfType<ScannerSimulator.DentalScanner>().FirstOrDefault()) != null, "the simulator window");
+            WaitFor(() => (scanner = Application.OpenForms.OfType<ScannerSimulator.DentalScanner>().FirstOrDefault(f => f.IsHandleCreated && !f.IsDisposed)) != null, "the simulator window");
             WaitFor(() =>
             {
-                if (Press(scanner, "buttonFoile1"))
+                if (Press("buttonFoile1"))
                 {
                     return true;
                 }
-                Press(scanner, "button0");
+                Press("button0");
                 Thread.Sleep(300);
                 return false;
             }, "the tray to come out");
@@ -89,7 +89,7 @@ namespace Wrapper.Tests
                 {
                     return true;
                 }
-                Press(scanner, "button3");
+                Press("button3");
                 Thread.Sleep(300);
                 return false;
             }, "the scan dialog to be done");
@@ -101,19 +101,31 @@ namespace Wrapper.Tests
             Assert.Equal(Pixels(_pluginDir + "C:/Calronor/ScannerSimulator/Foil1.tif"), Pixels(image));
         }
 
-        /// <summary> Clicks the button on the window's thread if it is enabled; returns whether it was. </summary>
-        private static bool Press(Form form, string name)
+        /// <summary>
+        /// Clicks the button of the current simulator window on its thread if it is enabled; returns
+        /// whether it was. The plug-in may replace the window while it starts, so it is looked up each time.
+        /// </summary>
+        private static bool Press(string name)
         {
-            return (bool)form.Invoke((Func<bool>)(() =>
+            var form = Application.OpenForms.OfType<ScannerSimulator.DentalScanner>().LastOrDefault(f => f.IsHandleCreated && !f.IsDisposed);
+            try
             {
-                var button = (Button)form.Controls.Find(name, true)[0];
-                bool enabled = button.Enabled;
-                if (enabled)
+                return form != null && (bool)form.Invoke((Func<bool>)(() =>
                 {
-                    button.PerformClick();
-                }
-                return enabled;
-            }));
+                    var found = form.Controls.Find(name, true);
+                    bool enabled = found.Length > 0 && found[0].Enabled;
+                    if (enabled)
+                    {
+                        ((Button)found[0]).PerformClick();
+                    }
+                    return enabled;
+                }));
+            }
+            catch (InvalidOperationException)
+            {
+                // the window closed in between
+                return false;
+            }
         }
 
         private void WaitFor(Func<bool> condition, string what)
