@@ -888,7 +888,7 @@ namespace DentalScannerWrapper
 
 							// State Test (ScreenState = 50000 /  // DPM Secret diagnostic area)
 							case ScreenState.Test:				// 50000
-								// In Test every key is only logged, and _ScreenTest is reset to 0.
+								// In Test a key is logged, _ScreenTest is reset to 0 and the test ends.
 								_log.Debug("ProcessKey: Received in ScreenState Test the key: " + key);
 								nextScreenState = _ScreenState;
 								_ScreenTest = 0;
