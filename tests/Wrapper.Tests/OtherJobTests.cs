@@ -42,7 +42,7 @@ namespace Wrapper.Tests
         public OtherJobTests()
         {
             _pluginDir = Path.Combine(_dir, "PluginDirectory") + "/";
-            Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PluginDirectory"), _pluginDir);
+            TestFiles.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PluginDirectory"), _pluginDir);
             NewProcess();
         }
 
@@ -469,15 +469,6 @@ namespace Wrapper.Tests
             {
                 return new Size(tiff.GetField(BitMiracle.LibTiff.Classic.TiffTag.IMAGEWIDTH)[0].ToInt(), tiff.GetField(BitMiracle.LibTiff.Classic.TiffTag.IMAGELENGTH)[0].ToInt());
             }
-        }
-
-        private static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string dir in Directory.GetDirectories(from))
-                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
         }
 
         /// <summary> The stand-in scanner device (stubs/ScannerDevice), driven through its console. </summary>

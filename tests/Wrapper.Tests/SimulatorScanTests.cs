@@ -29,7 +29,7 @@ namespace Wrapper.Tests
             // folder C:\Calronor\ScannerSimulator is C:/Calronor/ScannerSimulator below it (shipped
             // there with the plug-in: user area, foil 1 = Foil1.tif).
             _pluginDir = Path.Combine(_dir, "PluginDirectory") + "/";
-            Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PluginDirectory"), _pluginDir);
+            TestFiles.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PluginDirectory"), _pluginDir);
         }
 
         public void Dispose()
@@ -136,15 +136,6 @@ namespace Wrapper.Tests
                 Assert.True(watch.ElapsedMilliseconds < 60000, "timed out waiting for " + what + "; host: " + _hostOutput);
                 Thread.Sleep(50);
             }
-        }
-
-        private static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string dir in Directory.GetDirectories(from))
-                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
         }
 
         private static ushort[] Pixels(string file)
