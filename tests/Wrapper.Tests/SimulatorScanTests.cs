@@ -59,6 +59,10 @@ namespace Wrapper.Tests
                 window.Shown += (sender, e) => scan.Run(window, "Evvovik.DentalScannerWrapper", ok =>
                 {
                     result = ok;
+                    // the plug-in keeps its device for the next start, which disposes it through
+                    // the window's thread; this host's thread ends here, so it is disposed now
+                    DentalScannerWrapper.CDentalScannerController._Device.Dispose();
+                    DentalScannerWrapper.CDentalScannerController._Device = null;
                     window.Close();
                 });
                 Application.Run(window);
