@@ -7,10 +7,10 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
-using BitMiracle.LibTiff.Classic;
 using Obroria.Api.DentalScanner741;
 using Obroria.Api.DentalScanner741.Communication;
 using Obroria.Api.DentalScanner741.Exceptions;
+using Tests.Shared;
 using Xunit;
 
 namespace Api.Tests
@@ -142,7 +142,7 @@ namespace Api.Tests
         public void ScanAndGetImageWriteTheRawAndTheFlatFieldCorrectedTiff()
         {
             var input = Path.Combine(_dir, "plate.tif");
-            var plate = WriteTiff(input, 40, 24, (x, y) => (ushort)(500 + x * 1000 + y * 37));
+            var plate = StandIn.WriteTiff(input, 40, 24, (x, y) => (ushort)(500 + x * 1000 + y * 37));
             var scanner = Connect(image: input);
             var patient = new byte[] { 1, 2, 3, 4, 5 };
             scanner.PatientData = patient;
@@ -154,14 +154,14 @@ namespace Api.Tests
             scanner.GetImage(Path.Combine(_dir, "scan.tif"));
 
             int width, height;
-            Assert.Equal(plate, ReadTiff(Path.Combine(_dir, "scan_Raw.tif"), out width, out height));
+            Assert.Equal(plate, StandIn.ReadTiff(Path.Combine(_dir, "scan_Raw.tif"), out width, out height));
             Assert.Equal(40, width);
             Assert.Equal(24, height);
             var table = scanner.FlatFieldCorrection;
             var factors = table.CorrectionBufferBytes.Select(b => table.MinRange + b * (table.MaxRange - table.MinRange) / 254).ToArray();
             var corrected = plate.Select((p, i) => (ushort)Math.Min(ushort.MaxValue, (uint)(p / factors[i % width]))).ToArray();
             Assert.NotEqual(plate, corrected);
-            Assert.Equal(corrected, ReadTiff(Path.Combine(_dir, "scan.tif"), out width, out height));
+            Assert.Equal(corrected, StandIn.ReadTiff(Path.Combine(_dir, "scan.tif"), out width, out height));
             Assert.Equal(patient, scanner.AllStoredData.Take(5));
             Assert.Equal(10240, scanner.AllStoredData.Length);
 
@@ -381,117 +381,6 @@ namespace Api.Tests
 
             Assert.Equal(7002, scanner.Error.Number);
             Assert.True(watch.ElapsedMilliseconds < 10000);
-        }
-
-        private static ushort[] WriteTiff(string file, int width, int height, Func<int, int, ushort> pixel)
-        {
-            var pixels = new ushort[width * height];
-            using (var tiff = Tiff.Open(file, "w"))
-            {
-                tiff.SetField(TiffTag.IMAGEWIDTH, width);
-                tiff.SetField(TiffTag.IMAGELENGTH, height);
-                tiff.SetField(TiffTag.SAMPLESPERPIXEL, 1);
-                tiff.SetField(TiffTag.BITSPERSAMPLE, 16);
-                tiff.SetField(TiffTag.PHOTOMETRIC, Photometric.MINISBLACK);
-                var line = new byte[width * 2];
-                for (var y = 0; y < height; y++)
-                {
-                    for (var x = 0; x < width; x++)
-                    {
-                        pixels[y * width + x] = pixel(x, y);
-                    }
-
-                    Buffer.BlockCopy(pixels, y * width * 2, line, 0, line.Length);
-                    tiff.WriteScanline(line, y);
-                }
-            }
-
-            return pixels;
-        }
-
-        private static ushort[] ReadTiff(string file, out int width, out int height)
-        {
-            using (var tiff = Tiff.Open(file, "r"))
-            {
-                width = tiff.GetField(TiffTag.IMAGEWIDTH)[0].ToInt();
-                height = tiff.GetField(TiffTag.IMAGELENGTH)[0].ToInt();
-                var pixels = new ushort[width * height];
-                var line = new byte[tiff.ScanlineSize()];
-                for (var y = 0; y < height; y++)
-                {
-                    tiff.ReadScanline(line, y);
-                    Buffer.BlockCopy(line, 0, pixels, y * width * 2, width * 2);
-                }
-
-                return pixels;
-            }
-        }
-
-        /// <summary> The stand-in device as a child process: its console input and its log lines. </summary>
-        private sealed class StandIn : IDisposable
-        {
-            private readonly Process _process;
-            private readonly List<string> _lines = new List<string>();
-
-            public StandIn(int port, string image)
-            {
-                // tests/Api.Tests/bin/<configuration>/net48 -> stubs/ScannerDevice/bin/<configuration>/net48
-                var output = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-                var exe = Path.Combine(output.Parent.Parent.Parent.Parent.Parent.FullName, "stubs", "ScannerDevice", "bin", output.Parent.Name, output.Name, "ScannerDevice.exe");
-                _process = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" {1} {2}", exe, port, image != null ? "\"" + image + "\"" : string.Empty))
-                {
-                    UseShellExecute = false,
-                    RedirectStandardInput = true,
-                    RedirectStandardOutput = true,
-                });
-                var first = _process.StandardOutput.ReadLine() ?? string.Empty;
-                Assert.StartsWith("listening on 127.0.0.1:", first);
-                Port = int.Parse(first.Substring(first.LastIndexOf(':') + 1));
-                new Thread(() =>
-                {
-                    string line;
-                    while ((line = _process.StandardOutput.ReadLine()) != null)
-                    {
-                        lock (_lines)
-                        {
-                            _lines.Add(line);
-                        }
-                    }
-                }) { IsBackground = true }.Start();
-            }
-
-            public int Port { get; private set; }
-
-            public string[] Lines
-            {
-                get { lock (_lines) return _lines.ToArray(); }
-            }
-
-            public static int FreePort()
-            {
-                var listener = new System.Net.Sockets.TcpListener(Loopback, 0);
-                listener.Start();
-                var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-                listener.Stop();
-                return port;
-            }
-
-            public void Send(string line)
-            {
-                _process.StandardInput.WriteLine(line);
-                _process.StandardInput.Flush();
-            }
-
-            public void Dispose()
-            {
-                Send("quit");
-                if (!_process.WaitForExit(5000))
-                {
-                    _process.Kill();
-                }
-
-                _process.Dispose();
-            }
         }
     }
 }

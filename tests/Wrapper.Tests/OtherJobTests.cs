@@ -15,6 +15,7 @@ using DentalScannerWrapper;
 using DentalScannerWrapper.Resources;
 using Host;
 using Obroria.Api.DentalScanner741;
+using Tests.Shared;
 using Xunit;
 
 namespace Wrapper.Tests
@@ -458,7 +459,7 @@ namespace Wrapper.Tests
             while (!condition())
             {
                 Assert.True(watch.ElapsedMilliseconds < 60000, "timed out waiting for " + what + ": " + _hostOutput
-                    + "\nscanner: " + string.Join("\n", _device.Lines.Skip(Math.Max(0, _device.Lines.Length - 30))));
+                    + "\nscanner: " + _device.Tail());
                 Thread.Sleep(50);
             }
         }
@@ -468,79 +469,6 @@ namespace Wrapper.Tests
             using (var tiff = BitMiracle.LibTiff.Classic.Tiff.Open(file, "r"))
             {
                 return new Size(tiff.GetField(BitMiracle.LibTiff.Classic.TiffTag.IMAGEWIDTH)[0].ToInt(), tiff.GetField(BitMiracle.LibTiff.Classic.TiffTag.IMAGELENGTH)[0].ToInt());
-            }
-        }
-
-        /// <summary> The stand-in scanner device (stubs/ScannerDevice), driven through its console. </summary>
-        private sealed class StandIn : IDisposable
-        {
-            private readonly Process _process;
-            private readonly List<string> _lines = new List<string>();
-
-            public StandIn(int port)
-            {
-                // tests/Wrapper.Tests/bin/<configuration>/net48 -> stubs/ScannerDevice/bin/<configuration>/net48
-                var output = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-                var exe = Path.Combine(output.Parent.Parent.Parent.Parent.Parent.FullName, "stubs", "ScannerDevice", "bin", output.Parent.Name, output.Name, "ScannerDevice.exe");
-                string first;
-                var watch = Stopwatch.StartNew();
-                do
-                {
-                    // a fixed port may still be held by another run for a moment
-                    _process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port)
-                    {
-                        UseShellExecute = false,
-                        RedirectStandardInput = true,
-                        RedirectStandardOutput = true,
-                        RedirectStandardError = true,
-                    });
-                    first = _process.StandardOutput.ReadLine() ?? string.Empty;
-                    if (!first.StartsWith("listening on 127.0.0.1:"))
-                    {
-                        _process.WaitForExit();
-                        Thread.Sleep(500);
-                    }
-                }
-                while (!first.StartsWith("listening on 127.0.0.1:") && watch.ElapsedMilliseconds < 30000);
-                Assert.StartsWith("listening on 127.0.0.1:", first);
-                Port = int.Parse(first.Substring(first.LastIndexOf(':') + 1));
-                new Thread(() =>
-                {
-                    string line;
-                    while ((line = _process.StandardOutput.ReadLine()) != null)
-                        lock (_lines) _lines.Add(line);
-                }) { IsBackground = true }.Start();
-            }
-
-            public int Port { get; private set; }
-
-            public string[] Lines
-            {
-                get { lock (_lines) return _lines.ToArray(); }
-            }
-
-            public bool Has(string text)
-            {
-                return Count(text) > 0;
-            }
-
-            public int Count(string text)
-            {
-                lock (_lines) return _lines.Count(l => l.Contains(text));
-            }
-
-            public void Send(string line)
-            {
-                _process.StandardInput.WriteLine(line);
-                _process.StandardInput.Flush();
-            }
-
-            public void Dispose()
-            {
-                Send("quit");
-                if (!_process.WaitForExit(5000))
-                    _process.Kill();
-                _process.Dispose();
             }
         }
     }

@@ -6,9 +6,9 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
-using BitMiracle.LibTiff.Classic;
 using DentalScannerWrapper;
 using Host;
+using Tests.Shared;
 using Xunit;
 
 namespace Wrapper.Tests
@@ -43,7 +43,7 @@ namespace Wrapper.Tests
         public void ScanHandsOverTheFilteredImagesOfTwoPlatesNumberedInTurnThenIsReady()
         {
             string plate = Path.Combine(_dir, "plate.tif");
-            ushort[] input = WriteTiff(plate, 48, 30, (x, y) => (ushort)(1000 + x * 700 + y * 11));
+            ushort[] input = StandIn.WriteTiff(plate, 48, 30, (x, y) => (ushort)(1000 + x * 700 + y * 11));
             StartDevice(plate);
 
             var results = new List<bool>();
@@ -90,7 +90,7 @@ namespace Wrapper.Tests
                 string raw = Path.Combine(_pluginDir, "RawScans", Path.GetFileName(path));
                 Assert.Equal(File.ReadAllBytes(raw), File.ReadAllBytes(path));
                 int width, height;
-                Assert.Equal(input, ReadTiff(raw.Replace(".tif", "_Raw.tif"), out width, out height));
+                Assert.Equal(input, StandIn.ReadTiff(raw.Replace(".tif", "_Raw.tif"), out width, out height));
                 Assert.Equal(new[] { 48, 30 }, new[] { width, height });
             }
             Assert.Equal(4, Directory.GetFiles(Path.Combine(_pluginDir, "ScanBackup")).Length);
@@ -113,7 +113,7 @@ namespace Wrapper.Tests
 
         private void StartDevice(string plate)
         {
-            _device = new StandIn(plate);
+            _device = new StandIn(0, plate);
             string settings = File.ReadAllText(_pluginDir + "ScanDialog.xml").Replace("<Port>6668</Port>", "<Port>" + _device.Port + "</Port>");
             File.WriteAllText(_pluginDir + "ScanDialog.xml", settings);
         }
@@ -146,119 +146,6 @@ namespace Wrapper.Tests
             {
                 Assert.True(watch.ElapsedMilliseconds < 60000, "timed out waiting for " + what + "; host: " + _hostOutput + "; device: " + _device.Tail());
                 Thread.Sleep(50);
-            }
-        }
-
-        private static ushort[] WriteTiff(string file, int width, int height, Func<int, int, ushort> pixel)
-        {
-            var pixels = new ushort[width * height];
-            using (var tiff = Tiff.Open(file, "w"))
-            {
-                tiff.SetField(TiffTag.IMAGEWIDTH, width);
-                tiff.SetField(TiffTag.IMAGELENGTH, height);
-                tiff.SetField(TiffTag.SAMPLESPERPIXEL, 1);
-                tiff.SetField(TiffTag.BITSPERSAMPLE, 16);
-                tiff.SetField(TiffTag.PHOTOMETRIC, Photometric.MINISBLACK);
-                var line = new byte[width * 2];
-                for (int y = 0; y < height; y++)
-                {
-                    for (int x = 0; x < width; x++)
-                        pixels[y * width + x] = pixel(x, y);
-                    Buffer.BlockCopy(pixels, y * width * 2, line, 0, line.Length);
-                    tiff.WriteScanline(line, y);
-                }
-            }
-            return pixels;
-        }
-
-        private static ushort[] ReadTiff(string file, out int width, out int height)
-        {
-            using (var tiff = Tiff.Open(file, "r"))
-            {
-                width = tiff.GetField(TiffTag.IMAGEWIDTH)[0].ToInt();
-                height = tiff.GetField(TiffTag.IMAGELENGTH)[0].ToInt();
-                var pixels = new ushort[width * height];
-                var line = new byte[tiff.ScanlineSize()];
-                for (int y = 0; y < height; y++)
-                {
-                    tiff.ReadScanline(line, y);
-                    Buffer.BlockCopy(line, 0, pixels, y * width * 2, width * 2);
-                }
-                return pixels;
-            }
-        }
-
-        /// <summary> The stand-in scanner device (stubs/ScannerDevice), driven through its console. </summary>
-        private sealed class StandIn : IDisposable
-        {
-            private readonly Process _process;
-            private readonly List<string> _lines = new List<string>();
-
-            public StandIn(string image)
-            {
-                // tests/Wrapper.Tests/bin/<configuration>/net48 -> stubs/ScannerDevice/bin/<configuration>/net48
-                var output = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-                var exe = Environment.GetEnvironmentVariable("SCANNER_DEVICE_EXE")
-                    ?? Path.Combine(output.Parent.Parent.Parent.Parent.Parent.FullName, "stubs", "ScannerDevice", "bin", output.Parent.Name, output.Name, "ScannerDevice.exe");
-                _process = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" 0 \"{1}\"", exe, image))
-                {
-                    UseShellExecute = false,
-                    RedirectStandardInput = true,
-                    RedirectStandardOutput = true,
-                });
-                var first = _process.StandardOutput.ReadLine() ?? string.Empty;
-                Assert.StartsWith("listening on 127.0.0.1:", first);
-                Port = int.Parse(first.Substring(first.LastIndexOf(':') + 1));
-                new Thread(() =>
-                {
-                    string line;
-                    while ((line = _process.StandardOutput.ReadLine()) != null)
-                        lock (_lines) _lines.Add(line);
-                }) { IsBackground = true }.Start();
-            }
-
-            public int Port { get; private set; }
-
-            public string Tail()
-            {
-                lock (_lines) return string.Join("\n", _lines.Skip(Math.Max(0, _lines.Count - 400)));
-            }
-
-            public bool Has(string text)
-            {
-                return Count(text) > 0;
-            }
-
-            public int Count(string text)
-            {
-                lock (_lines) return _lines.Count(l => l.Contains(text));
-            }
-
-            /// <summary> The device's state line: internal state, host, image, scans and the page shown. </summary>
-            public string State()
-            {
-                Func<int> answers = () => { lock (_lines) return _lines.Count(l => l.StartsWith("state ")); };
-                int asked = answers();
-                Send("state");
-                for (int i = 0; i < 100 && answers() == asked; i++)
-                    Thread.Sleep(10);
-                string line;
-                lock (_lines) line = _lines.Last(l => l.StartsWith("state "));
-                return line;
-            }
-
-            public void Send(string line)
-            {
-                _process.StandardInput.WriteLine(line);
-                _process.StandardInput.Flush();
-            }
-
-            public void Dispose()
-            {
-                Send("quit");
-                if (!_process.WaitForExit(5000))
-                    _process.Kill();
-                _process.Dispose();
             }
         }
     }

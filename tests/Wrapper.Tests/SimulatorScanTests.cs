@@ -4,9 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using BitMiracle.LibTiff.Classic;
 using DentalScannerWrapper.Resources;
 using Host;
+using Tests.Shared;
 using Xunit;
 
 namespace Wrapper.Tests
@@ -102,7 +102,8 @@ namespace Wrapper.Tests
             Assert.True(result, _hostOutput.ToString());
             string image = scan.Images.Single();
             Assert.Equal(Path.Combine(_pluginDir, "Scans"), Path.GetDirectoryName(image.Replace('\\', '/')));
-            Assert.Equal(Pixels(_pluginDir + "C:/Calronor/ScannerSimulator/Foil1.tif"), Pixels(image));
+            int width, height;
+            Assert.Equal(StandIn.ReadTiff(_pluginDir + "C:/Calronor/ScannerSimulator/Foil1.tif", out width, out height), StandIn.ReadTiff(image, out width, out height));
         }
 
         /// <summary>
@@ -139,23 +140,6 @@ namespace Wrapper.Tests
             {
                 Assert.True(watch.ElapsedMilliseconds < 60000, "timed out waiting for " + what + "; host: " + _hostOutput);
                 Thread.Sleep(50);
-            }
-        }
-
-        private static ushort[] Pixels(string file)
-        {
-            using (var tiff = Tiff.Open(file, "r"))
-            {
-                int width = tiff.GetField(TiffTag.IMAGEWIDTH)[0].ToInt();
-                int height = tiff.GetField(TiffTag.IMAGELENGTH)[0].ToInt();
-                var pixels = new ushort[width * height];
-                var line = new byte[tiff.ScanlineSize()];
-                for (int y = 0; y < height; y++)
-                {
-                    tiff.ReadScanline(line, y);
-                    Buffer.BlockCopy(line, 0, pixels, y * width * 2, width * 2);
-                }
-                return pixels;
             }
         }
     }
