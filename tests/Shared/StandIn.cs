@@ -15,7 +15,7 @@ namespace Tests.Shared
     /// console, with its log lines; and the 16-bit TIFF files it scans. Linked into the tests of
     /// the network API and of the plug-in.
     /// </summary>
-    internal sealed class StandIn : IDisposable
+    public sealed class StandIn : IDisposable
     {
         private readonly Process _process;
         private readonly List<string> _lines = new List<string>();

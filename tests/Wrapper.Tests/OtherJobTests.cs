@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -9,11 +7,9 @@ using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.Threading;
-using System.Windows.Forms;
 using System.Xml.Linq;
 using DentalScannerWrapper;
 using DentalScannerWrapper.Resources;
-using Host;
 using Obroria.Api.DentalScanner741;
 using Tests.Shared;
 using Xunit;
@@ -23,64 +19,11 @@ namespace Wrapper.Tests
     /// <summary>
     /// The plug-in's other jobs (service, configuration and its erase, clean and panel workflows,
     /// update, constancy check, display test, queries, lost-image rescue) as the host example runs
-    /// them, against the stand-in scanner device; the test plays the user at the scanner. Each test
-    /// starts like a new host process: no device object, the scanner's user area not read yet.
-    /// Needs a display (xvfb-run) and MONO_IOMAP=all.
+    /// them, against the stand-in scanner device; the test plays the user at the scanner.
     /// </summary>
     [Collection("Controller statics")]
-    public class OtherJobTests : IDisposable
+    public class OtherJobTests : HostTest
     {
-        private const string ProgId = "Evvovik.DentalScannerWrapper";
-        private const BindingFlags Statics = BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
-
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "Wrapper.OtherJobTests." + Guid.NewGuid().ToString("N"));
-        private readonly string _pluginDir;
-        private readonly StringWriter _hostOutput = new StringWriter();
-        private readonly List<bool> _results = new List<bool>();
-        private readonly List<Form> _windows = new List<Form>();
-        private StandIn _device;
-
-        public OtherJobTests()
-        {
-            _pluginDir = Path.Combine(_dir, "PluginDirectory") + "/";
-            TestFiles.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PluginDirectory"), _pluginDir);
-            NewProcess();
-        }
-
-        /// <summary> The plug-in's statics as in a new host process: no device object, the user area not read. </summary>
-        private static void NewProcess()
-        {
-            try
-            {
-                CDentalScannerController._Device?.Dispose();
-            }
-            catch (Exception)
-            {
-            }
-            CDentalScannerController._Device = null;
-            typeof(CDentalScannerController).GetField("_haveScannerUserArray", Statics).SetValue(null, false);
-            typeof(CDentalScannerController).GetField("_ScannerUserArray", Statics).SetValue(null, null);
-        }
-
-        public void Dispose()
-        {
-            // a host left running (a failed test) would answer the next test's boxes
-            foreach (Form window in _windows)
-            {
-                try
-                {
-                    window.BeginInvoke((Action)window.Close);
-                }
-                catch (Exception)
-                {
-                }
-            }
-            NewProcess();
-            _device?.Dispose();
-            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
-            Directory.Delete(_dir, true);
-        }
-
         [Fact]
         public void ServiceWritesTheNetworkSettingsAndInitialisesTheScannerAfterWhichAScanIsAccepted()
         {
@@ -369,30 +312,6 @@ namespace Wrapper.Tests
             }
         }
 
-        private void AssertResults(params bool[] results)
-        {
-            lock (_results)
-            {
-                Assert.True(results.SequenceEqual(_results), "the jobs ended " + string.Join(", ", _results) + ": " + _hostOutput);
-            }
-        }
-
-        private HostJob NewJob(string job)
-        {
-            return new HostJob
-            {
-                Job = job,
-                PluginDirectory = _pluginDir,
-                // the host passes its directory with a trailing separator
-                HostDirectory = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + "/",
-                Patient = new[] { "Erika", "Muster", "1970-01-31", "ID42", "", "Praxis" },
-                Output = TextWriter.Synchronized(_hostOutput),
-                AutoUser = true,
-                DonePlates = 1,
-                PollInterval = 200,
-            };
-        }
-
         private void StartDevice(int port = 0)
         {
             _device = new StandIn(port);
@@ -400,45 +319,6 @@ namespace Wrapper.Tests
             settings.Root.Element("Port").Value = _device.Port.ToString();
             settings.Root.Add(new XElement("AliveTime", "100"));
             settings.Save(_pluginDir + "ScanDialog.xml");
-        }
-
-        /// <summary> The host: an STA thread with a window and a message loop, running the jobs in turn. </summary>
-        private Thread RunHost(params HostJob[] jobs)
-        {
-            Assembly.Load("DentalScannerWrapper");
-            var thread = new Thread(() =>
-            {
-                try
-                {
-                var window = new Form { Text = "Host" };
-                lock (_windows) _windows.Add(window);
-                int next = 0;
-                Action run = null;
-                run = () =>
-                {
-                    if (next == jobs.Length)
-                    {
-                        window.Close();
-                        return;
-                    }
-                    jobs[next++].Run(window, ProgId, ok =>
-                    {
-                        lock (_results) _results.Add(ok);
-                        run();
-                    });
-                };
-                window.Shown += (sender, e) => run();
-                Application.Run(window);
-                }
-                catch (Exception e)
-                {
-                    _hostOutput.WriteLine("host: " + e);
-                }
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.IsBackground = true;
-            thread.Start();
-            return thread;
         }
 
         /// <summary> The user at the scanner presses keys, one after the other. </summary>
@@ -450,17 +330,6 @@ namespace Wrapper.Tests
                 Thread.Sleep(400);
                 _device.Send("key 0");
                 Thread.Sleep(400);
-            }
-        }
-
-        private void WaitFor(Func<bool> condition, string what)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                Assert.True(watch.ElapsedMilliseconds < 60000, "timed out waiting for " + what + ": " + _hostOutput
-                    + "\nscanner: " + _device.Tail());
-                Thread.Sleep(50);
             }
         }
 

@@ -1,44 +1,19 @@
 using System;
-using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
-using System.Windows.Forms;
-using DentalScannerWrapper;
-using Host;
 using Tests.Shared;
 using Xunit;
 
 namespace Wrapper.Tests
 {
     /// <summary>
-    /// The plug-in's jobs as the host example runs them (new object by ProgId, host window, the
-    /// host's call order), against the stand-in scanner device on a free loopback port. Needs a
-    /// display (xvfb-run) and MONO_IOMAP=all for the plug-in's Windows paths.
+    /// The plug-in's scan job as the host example runs it, against the stand-in scanner device on
+    /// a free loopback port.
     /// </summary>
     [Collection("Controller statics")]
-    public class ScanJobTests : IDisposable
+    public class ScanJobTests : HostTest
     {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "Wrapper.ScanJobTests." + Guid.NewGuid().ToString("N"));
-        private readonly string _pluginDir;
-        private readonly StringWriter _hostOutput = new StringWriter();
-        private StandIn _device;
-
-        public ScanJobTests()
-        {
-            _pluginDir = Path.Combine(_dir, "PluginDirectory") + "/";
-            TestFiles.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PluginDirectory"), _pluginDir);
-        }
-
-        public void Dispose()
-        {
-            _device?.Dispose();
-            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
-            Directory.Delete(_dir, true);
-        }
-
         [Fact]
         public void ScanHandsOverTheFilteredImagesOfTwoPlatesNumberedInTurnThenIsReady()
         {
@@ -46,19 +21,9 @@ namespace Wrapper.Tests
             ushort[] input = StandIn.WriteTiff(plate, 48, 30, (x, y) => (ushort)(1000 + x * 700 + y * 11));
             StartDevice(plate);
 
-            var results = new List<bool>();
-            var service = NewJob("service");
             var scan = NewJob("scan");
             scan.DonePlates = 2;
-            var host = RunHost(window => service.Run(window, "Evvovik.DentalScannerWrapper", ok =>
-            {
-                results.Add(ok);
-                scan.Run(window, "Evvovik.DentalScannerWrapper", ok2 =>
-                {
-                    results.Add(ok2);
-                    window.Close();
-                });
-            }));
+            var host = RunHost(NewJob("service"), scan);
 
             // the user at the scanner: start key, a plate when the tray is out, a second plate
             // when it is out again, escape
@@ -77,7 +42,7 @@ namespace Wrapper.Tests
             _device.Send("key 8");
 
             Assert.True(host.Join(60000), "the host did not finish: " + _hostOutput);
-            Assert.Equal(new[] { true, true }, results);
+            AssertResults(true, true);
             Assert.Equal(2, scan.Images.Count);
             var names = scan.Images.Select(p => Path.GetFileName(p.Replace('\\', '/'))).ToArray();
             int first = int.Parse(names[0].Substring(names[0].LastIndexOf('#') + 1).Replace(".tif", ""));
@@ -97,20 +62,6 @@ namespace Wrapper.Tests
             Assert.Contains("Ready() = True", _hostOutput.ToString());
         }
 
-        private HostJob NewJob(string job)
-        {
-            return new HostJob
-            {
-                Job = job,
-                PluginDirectory = _pluginDir,
-                HostDirectory = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + "/",
-                Patient = new[] { "Erika", "Muster", "1970-01-31", "ID42", "", "Praxis" },
-                Output = TextWriter.Synchronized(_hostOutput),
-                AutoUser = true,
-                PollInterval = 200,
-            };
-        }
-
         private void StartDevice(string plate)
         {
             _device = new StandIn(0, plate);
@@ -118,35 +69,9 @@ namespace Wrapper.Tests
             File.WriteAllText(_pluginDir + "ScanDialog.xml", settings);
         }
 
-        /// <summary> The host: an STA thread with a window and a message loop. </summary>
-        private static Thread RunHost(Action<Form> jobs)
-        {
-            System.Reflection.Assembly.Load("DentalScannerWrapper");
-            var thread = new Thread(() =>
-            {
-                var window = new Form { Text = "Host" };
-                window.Shown += (sender, e) => jobs(window);
-                Application.Run(window);
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.IsBackground = true;
-            thread.Start();
-            return thread;
-        }
-
         private bool HostSaid(string text)
         {
             lock (_hostOutput) return _hostOutput.ToString().Contains(text);
-        }
-
-        private void WaitFor(Func<bool> condition, string what)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                Assert.True(watch.ElapsedMilliseconds < 60000, "timed out waiting for " + what + "; host: " + _hostOutput + "; device: " + _device.Tail());
-                Thread.Sleep(50);
-            }
         }
     }
 }
