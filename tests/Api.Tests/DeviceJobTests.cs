@@ -77,18 +77,19 @@ namespace Api.Tests
         }
 
         [Fact]
-        public void InitializeAndSelectLocksTheScannerAndASecondClientIsRefused()
+        public void InitializeAndSelectLocksTheScannerForThisComputer()
         {
             var scanner = Connect();
 
             Assert.Equal(ScannerState.Locked, scanner.State);
             Assert.True(scanner.IsConnected);
-            Assert.Equal(Loopback, scanner.ConnectedPcIpAddress);
+            Assert.Contains(scanner.ConnectedPcIpAddress, Dns.GetHostAddresses(Dns.GetHostName()));
             WaitFor(() => _device.Lines.Any(l => l.Contains("host name: " + Environment.MachineName)), "host name");
 
+            // the lock is per computer address: a second client from this computer is not refused
             var second = NewScanner();
-            Assert.False(second.InitializeAndSelect(Loopback, Mask, _device.Port, _dir));
-            Assert.Equal(7004, second.Error.Number);
+            Assert.True(second.InitializeAndSelect(Loopback, Mask, _device.Port, _dir));
+            Assert.Equal(0, second.Error.Number);
         }
 
         [Fact]

@@ -390,9 +390,7 @@ namespace DentalScannerWrapper
             IPAddress[] localIPs = Dns.GetHostAddresses(Dns.GetHostName());
             IScannerPollInfo poll = _Device.PollInfo;
 
-            // A lock from the loopback address is this computer's own (the host name's addresses
-            // do not include it).
-            bool lockOwner = IPAddress.IsLoopback(poll.HostIp);
+            bool lockOwner = false;
             foreach (IPAddress localIP in localIPs)
             {
                 _log.Debug("compare IP " + localIP.ToString() + " with lock-IP " + poll.HostIp.ToString());
