@@ -132,6 +132,32 @@ namespace Obroria.Tests
 			File.Delete(path);
 		}
 
+		/// <summary>Writes a log of <paramref name="run"/> and checks that its replay reaches the same list and history.</summary>
+		void AssertReplayReachesTheSameState(Action<CommandProcessor> run)
+		{
+			var path = Path.GetTempFileName();
+			var p = new CommandProcessor();
+			p.RegisterCommand(Append(""));
+			using (var log = new SerializerLogFile(path))
+			{
+				p.LogFile = log;
+				run(p);
+			}
+			var replayed = new List<string>();
+			var q = new CommandProcessor();
+			q.RegisterCommand(new AppendCommand(replayed, ""));
+			q.ReplayLogfile(path);
+			File.Delete(path);
+			Assert.Equal(Text, string.Join(",", replayed));
+			Assert.Equal(p.DoneCount, q.DoneCount);
+		}
+
+		[Fact]
+		public void ReplayOfRepeatDoesTheCommandOnce()
+		{
+			AssertReplayReachesTheSameState(p => { p.Do(Append("a")); p.Repeat(); });
+		}
+
 		[Fact]
 		public void UpdateCommandGetsThePreviousCommand()
 		{

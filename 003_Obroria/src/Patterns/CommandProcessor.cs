@@ -1207,8 +1207,8 @@ namespace Obroria.Patterns
         private abstract class CommandProcessorCommand : Command
         {
             /// <summary>
-            /// The Ignore behavior keeps Undo, Redo and Repeat commands themselves out of the
-            /// history in UpdateHistory.
+            /// The Ignore behavior (Invisible for Repeat) keeps Undo, Redo and Repeat commands
+            /// themselves out of the history in UpdateHistory.
             /// </summary>
             protected CommandProcessorCommand(CommandProcessor processor, int commandType = 0)
                 : base(UndoBehavior.Ignore)
@@ -1279,7 +1279,9 @@ namespace Obroria.Patterns
         private class RepeatCommand : CommandProcessorCommand
         {
             public RepeatCommand() : base(null) { }
-            public RepeatCommand(CommandProcessor processor, int commandType = 0) : base(processor, commandType) { }
+            // Invisible keeps the repeat itself out of the log; only the command it reruns is written,
+            // so a replay does that command once.
+            public RepeatCommand(CommandProcessor processor, int commandType = 0) : base(processor, commandType) { UndoBehavior = UndoBehavior.Invisible; }
 
             protected override bool DoCore()
             {
