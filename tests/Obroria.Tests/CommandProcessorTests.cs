@@ -159,6 +159,15 @@ namespace Obroria.Tests
 		}
 
 		[Fact]
+		public void ReplayedMacroKeepsItsPlaceInTheHistory()
+		{
+			var macro = new MacroCommand("Two");
+			macro.Add(Append("b"));
+			macro.Add(Append("c"));
+			AssertReplayReachesTheSameState(p => { p.Do(Append("a")); p.Do(macro); p.Undo(); });
+		}
+
+		[Fact]
 		public void UpdateCommandGetsThePreviousCommand()
 		{
 			var p = new CommandProcessor();

@@ -556,9 +556,9 @@ namespace Obroria.Patterns
 
             try
             {
-                // Deserialized commands get their dependencies from the registered template. An
-                // unregistered type throws KeyNotFoundException here.
-                command.SetDependencies(_registeredCommands[command.GetType()]);
+                // Deserialized commands get their dependencies from the registered template, and a
+                // macro's children from their own. An unregistered type throws KeyNotFoundException.
+                SetDependencies(command);
 
                 if (command.ReportsProgress)
                 {
@@ -607,6 +607,22 @@ namespace Obroria.Patterns
             OnUpdateUI();
 
             return result;
+        }
+
+        /// <summary>
+        /// Sets a macro's children first, so the macro can take the lowest of their undo behaviors.
+        /// </summary>
+        private void SetDependencies(Command command)
+        {
+            var macro = command as MacroCommand;
+            if (macro != null)
+            {
+                foreach (var child in macro)
+                {
+                    SetDependencies(child);
+                }
+            }
+            command.SetDependencies(_registeredCommands[command.GetType()]);
         }
 
         /// <summary>

@@ -32,7 +32,7 @@ namespace Obroria.Patterns
           : base(UndoBehavior.Ignore)
         {
             // Name and IsRepeatable are set after the base constructor has fixed UndoBehavior to
-            // Ignore, so a macro starts at Ignore and is lowered only by Add.
+            // Ignore, so a macro starts at Ignore and is lowered only by Add and SetDependencies.
             Name = name;
             IsRepeatable = repeatable;
             // The list must exist before Add or DoCore runs. A macro with no children does nothing
@@ -77,6 +77,17 @@ namespace Obroria.Patterns
             // Reverse order keeps the undo consistent when a later child depends on the state an
             // earlier one left behind.
             foreach (var command in Commands.ReverseOrder) command.Undo();
+        }
+
+        /// <summary>
+        /// After the template's settings, the undo behavior is lowered to the children's lowest, as in Add.
+        /// </summary>
+        protected override void SetDependenciesCore(Command template)
+        {
+            base.SetDependenciesCore(template);
+            foreach (var command in Commands)
+                if (command.UndoBehavior < UndoBehavior)
+                    UndoBehavior = command.UndoBehavior;
         }
 
         #endregion
