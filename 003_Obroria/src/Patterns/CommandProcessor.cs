@@ -556,9 +556,9 @@ namespace Obroria.Patterns
 
             try
             {
-                // Deserialized commands get their dependencies from the registered template. An
-                // unregistered type throws KeyNotFoundException here.
-                command.SetDependencies(_registeredCommands[command.GetType()]);
+                // Deserialized commands get their dependencies from the registered template, and a
+                // macro's children from their own. An unregistered type throws KeyNotFoundException.
+                SetDependencies(command);
 
                 if (command.ReportsProgress)
                 {
@@ -607,6 +607,22 @@ namespace Obroria.Patterns
             OnUpdateUI();
 
             return result;
+        }
+
+        /// <summary>
+        /// Sets a macro's children first, so the macro can take the lowest of their undo behaviors.
+        /// </summary>
+        private void SetDependencies(Command command)
+        {
+            var macro = command as MacroCommand;
+            if (macro != null)
+            {
+                foreach (var child in macro)
+                {
+                    SetDependencies(child);
+                }
+            }
+            command.SetDependencies(_registeredCommands[command.GetType()]);
         }
 
         /// <summary>
@@ -1207,8 +1223,8 @@ namespace Obroria.Patterns
         private abstract class CommandProcessorCommand : Command
         {
             /// <summary>
-            /// The Ignore behavior keeps Undo, Redo and Repeat commands themselves out of the
-            /// history in UpdateHistory.
+            /// The Ignore behavior (Invisible for Repeat) keeps Undo, Redo and Repeat commands
+            /// themselves out of the history in UpdateHistory.
             /// </summary>
             protected CommandProcessorCommand(CommandProcessor processor, int commandType = 0)
                 : base(UndoBehavior.Ignore)
@@ -1279,7 +1295,9 @@ namespace Obroria.Patterns
         private class RepeatCommand : CommandProcessorCommand
         {
             public RepeatCommand() : base(null) { }
-            public RepeatCommand(CommandProcessor processor, int commandType = 0) : base(processor, commandType) { }
+            // Invisible keeps the repeat itself out of the log; only the command it reruns is written,
+            // so a replay does that command once.
+            public RepeatCommand(CommandProcessor processor, int commandType = 0) : base(processor, commandType) { UndoBehavior = UndoBehavior.Invisible; }
 
             protected override bool DoCore()
             {
