@@ -124,9 +124,7 @@ namespace Obroria.Imaging
                 PixelFormat.Format32bppArgb);
 
             int[] arr = new int[width];
-            // Assumes the locked rows are exactly bmp.Width * 4 bytes apart instead of reading
-            // bData.Stride.
-            int mod = bmp.Width * 4;
+            int mod = bData.Stride;
             long p = bData.Scan0.ToInt64();
 
             // write pixel

@@ -261,9 +261,7 @@ namespace Obroria.Imaging
                 ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
 
             int[] line = new int[width];
-            // The row stride is taken as four bytes per bitmap pixel, which matches the two
-            // accepted 32-bit formats.
-            int scanLength = bmp.Width * 4;
+            int scanLength = data.Stride;
             long curPos = data.Scan0.ToInt64();
 
             for (int y = 0; y < height; y++, imgY++)
@@ -583,7 +581,7 @@ namespace Obroria.Imaging
                 ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
 
             int[] line = new int[width];
-            int scanLength = bmp.Width*4;
+            int scanLength = data.Stride;
             long curPos = data.Scan0.ToInt64();
 
             for (int y = 0; y < height; y++, imgY++)

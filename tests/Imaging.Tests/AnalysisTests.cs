@@ -97,6 +97,19 @@ namespace Imaging.Tests
 			}
 		}
 
+		[Theory]
+		[InlineData(SampleResolution.Byte)]
+		[InlineData(SampleResolution.Word)]
+		[InlineData(SampleResolution.ThirtyOne)]
+		public void DrawsPartOfImageIntoBitmapAtOffset(SampleResolution resolution)
+		{
+			var image = ImageTests.Pattern(resolution, 9, 7);
+			using (Bitmap bitmap = image.ToBitmap(2, 1, 6, 5, 3, 2, new LookUpTable(8)))
+				for (int y = 0; y < 5; y++)
+					for (int x = 0; x < 6; x++)
+						Assert.Equal(image.GetPixel(2 + x, 1 + y), bitmap.GetPixel(3 + x, 2 + y).ToArgb() & 0xFFFFFF);
+		}
+
 		[Fact]
 		public void CorrelationMatcherFindsTemplate()
 		{
