@@ -15,9 +15,8 @@ namespace Obroria.Imaging.Operators
 
             for ( int i = 0; i < len; i++ )
             {
-                // Example: 3 and 4 give 3. The sum is taken in int, so two values near
-                // Int32.MaxValue overflow before the division.
-                destBuffer[i] = ( buffer1[i] + buffer2[i] ) / 2;
+                // Example: 3 and 4 give 3.
+                destBuffer[i] = (int) ( ( (long) buffer1[i] + buffer2[i] ) / 2 );
             }
         }
     }
