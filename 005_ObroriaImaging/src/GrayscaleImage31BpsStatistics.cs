@@ -1,6 +1,7 @@
 namespace Obroria.Imaging
 {
     using System;
+    using System.Linq;
     using System.Threading;
 
     /// <summary>
@@ -245,11 +246,17 @@ namespace Obroria.Imaging
             // before they are used below.
             UpdateStatitistics();
 
-            // Read the whole region into one buffer and sort it ascending, so the accepted values
-            // form one contiguous run starting at index i.
+            // Read the region's pixels whose mask is set into one buffer and sort it ascending, so
+            // the accepted values form one contiguous run starting at index i.
             int[] scanline = new int[RegionOfInterest.PixelCount];
 
             _image.GetPixels(RegionOfInterest, scanline);
+            if (RegionOfInterest.Mask != null)
+            {
+                int[] mask = new int[scanline.Length];
+                ((IGrayscaleImage)RegionOfInterest.Mask).GetPixels(new RegionOfInterest(0, 0, RegionOfInterest.Width, RegionOfInterest.Height), mask);
+                scanline = scanline.Where((value, k) => mask[k] != 0).ToArray();
+            }
             Array.Sort(scanline);
 
             // A low threshold of zero or below is treated as 0.

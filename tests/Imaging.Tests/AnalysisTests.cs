@@ -47,6 +47,18 @@ namespace Imaging.Tests
 		}
 
 		[Fact]
+		public void MaskedMedianOf31BitImageUsesOnlyMaskedPixels()
+		{
+			// Values 1..12 in a 4x3 image; the mask selects the last row, 9..12.
+			var image = new GrayscaleImage31Bps(4, 3);
+			for (int i = 0; i < 12; i++)
+				image.SetPixel(i % 4, i / 4, i + 1);
+			var mask = new GrayscaleImage31Bps(4, 3);
+			mask.SetPixels(0, 2, new[] { 1, 1, 1, 1 });
+			Assert.Equal(10, image.GetStatistics(new RegionOfInterest(0, 0, 4, 3) { Mask = mask }).Median);
+		}
+
+		[Fact]
 		public void FindsCentroidOfThresholdedPixels()
 		{
 			var image = new GrayscaleImage8Bps(20, 16);
