@@ -149,6 +149,8 @@ namespace Obroria.Imaging.Operators
             // Stays null when only one thread is used, so no wait happens.
             ManualResetEvent mre = null;
             Object locker = new Object( );
+            // An exception of a queued band, thrown to the caller after the wait.
+            Exception error = null;
 
             // queue worker tasks
             if ( threadCount > 1 )
@@ -172,7 +174,8 @@ namespace Obroria.Imaging.Operators
                         {
                             // The band passed in is a range of output rows; filters read beyond it
                             // into neighbouring rows only.
-                            Process( image, roi, destinationImage, roi.Y + yStart, partitionHeight );
+                            try { Process( image, roi, destinationImage, roi.Y + yStart, partitionHeight ); }
+                            catch ( Exception e ) { error = e; }
 
                             // Only the worker whose decrement reaches zero signals the event.
                             if ( Interlocked.Decrement( ref done ) == 0 )
@@ -198,6 +201,8 @@ namespace Obroria.Imaging.Operators
                 mre.WaitOne( );
                 // Closed only after the wait, when no worker can still call Set.
                 mre.Close( );
+                if ( error != null )
+                    throw error;
             }
 
             // The destination is returned only after all bands are written.
