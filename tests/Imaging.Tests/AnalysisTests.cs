@@ -47,6 +47,18 @@ namespace Imaging.Tests
 		}
 
 		[Fact]
+		public void MaskedMedianOf31BitImageUsesOnlyMaskedPixels()
+		{
+			// Values 1..12 in a 4x3 image; the mask selects the last row, 9..12.
+			var image = new GrayscaleImage31Bps(4, 3);
+			for (int i = 0; i < 12; i++)
+				image.SetPixel(i % 4, i / 4, i + 1);
+			var mask = new GrayscaleImage31Bps(4, 3);
+			mask.SetPixels(0, 2, new[] { 1, 1, 1, 1 });
+			Assert.Equal(10, image.GetStatistics(new RegionOfInterest(0, 0, 4, 3) { Mask = mask }).Median);
+		}
+
+		[Fact]
 		public void FindsCentroidOfThresholdedPixels()
 		{
 			var image = new GrayscaleImage8Bps(20, 16);
@@ -95,6 +107,19 @@ namespace Imaging.Tests
 				image.ToDibSection(dib, red, MergeOperation.AlphaBlend);
 				Assert.Equal(Color.FromArgb(255, 100, 100, 0), dib.Bitmap.GetPixel(2, 1));
 			}
+		}
+
+		[Theory]
+		[InlineData(SampleResolution.Byte)]
+		[InlineData(SampleResolution.Word)]
+		[InlineData(SampleResolution.ThirtyOne)]
+		public void DrawsPartOfImageIntoBitmapAtOffset(SampleResolution resolution)
+		{
+			var image = ImageTests.Pattern(resolution, 9, 7);
+			using (Bitmap bitmap = image.ToBitmap(2, 1, 6, 5, 3, 2, new LookUpTable(8)))
+				for (int y = 0; y < 5; y++)
+					for (int x = 0; x < 6; x++)
+						Assert.Equal(image.GetPixel(2 + x, 1 + y), bitmap.GetPixel(3 + x, 2 + y).ToArgb() & 0xFFFFFF);
 		}
 
 		[Fact]
