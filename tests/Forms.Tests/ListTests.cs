@@ -54,6 +54,19 @@ namespace Forms.Tests
 		}
 
 		[Fact]
+		public void SelectedRowSelectsThatRowAfterAMove()
+		{
+			using (var form = new Form()) {
+				var list = ShowList(form, 3);
+				Cell last = list.Rows[2];
+				list.SelectedIndex = 0;
+				list.MoveDown();
+				list.SelectedRow = last;
+				Assert.Same(last, list.SelectedRow);
+			}
+		}
+
+		[Fact]
 		public void RemovingAnotherRowKeepsTheSelection()
 		{
 			using (var form = new Form()) {

@@ -141,21 +141,10 @@ namespace Obroria.DotNetBar
 					SelectedIndex = -1;
 				}
 				else {
-					int index = 0;
-					// The index counts only row wrappers, skipping the column header. A control
-					// that is not found leaves the selection unchanged.
-					foreach (Control control in Controls) {
-						var row = control as ControlListBoxRow<T>;
-						if (row == null)
-							continue;
-						if (row.EmbeddedControl == value) {
-							SelectedIndex = index;
-
-							break;
-						}
-
-						index++;
-					}
+					int index = Rows.IndexOf(value);
+					// A control that is not found leaves the selection unchanged.
+					if (index != -1)
+						SelectedIndex = index;
 				}
 			}
 		}
