@@ -135,5 +135,25 @@ namespace Forms.Tests
 				Assert.All(box.Lines, l => Assert.Equal(box.ClientSize.Width - 6, l.Width));
 			}
 		}
+
+		[Fact]
+		public void RibbonBarBoxRemovalKeepsTheSelectedLineAndClosesTheGap()
+		{
+			using (var form = new Form { ClientSize = new System.Drawing.Size(300, 400) }) {
+				var box = new Box { Dock = DockStyle.Fill };
+				form.Controls.Add(box);
+				form.Show();
+				box.Lines.Count = 3;
+				Line[] lines = box.Lines.ToArray();
+				box.SelectedLine = lines[2];
+
+				box.Lines.RemoveAt(0);
+				Assert.Same(lines[2], box.SelectedLine);
+				Assert.Equal(lines[0].Top, lines[1].Top);
+				Assert.Equal(lines[1].Bottom + 2, lines[2].Top);
+				box.Lines.Count = 1;
+				Assert.Null(box.SelectedLine);
+			}
+		}
 	}
 }

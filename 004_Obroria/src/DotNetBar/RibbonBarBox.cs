@@ -177,8 +177,15 @@ namespace Obroria.DotNetBar
 			public void RemoveAt(int index)
 			{
 				// Removing shifts later lines down by one, so those from index on are updated
-				// again.
+				// again. The selection stays on its line, or is cleared if that line is removed.
+				if (_parent._selectedIndex == index)
+					_parent.SelectedIndex = -1;
+				else if (_parent._selectedIndex > index)
+					_parent._selectedIndex--;
 				_parent.Controls.RemoveAt(index);
+				// Later lines move up, stacked as AddLine places them.
+				for (int i = index; i < Count; i++)
+					this[i].Top = i > 0 ? this[i - 1].Bottom + LineSpacing : _parent.Padding.Top + _parent.AutoScrollPosition.Y;
 				_parent.UpdateLines(index);
 			}
 
@@ -213,7 +220,7 @@ namespace Obroria.DotNetBar
 
 			protected void RemoveLast()
 			{
-				_parent.Controls.RemoveAt(Count - 1);
+				RemoveAt(Count - 1);
 			}
 		}
 	}
