@@ -158,5 +158,26 @@ namespace Forms.Tests
 				Assert.Null(shown);
 			}
 		}
+
+		[Fact]
+		public void TabStripStillShowsTooltipsAfterATabCloses()
+		{
+			using (var form = new Form()) {
+				var strip = new SuperTabStrip2 { Dock = DockStyle.Top };
+				var scan = new SuperTabItem2 { Text = "Scan", TooltipInfo = new SuperTooltipInfo("Scan", "Starts a scan") };
+				var view = new SuperTabItem2 { Text = "View" };
+				strip.Tabs.Add(scan);
+				strip.Tabs.Add(view);
+				form.Controls.Add(strip);
+				form.Show();
+
+				strip.Tabs.Remove(view);
+				Input.Raise(strip, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, scan.DisplayRectangle.X + 5, scan.DisplayRectangle.Y + 5, 0));
+				Ui.Pump(600);
+				bool tooltipShown = Application.OpenForms.Cast<Form>().Any(f => f != form && f.Visible);
+				Input.Raise(strip, "OnMouseLeave", EventArgs.Empty);
+				Assert.True(tooltipShown);
+			}
+		}
 	}
 }

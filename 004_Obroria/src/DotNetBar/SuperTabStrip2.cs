@@ -57,13 +57,17 @@ namespace Obroria.DotNetBar
                     _lastMouseOverTab = null;
             }
 
-            // After any tab closes, the tooltip component is replaced. The finally block ensures
-            // _superTooltip never stays pointing at the old instance, even if Dispose throws.
+            // After any tab closes, the tooltip component is replaced and the remaining tabs are
+            // registered with it again. The finally block ensures _superTooltip never stays
+            // pointing at the old instance, even if Dispose throws.
             try {
                 _superTooltip.Dispose();
             }
             finally {
                 _superTooltip = new SuperTooltip();
+                foreach (BaseItem tab in Tabs)
+                    if (tab is SuperTabItem2 && tab != e.Tab)
+                        UpdateTooltip((SuperTabItem2)tab);
             }
         }
 
