@@ -54,6 +54,19 @@ namespace Forms.Tests
 		}
 
 		[Fact]
+		public void SelectedRowSelectsThatRowAfterAMove()
+		{
+			using (var form = new Form()) {
+				var list = ShowList(form, 3);
+				Cell last = list.Rows[2];
+				list.SelectedIndex = 0;
+				list.MoveDown();
+				list.SelectedRow = last;
+				Assert.Same(last, list.SelectedRow);
+			}
+		}
+
+		[Fact]
 		public void RemovingAnotherRowKeepsTheSelection()
 		{
 			using (var form = new Form()) {
@@ -120,6 +133,26 @@ namespace Forms.Tests
 				Assert.Equal(3, box.Updated.Last());
 				form.Width += 40;
 				Assert.All(box.Lines, l => Assert.Equal(box.ClientSize.Width - 6, l.Width));
+			}
+		}
+
+		[Fact]
+		public void RibbonBarBoxRemovalKeepsTheSelectedLineAndClosesTheGap()
+		{
+			using (var form = new Form { ClientSize = new System.Drawing.Size(300, 400) }) {
+				var box = new Box { Dock = DockStyle.Fill };
+				form.Controls.Add(box);
+				form.Show();
+				box.Lines.Count = 3;
+				Line[] lines = box.Lines.ToArray();
+				box.SelectedLine = lines[2];
+
+				box.Lines.RemoveAt(0);
+				Assert.Same(lines[2], box.SelectedLine);
+				Assert.Equal(lines[0].Top, lines[1].Top);
+				Assert.Equal(lines[1].Bottom + 2, lines[2].Top);
+				box.Lines.Count = 1;
+				Assert.Null(box.SelectedLine);
 			}
 		}
 	}
