@@ -53,6 +53,8 @@ namespace Obroria.Imaging
             int done = partitionIndex;
             ManualResetEvent mre = null;
             var syncRoot = new object();
+            // An exception of a queued partition, thrown to the caller after the wait.
+            Exception error = null;
 
             // With a single partition, everything runs on this thread and no event is needed.
             if (partitionCount > 1)
@@ -69,8 +71,9 @@ namespace Obroria.Imaging
                         var iThreadStart = new { index = i, yStart = RegionOfInterest.Y + i * partitionHeight };
                         ThreadPool.QueueUserWorkItem(delegate(object param0)
                         {
-                            CalcStatisticsPartition(iThreadStart.yStart, partitionHeight, partitionData,
-                                iThreadStart.index);
+                            try { CalcStatisticsPartition(iThreadStart.yStart, partitionHeight, partitionData,
+                                iThreadStart.index); }
+                            catch (Exception e) { error = e; }
                             // done starts at the number of pool items, so only the last one to
                             // finish sets the event.
                             if (Interlocked.Decrement(ref done) == 0)
@@ -94,6 +97,8 @@ namespace Obroria.Imaging
                 // partitionData may only be read after every pool item has written its slot.
                 mre.WaitOne();
                 mre.Close();
+                if (error != null)
+                    throw error;
             }
 
             /* Ergebinsse zusammensammeln
