@@ -46,6 +46,8 @@ namespace Wrapper.Tests
             Assert.Equal("127.0.0.1", settings.Element("IP_Address").Value);
             Assert.Equal(_device.Port.ToString(), settings.Element("Port").Value);
             Assert.Equal("GetScannerIp", settings.Element("AdminType").Value);
+            // the service authorization is given by the host for the session, not kept in the file
+            Assert.Null(settings.Element("Authorized"));
         }
 
         [Fact]
@@ -227,21 +229,24 @@ namespace Wrapper.Tests
             Assert.Equal("de", CDentalScannerController.LanguageAbbr);
         }
 
-        [Fact]
-        public void AnImageLeftOnTheScannerIsRescuedIntoLostImageWithItsPatientData()
+        [Theory]
+        [InlineData("Erika\0Muster\01/31/1970\0ID42\0\0Praxis\0", "Erika Muster 1/31/1970 ID42")]
+        // the patient data a constancy check stores: one entry
+        [InlineData("ConstCheck", "ConstCheck")]
+        public void AnImageLeftOnTheScannerIsRescuedIntoLostImageWithItsPatientData(string patientData, string text)
         {
             StartDevice();
             Thread host = RunHost(NewJob("service"));
             Assert.True(host.Join(60000), "the host did not finish: " + _hostOutput);
 
-            // an earlier host scanned a plate of Erika Muster and was gone before it fetched the image
+            // an earlier host scanned a plate and was gone before it fetched the image
             Directory.SetCurrentDirectory(_pluginDir);
             var earlier = new DentalScanner();
             Assert.True(earlier.InitializeAndSelect(IPAddress.Loopback, IPAddress.Parse("255.0.0.0"), _device.Port, _dir));
             byte[] area = earlier.UserArea;
             area[3] = (byte)CDentalScannerController.Workflow.Scan;
             earlier.UserArea = area;
-            earlier.PatientData = System.Text.Encoding.UTF8.GetBytes("Erika\0Muster\01/31/1970\0ID42\0\0Praxis\0");
+            earlier.PatientData = System.Text.Encoding.UTF8.GetBytes(patientData);
             WaitFor(() => { _device.Send("insert"); Thread.Sleep(500); return _device.Has("plate inserted"); }, "the plate");
             WaitFor(() => earlier.State == ScannerState.ReadyForScanning, "the plate");
             Assert.True(earlier.Scan());
@@ -262,7 +267,7 @@ namespace Wrapper.Tests
             string lost = Path.Combine(_pluginDir, "ScanBackup", "LostImage");
             string image = Directory.GetFiles(lost, "*.tif").Single(f => !f.Contains("_raw") && !f.Contains("_Filter"));
             Assert.Equal(new Size(320, 400), TiffSize(image));
-            Assert.Contains("Erika Muster 1/31/1970 ID42", File.ReadAllText(Path.ChangeExtension(image, ".txt")));
+            Assert.Contains(text, File.ReadAllText(Path.ChangeExtension(image, ".txt")));
             Assert.True(rescue.Answered(StringResource.SCANNER_LOST_IMAGE_FOUND));
         }
 

@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using DentalScannerWrapper;
+using Obroria.Api.DentalScanner741;
 using DentalScannerWrapper.Resources;
 using Tests.Shared;
 using Xunit;
@@ -17,16 +19,22 @@ namespace Wrapper.Tests
     public class SimulatorScanTests : HostTest
     {
         [Fact]
-        public void ScanOnTheSimulatorHandsOverTheImageOfTheInsertedFoil()
+        public void ScanOnTheSimulatorHandsOverTheImageOfTheInsertedFoilAndKeepsItsStandbyTime()
         {
+            var service = NewJob("service");
+            service.Simulate = true;
+            Assert.True(RunHost(service).Join(60000), "the service did not finish: " + _hostOutput);
             var scan = NewJob("scan");
             scan.Simulate = true;
             var host = RunHost(scan);
 
+            // the display standby time of the simulated scanner that the plug-in connects (Ready
+            // until it is locked), before the plug-in's settings reach it
+            ScannerSimulator.DentalScanner scanner = null;
+            WaitFor(() => (scanner = CDentalScannerController._Device as ScannerSimulator.DentalScanner) != null && scanner.State == ScannerState.Ready, "the simulator");
+            scanner.DiplayStandByTime = 300;
             // the user at the simulated scanner: the start key (first key) until the tray is out,
             // "Folie 1 einlegen", and once the image is listed the escape key (last key)
-            Form scanner = null;
-            WaitFor(() => (scanner = Application.OpenForms.OfType<ScannerSimulator.DentalScanner>().FirstOrDefault(f => f.IsHandleCreated && !f.IsDisposed)) != null, "the simulator window");
             WaitFor(() =>
             {
                 if (Press("buttonFoile1"))
@@ -51,7 +59,8 @@ namespace Wrapper.Tests
             }, "the scan dialog to be done");
             Assert.True(host.Join(60000), "the host did not finish: " + _hostOutput);
 
-            AssertResults(true);
+            AssertResults(true, true);
+            Assert.Equal(300, scanner.DiplayStandByTime);
             string image = scan.Images.Single();
             Assert.Equal(Path.Combine(_pluginDir, "Scans"), Path.GetDirectoryName(image.Replace('\\', '/')));
             // The plug-in makes its directory the working directory, so on Mono the simulator's

@@ -439,11 +439,8 @@ namespace DentalScannerWrapper
                             else
                             {
                                 Byte[] data = _Device.PatientData;
-                                // GetStringFromByteArray must return at least three entries,
-                                // because entries 0 to 2 are all logged. Fewer would throw into
-                                // the outer catch, and then ProcessScreenState is skipped.
                                 List<string> patientdatalist = GetStringFromByteArray(data);
-                                _log.Error("LostImageFound: Got patient data: " + patientdatalist[0] + " " + patientdatalist[1] + " Geb.: " + patientdatalist[2]);
+                                _log.Error("LostImageFound: Got patient data: " + String.Join(" ", patientdatalist));
                                 String sMeldung = StringResource.SCANNER_LOST_IMAGE_FOUND;
                                 _log.Error(sMeldung + " Workflow = " + _Workflow);
 
@@ -470,7 +467,7 @@ namespace DentalScannerWrapper
                             {
                                 Byte[] data = _Device.PatientData;
                                 List<string> patientdatalist = GetStringFromByteArray(data);
-                                _log.Error("LostImageFound: Got patient data: " + patientdatalist[0] + " " + patientdatalist[1] + " Geb.: " + patientdatalist[2]);
+                                _log.Error("LostImageFound: Got patient data: " + String.Join(" ", patientdatalist));
                                 String sMeldung = StringResource.SCANNER_LOST_IMAGE_FOUND;
                                 _log.Error(sMeldung + " Workflow = " + _Workflow);
 
@@ -543,9 +540,13 @@ namespace DentalScannerWrapper
                 _Device.ButtonSensitivity = 1;
             }
             _log.Debug("_StandbyTime = _Device.DiplayStandByTime");
-            // The device standby time is saved before it is overwritten with 0. Swapping these two
-            // steps would store 0 in _StandbyTime.
-            _StandbyTime = _Device.DiplayStandByTime;
+            // The device standby time is saved before it is overwritten with 0, once a job: a
+            // later run would save the 0 written here.
+            if (!_StandbyTimeSaved)
+            {
+                _StandbyTime = _Device.DiplayStandByTime;
+                _StandbyTimeSaved = true;
+            }
             _log.Debug("_Device.DiplayStandByTime = 0");
             _Device.DiplayStandByTime = 0;
 

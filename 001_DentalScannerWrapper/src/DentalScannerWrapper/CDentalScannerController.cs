@@ -79,6 +79,11 @@ namespace DentalScannerWrapper
         /// the device.
         /// </summary>
         private ushort _StandbyTime = 3;
+        /// <summary>
+        /// Set once InitialSettings has saved the device's standby time in _StandbyTime, so that a
+        /// later run in the same job does not save the 0 it wrote.
+        /// </summary>
+        private bool _StandbyTimeSaved;
         private ushort _oldKeySensibility = 4;
         private ushort _newKeySensibility = 4;
         private object thisLock = new object();

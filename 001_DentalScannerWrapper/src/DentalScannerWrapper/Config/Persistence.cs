@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Xml.Linq;
@@ -180,9 +181,12 @@ namespace DentalScannerWrapper.Config
             return Authorized;
         }
 
+        /// <summary>
+        /// The properties kept in the file: all but Authorized, which the host gives per session.
+        /// </summary>
         private static PropertyInfo[] Settings()
         {
-            return typeof(Persistence).GetProperties(BindingFlags.Public | BindingFlags.Instance);
+            return typeof(Persistence).GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(property => property.Name != "Authorized").ToArray();
         }
     }
 }
