@@ -14,7 +14,12 @@ namespace Obroria.Api.DentalScanner741
     FoilDetected =  32,
     Near1    =    16,
     Near2    =    64,
-    /// <summary> Keys the plug-in (DentalScannerWrapper) names that have no counterpart here. </summary>
+    /// <summary> Key0 to Key3 by their function: start, cancel, acknowledge, clean. </summary>
+    btnStart =     1,
+    btnCancel =    2,
+    btnAck   =     4,
+    btnClean =     8,
+    /// <summary> The settings (F1) and info (F4) keys, and the InBotKey and InvalidMove bits. </summary>
     btnSettings =  128,
     btnInfo  =   256,
     InBotKey =   512,

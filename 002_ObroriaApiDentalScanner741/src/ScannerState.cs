@@ -109,8 +109,8 @@ namespace Obroria.Api.DentalScanner741
     IsDeselected,
 
     /// <summary>
-    /// States the plug-in (DentalScannerWrapper) names and this API has no counterpart for; the
-    /// scanner does not report them through this API.
+    /// Further states of a scan, erase, rescue or self-test; the scanner does not report them
+    /// through this API.
     /// </summary>
     CleaningFinished,
     SelfTest,

@@ -1,5 +1,5 @@
-// RibbonBarBox, SuperTabItem2 and PropertyDialog import these resource namespaces, which hold no
-// type in the first commit; each gets an empty holder so that the namespace exists.
+// The resource namespaces that RibbonBarBox, SuperTabItem2 and PropertyDialog import; each holds
+// an empty class so that the namespace exists.
 namespace Obroria.DotNetBar.Resources
 {
 	internal static class NamespaceHolder

@@ -91,7 +91,7 @@ namespace FormsExample
 				Add(buttons, "Open file", () => Show(new OpenFileDialogX { InitialDirectory = _presets, Title = "Open" }, d => d.FileName));
 				Add(buttons, "Save file", () => Show(new SaveFileDialogX { InitialDirectory = _presets, Title = "Save" }, d => d.FileName));
 				Add(buttons, "Folder", () => Show(new FolderBrowserDialogX { SelectedPath = _presets }, d => d.SelectedPath));
-				Add(buttons, "Save preset", () => Show(new SavePresetDialog { PresetDirectory = _presets, PresetExtension = "preset", DefaultName = "New" }, d => d.Path));
+				Add(buttons, "Save preset", () => Show(new SavePresetDialog { PresetsDirectory = _presets, PresetExtension = "preset", DefaultName = "New" }, d => d.Path));
 				Add(buttons, "Presets", () => Show(new OrganizePresetsDialog { PresetDirectory = _presets, PresetExtension = "preset" }, d => "closed"));
 			}
 

@@ -32,7 +32,7 @@ namespace Forms.Tests
 		public void SavePresetRefusesInvalidNamesAndAsksBeforeOverwriting()
 		{
 			File.WriteAllText(Path.Combine(_dir, "Existing.preset"), "");
-			using (var d = new SavePresetDialog { PresetDirectory = _dir, PresetExtension = "preset", DefaultName = "New" }) {
+			using (var d = new SavePresetDialog { PresetsDirectory = _dir, PresetExtension = "preset", DefaultName = "New" }) {
 				string shownName = null, refusal = null;
 				bool openAfterRefusal = false, openAfterNo = false;
 

@@ -34,7 +34,6 @@ namespace DentalScannerWrapper
     {
         #region Methods
 
-        private bool _UseSimulator = _Simulator;
         public void CreateSimulation()
         {
             _UseSimulator = true;

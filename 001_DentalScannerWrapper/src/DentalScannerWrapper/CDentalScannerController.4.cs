@@ -643,7 +643,6 @@ namespace DentalScannerWrapper
             {
                 String screenPath = CentralPluginDirectory + _ScreenDirectory + "\\DisplayMemoryPage_" +
                                     page.ToString() + ".xio";
-                // Unlike `BitmapFromFile`, this constructor opens the file directly.
                 Bitmap src = BitmapFromFile(screenPath);
                 Bitmap screen = new Bitmap(
                     src.Clone(new Rectangle(0, 0, src.Width, src.Height),

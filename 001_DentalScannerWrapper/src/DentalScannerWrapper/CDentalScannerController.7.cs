@@ -5,7 +5,7 @@
  * Otherwise it picks a ScreenState from the device state, the current _Workflow and _ScreenState,
  * and hands that choice to ProcessScreenState. Most device commands and follow-up steps, such as
  * Scan, Erase or setting DotNetPluginReady, are enqueued on _taskQueue rather than run inline. The
- * Reading state goes through InitialSettings, and ProcessKey reduces the device key mask to one
+ * Locked state goes through InitialSettings, and ProcessKey reduces the device key mask to one
  * Key and enqueues it.
  */
 using System;
@@ -392,7 +392,7 @@ namespace DentalScannerWrapper
 
                         case ScannerState.Locked:
                             // Only a ConstCheck that has already requested its image treats
-                            // Reading as the end and releases the plugin. Every other Reading
+                            // Locked as the end and releases the plugin. Every other Locked
                             // pushes the stored settings to the device through InitialSettings.
                             if ((Workflow.ConstCheck == _Workflow) && _ImageRequested)
                             {
@@ -508,7 +508,7 @@ namespace DentalScannerWrapper
         }
 
         /// <summary>
-        /// Pushes stored preferences to the device when it reports Reading. It first resets
+        /// Pushes stored preferences to the device when it reports Locked. It first resets
         /// nextScreenState to the current screen, and only an Open or Rescue screen replaces it
         /// with GetInitialScreenState. It also records the firmware version and may run the
         /// one-shot scanner init requested by the service dialog.
@@ -565,7 +565,7 @@ namespace DentalScannerWrapper
                 if (_ServiceDialog.InitScanner)
                 {
                     // InitScanner is a one-shot request: the flag is cleared right after the call,
-                    // so the next Reading does not run it again.
+                    // so the next Locked does not run it again.
                     InitScanner();
                     _ServiceDialog.InitScanner = false;
                 }

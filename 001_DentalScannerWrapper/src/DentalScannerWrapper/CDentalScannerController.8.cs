@@ -104,10 +104,10 @@ namespace DentalScannerWrapper
 								// state stays Open whatever the key.
 								switch (key)
 								{
-									case Obroria.Api.DentalScanner741.Key.Key0:		// DownArrow=1
-									case Obroria.Api.DentalScanner741.Key.Key1:	// UpArrow=2
-									case Obroria.Api.DentalScanner741.Key.Key2:		// Enter=4
-									case Obroria.Api.DentalScanner741.Key.Key3:		// Escape=8
+									case Obroria.Api.DentalScanner741.Key.btnStart:		// DownArrow=1
+									case Obroria.Api.DentalScanner741.Key.btnCancel:	// UpArrow=2
+									case Obroria.Api.DentalScanner741.Key.btnAck:		// Enter=4
+									case Obroria.Api.DentalScanner741.Key.btnClean:		// Escape=8
 									case Obroria.Api.DentalScanner741.Key.btnSettings:	// F1
 									case Obroria.Api.DentalScanner741.Key.btnInfo:		// F4
 										break;
@@ -125,7 +125,7 @@ namespace DentalScannerWrapper
 									// The size is written synchronously before the move is queued,
 									// so the device already holds _FoilSize by the time the queued
 									// MoveToLoadingPosition runs.
-									case Obroria.Api.DentalScanner741.Key.Key0:	// DownArrow=1
+									case Obroria.Api.DentalScanner741.Key.btnStart:	// DownArrow=1
 										
 										_log.Debug("_Device.ImagePlateSize = _FoilSize");
 										_Device.ImagePlateSize = _FoilSize;
@@ -135,16 +135,16 @@ namespace DentalScannerWrapper
 										_log.Debug("nextScreenState = ScreenState.InsertErase");
 										nextScreenState = ScreenState.InsertErase;
 										break;
-									case Obroria.Api.DentalScanner741.Key.Key1:
+									case Obroria.Api.DentalScanner741.Key.btnCancel:
 										nextScreenState = _ScreenState;
 										break;
-									case Obroria.Api.DentalScanner741.Key.Key2:
+									case Obroria.Api.DentalScanner741.Key.btnAck:
 										nextScreenState = _ScreenState;
 										break;
 									// Escape keeps StartErase but queues DotNetPluginReady = true.
 									// Once that task has run, the check at the top makes
 									// ProcessKey ignore all later keys.
-									case Obroria.Api.DentalScanner741.Key.Key3:
+									case Obroria.Api.DentalScanner741.Key.btnClean:
 										nextScreenState = _ScreenState;
 										_taskQueue.AddTask(() => { DotNetPluginReady = true; }); 
 										break;
@@ -164,20 +164,20 @@ namespace DentalScannerWrapper
 							case ScreenState.InsertErase:		// 5001
 								switch (key)
 								{
-									case Obroria.Api.DentalScanner741.Key.Key0:	// DownArrow=1
+									case Obroria.Api.DentalScanner741.Key.btnStart:	// DownArrow=1
 										nextScreenState = _ScreenState;
 										break;
 									// UpArrow and Enter both queue a slider retract and move to
 									// InterruptErase. They differ only in the argument to
 									// SetFoilSize: false for UpArrow, true for Enter.
-									case Obroria.Api.DentalScanner741.Key.Key1:
+									case Obroria.Api.DentalScanner741.Key.btnCancel:
 										
 										_taskQueue.AddTask(() => { _Device.RetractSlider(); });
 										_log.Debug("Add Task _Device.RetractSlider()");
 										SetFoilSize(false);
 										nextScreenState = ScreenState.InterruptErase;
 										break;
-									case Obroria.Api.DentalScanner741.Key.Key2:
+									case Obroria.Api.DentalScanner741.Key.btnAck:
 
 										_taskQueue.AddTask(() => { _Device.RetractSlider(); });
 										_log.Debug("Add Task _Device.RetractSlider()");
@@ -187,7 +187,7 @@ namespace DentalScannerWrapper
 									// Escape queues the retract first and the ready flag second,
 									// so the flag task sits behind the slider move in the queue.
 									// The screen returns to Open.
-									case Obroria.Api.DentalScanner741.Key.Key3:
+									case Obroria.Api.DentalScanner741.Key.btnClean:
 										
 										_taskQueue.AddTask(() => { _Device.RetractSlider(); });
 										_log.Debug("Add Task _Device.RetractSlider()");
@@ -214,7 +214,7 @@ namespace DentalScannerWrapper
 									// Retry after an interruption: writes whatever _FoilSize holds
 									// now, queues the loading move again and returns to
 									// InsertErase.
-									case Obroria.Api.DentalScanner741.Key.Key0:	// DownArrow=1
+									case Obroria.Api.DentalScanner741.Key.btnStart:	// DownArrow=1
 										
 										_log.Debug(" _Device.ImagePlateSize = " + _FoilSize);
 										_Device.ImagePlateSize = _FoilSize;
@@ -227,17 +227,17 @@ namespace DentalScannerWrapper
 									// stay in InterruptErase. No slider move is queued, because
 									// both transitions into InterruptErase shown above have
 									// already queued a retract.
-									case Obroria.Api.DentalScanner741.Key.Key1:	// UpArrow=2
+									case Obroria.Api.DentalScanner741.Key.btnCancel:	// UpArrow=2
 										SetFoilSize(false);
 										nextScreenState = _ScreenState;
 										break;
-									case Obroria.Api.DentalScanner741.Key.Key2:	// Enter=4
+									case Obroria.Api.DentalScanner741.Key.btnAck:	// Enter=4
 										SetFoilSize(true);
 										nextScreenState = _ScreenState;
 										break;
 									// Escape leaves for Open and queues the ready flag without a
 									// slider move.
-									case Obroria.Api.DentalScanner741.Key.Key3:	// Escape=8
+									case Obroria.Api.DentalScanner741.Key.btnClean:	// Escape=8
 										_taskQueue.AddTask(() => { DotNetPluginReady = true; });
 										nextScreenState = ScreenState.Open;
 										break;
@@ -259,10 +259,10 @@ namespace DentalScannerWrapper
 								// the state is held.
 								switch (key)
 								{
-									case Obroria.Api.DentalScanner741.Key.Key0:	// DownArrow=1
-									case Obroria.Api.DentalScanner741.Key.Key1:	// UpArrow=2
-									case Obroria.Api.DentalScanner741.Key.Key2:	// Enter=4
-									case Obroria.Api.DentalScanner741.Key.Key3:	// Escape=8
+									case Obroria.Api.DentalScanner741.Key.btnStart:	// DownArrow=1
+									case Obroria.Api.DentalScanner741.Key.btnCancel:	// UpArrow=2
+									case Obroria.Api.DentalScanner741.Key.btnAck:	// Enter=4
+									case Obroria.Api.DentalScanner741.Key.btnClean:	// Escape=8
 									case Obroria.Api.DentalScanner741.Key.btnSettings:	// F1
 									case Obroria.Api.DentalScanner741.Key.btnInfo:	// F4
 										break;
@@ -279,20 +279,20 @@ namespace DentalScannerWrapper
 								{
 									// Start queues the move to the cleaning position but stays in
 									// StartClean. No other key here moves hardware.
-									case Obroria.Api.DentalScanner741.Key.Key0:	// DownArrow=1
+									case Obroria.Api.DentalScanner741.Key.btnStart:	// DownArrow=1
 										nextScreenState = _ScreenState;
 										_taskQueue.AddTask(() => { _Device.MoveToCleaningPosition(); });
 										_log.Debug("Add Task _Device.MoveToCleaningPosition()");
 										break;
-									case Obroria.Api.DentalScanner741.Key.Key1:	// UpArrow=2
+									case Obroria.Api.DentalScanner741.Key.btnCancel:	// UpArrow=2
 										nextScreenState = _ScreenState;
 										break;    
-									case Obroria.Api.DentalScanner741.Key.Key2:	// Enter=4
+									case Obroria.Api.DentalScanner741.Key.btnAck:	// Enter=4
 										nextScreenState = _ScreenState;
 										break;    
 									// As in the other top menus, Escape queues the ready flag and
 									// keeps the current state.
-									case Obroria.Api.DentalScanner741.Key.Key3:	// Escape=8
+									case Obroria.Api.DentalScanner741.Key.btnClean:	// Escape=8
 										nextScreenState = _ScreenState;
 										_taskQueue.AddTask(() => { DotNetPluginReady = true; });
 										break;    
@@ -323,11 +323,11 @@ namespace DentalScannerWrapper
 									// Start opens the standby time editor. Unlike the other two
 									// editors, no entry value is saved, so leaving StandbyZeit
 									// returns with whatever _StandbyTime then holds.
-									case Obroria.Api.DentalScanner741.Key.Key0:	// DownArrow=1
+									case Obroria.Api.DentalScanner741.Key.btnStart:	// DownArrow=1
 										nextScreenState = ScreenState.StandbyZeit;
 										_log.Debug("Current standby time: " + _StandbyTime);
 										break;
-									case Obroria.Api.DentalScanner741.Key.Key1:	// UpArrow=2
+									case Obroria.Api.DentalScanner741.Key.btnCancel:	// UpArrow=2
 
 										nextScreenState = ScreenState.Displayhelligkeit;
 
@@ -357,7 +357,7 @@ namespace DentalScannerWrapper
 									// Enter opens the sensitivity editor. It saves the device's
 									// current ButtonSensitivity as the value Escape restores and
 									// copies it into the pending value.
-									case Obroria.Api.DentalScanner741.Key.Key2: // Enter=4
+									case Obroria.Api.DentalScanner741.Key.btnAck: // Enter=4
 										nextScreenState = ScreenState.Tastenempfindlichkeit;
 										_log.Debug("_oldKeySensibility = _Device.ButtonSensitivity " + _oldKeySensibility);
 										_oldKeySensibility = _Device.ButtonSensitivity;
@@ -365,7 +365,7 @@ namespace DentalScannerWrapper
 										break;
 									// Escape in Properties queues the ready flag and stays in
 									// Properties.
-									case Obroria.Api.DentalScanner741.Key.Key3:	// Escape=8
+									case Obroria.Api.DentalScanner741.Key.btnClean:	// Escape=8
 										nextScreenState = _ScreenState;
 										_taskQueue.AddTask(() => { DotNetPluginReady = true; });
 										break;
@@ -386,10 +386,10 @@ namespace DentalScannerWrapper
 							case ScreenState.StandbyZeit:		// 10001
 								switch (key)
 								{
-									case Obroria.Api.DentalScanner741.Key.Key0:	// DownArrow=1
+									case Obroria.Api.DentalScanner741.Key.btnStart:	// DownArrow=1
 										nextScreenState = ScreenState.Properties;
 										break;
-									case Obroria.Api.DentalScanner741.Key.Key1:	// UpArrow=2
+									case Obroria.Api.DentalScanner741.Key.btnCancel:	// UpArrow=2
 
 										// UpArrow lowers the standby time in steps that shrink
 										// toward the bottom: 10 while above
@@ -410,7 +410,7 @@ namespace DentalScannerWrapper
 										}
 										nextScreenState = _ScreenState;
 										break;
-									case Obroria.Api.DentalScanner741.Key.Key2:	// Enter=4
+									case Obroria.Api.DentalScanner741.Key.btnAck:	// Enter=4
 
 										// Enter raises it in growing steps: 1 below 5, 5 below
 										// _ScreenOffsetFirmware1, and 10 below 50. A value that
@@ -438,7 +438,7 @@ namespace DentalScannerWrapper
 										break;
 									// Start and Escape both return to Properties. Neither restores
 									// an earlier standby time, because none was saved on entry.
-									case Obroria.Api.DentalScanner741.Key.Key3:	// Escape=8
+									case Obroria.Api.DentalScanner741.Key.btnClean:	// Escape=8
 										nextScreenState = ScreenState.Properties;
 										break;
 									case Obroria.Api.DentalScanner741.Key.btnSettings:	// F1
@@ -458,13 +458,13 @@ namespace DentalScannerWrapper
 							case ScreenState.Displayhelligkeit:	// 10002
 								switch (key)
 								{
-									case Obroria.Api.DentalScanner741.Key.Key0:	// DownArrow=1
+									case Obroria.Api.DentalScanner741.Key.btnStart:	// DownArrow=1
 
 										nextScreenState = ScreenState.Properties;
 
 										break;
 
-									case Obroria.Api.DentalScanner741.Key.Key1:	// UpArrow=2
+									case Obroria.Api.DentalScanner741.Key.btnCancel:	// UpArrow=2
 
 										// UpArrow lowers the pending brightness by 10 with a floor
 										// of 10 and writes it to the device at once: 40 becomes
@@ -484,7 +484,7 @@ namespace DentalScannerWrapper
 
 										break;
 
-									case Obroria.Api.DentalScanner741.Key.Key2:
+									case Obroria.Api.DentalScanner741.Key.btnAck:
 										// Enter raises it by 10 with a ceiling of 100, also
 										// writing it immediately: 90 becomes 100, and 100 stays
 										// 100. Because the value was snapped on entry, it moves
@@ -501,7 +501,7 @@ namespace DentalScannerWrapper
 										nextScreenState = _ScreenState;
 										break;
 
-									case Obroria.Api.DentalScanner741.Key.Key3:	// Escape=8
+									case Obroria.Api.DentalScanner741.Key.btnClean:	// Escape=8
 
 										// Escape discards the edit by writing the entry value back
 										// to the device and resetting the pending value to it.
@@ -530,10 +530,10 @@ namespace DentalScannerWrapper
 							case ScreenState.Tastenempfindlichkeit:	// 10004
 								switch (key)
 								{
-									case Obroria.Api.DentalScanner741.Key.Key0:	// DownArrow=1
+									case Obroria.Api.DentalScanner741.Key.btnStart:	// DownArrow=1
 										nextScreenState = ScreenState.Properties;
 										break;
-									case Obroria.Api.DentalScanner741.Key.Key1:	// UpArrow=2
+									case Obroria.Api.DentalScanner741.Key.btnCancel:	// UpArrow=2
 										// The pending sensitivity is kept within 1 to 2: UpArrow
 										// steps down only above 1, and Enter steps up only below
 										// 2. Each change is written to ButtonSensitivity
@@ -547,7 +547,7 @@ namespace DentalScannerWrapper
 										}
 										nextScreenState = _ScreenState;
 										break;
-									case Obroria.Api.DentalScanner741.Key.Key2:
+									case Obroria.Api.DentalScanner741.Key.btnAck:
 										if (_newKeySensibility < 2)
 										{
 											_newKeySensibility++;
@@ -559,7 +559,7 @@ namespace DentalScannerWrapper
 									// Escape writes the saved entry value back to the device and
 									// resets the pending value to match. Start keeps the last
 									// written sensitivity.
-									case Obroria.Api.DentalScanner741.Key.Key3:	// Escape=8
+									case Obroria.Api.DentalScanner741.Key.btnClean:	// Escape=8
 										nextScreenState = ScreenState.Properties;
 										_log.Debug("_Device.ButtonSensitivity = " + _oldKeySensibility);
 										_Device.ButtonSensitivity = _oldKeySensibility;
@@ -584,10 +584,10 @@ namespace DentalScannerWrapper
 								// Service.
 								switch (key)
 								{
-									case Obroria.Api.DentalScanner741.Key.Key0:	// DownArrow=1
-									case Obroria.Api.DentalScanner741.Key.Key1:	// UpArrow=2
-									case Obroria.Api.DentalScanner741.Key.Key2:	// Enter=4
-									case Obroria.Api.DentalScanner741.Key.Key3:	// Escape=8
+									case Obroria.Api.DentalScanner741.Key.btnStart:	// DownArrow=1
+									case Obroria.Api.DentalScanner741.Key.btnCancel:	// UpArrow=2
+									case Obroria.Api.DentalScanner741.Key.btnAck:	// Enter=4
+									case Obroria.Api.DentalScanner741.Key.btnClean:	// Escape=8
 									case Obroria.Api.DentalScanner741.Key.btnSettings:	// F1
 									case Obroria.Api.DentalScanner741.Key.btnInfo:	// F4
 										break;
@@ -605,22 +605,22 @@ namespace DentalScannerWrapper
 									// Start begins a scan: the dialog's close action is disabled,
 									// the current _FoilSize is written, and the loading move is
 									// queued before the screen goes to Insert.
-									case Obroria.Api.DentalScanner741.Key.Key0:	// DownArrow=1
+									case Obroria.Api.DentalScanner741.Key.btnStart:	// DownArrow=1
 										_ScanDialog.EnableClose(false);
 										_Device.ImagePlateSize = _FoilSize;
 										_taskQueue.AddTask(() => { _Device.MoveToLoadingPosition(); });
 										_log.Debug("Add Task _Device.MoveToLoadingPosition()");
 										nextScreenState = ScreenState.Insert;
 										break;
-									case Obroria.Api.DentalScanner741.Key.Key1:	// UpArrow=2
+									case Obroria.Api.DentalScanner741.Key.btnCancel:	// UpArrow=2
 										nextScreenState = _ScreenState;
 										break;
-									case Obroria.Api.DentalScanner741.Key.Key2:	// Enter=4
+									case Obroria.Api.DentalScanner741.Key.btnAck:	// Enter=4
 										nextScreenState = _ScreenState;
 										break;
 									// Escape leaves the scan flow for Open and queues the ready
 									// flag, which ends key handling once it runs.
-									case Obroria.Api.DentalScanner741.Key.Key3:	// Escape=8
+									case Obroria.Api.DentalScanner741.Key.btnClean:	// Escape=8
 										nextScreenState = ScreenState.Open;
 										_taskQueue.AddTask(() => { DotNetPluginReady = true; });
 										break;
@@ -640,7 +640,7 @@ namespace DentalScannerWrapper
 							case ScreenState.Ready:				// 30003
 								switch (key)
 								{
-									case Obroria.Api.DentalScanner741.Key.Key0:	// DownArrow=1
+									case Obroria.Api.DentalScanner741.Key.btnStart:	// DownArrow=1
 										// Stops _timerReady first, so the cyclic ready check no
 										// longer runs while the plate is loaded. The dialog may be
 										// null here and is only touched if present. No plate size
@@ -655,15 +655,15 @@ namespace DentalScannerWrapper
 										_log.Debug("Add Task _Device.MoveToLoadingPosition()");
 										nextScreenState = ScreenState.Insert;
 										break;
-									case Obroria.Api.DentalScanner741.Key.Key1:	// UpArrow=2
+									case Obroria.Api.DentalScanner741.Key.btnCancel:	// UpArrow=2
 										nextScreenState = _ScreenState;
 										break;
-									case Obroria.Api.DentalScanner741.Key.Key2:	// Enter=4
+									case Obroria.Api.DentalScanner741.Key.btnAck:	// Enter=4
 										nextScreenState = _ScreenState;
 										break;
 									// Escape in Ready neither moves hardware nor queues the ready
 									// flag, so the operator stays in the waiting screen.
-									case Obroria.Api.DentalScanner741.Key.Key3:	// Escape=8
+									case Obroria.Api.DentalScanner741.Key.btnClean:	// Escape=8
 										nextScreenState = _ScreenState;
 										break;
 									case Obroria.Api.DentalScanner741.Key.btnSettings:
@@ -682,10 +682,10 @@ namespace DentalScannerWrapper
 							case ScreenState.Insert:			// 30001
 								switch (key)
 								{
-									case Obroria.Api.DentalScanner741.Key.Key0:	// DownArrow=1
+									case Obroria.Api.DentalScanner741.Key.btnStart:	// DownArrow=1
 										nextScreenState = _ScreenState;
 										break;
-									case Obroria.Api.DentalScanner741.Key.Key1:	// UpArrow=2
+									case Obroria.Api.DentalScanner741.Key.btnCancel:	// UpArrow=2
 										// UpArrow and Enter both queue a retract and go to
 										// Interrupt, passing false or true to SetFoilSize.
 										_taskQueue.AddTask(() => { _Device.RetractSlider(); });
@@ -693,13 +693,13 @@ namespace DentalScannerWrapper
 										SetFoilSize(false);
 										nextScreenState = ScreenState.Interrupt;
 										break;
-									case Obroria.Api.DentalScanner741.Key.Key2:	// Enter=4
+									case Obroria.Api.DentalScanner741.Key.btnAck:	// Enter=4
 										_taskQueue.AddTask(() => { _Device.RetractSlider(); });
 										_log.Debug("Add Task _Device.RetractSlider()");
 										SetFoilSize(true);
 										nextScreenState = ScreenState.Interrupt;
 										break;
-									case Obroria.Api.DentalScanner741.Key.Key3:	// Escape=8
+									case Obroria.Api.DentalScanner741.Key.btnClean:	// Escape=8
 										// Escape retracts and returns to Ready without raising
 										// DotNetPluginReady, unlike Escape in InsertErase, which
 										// ends in Open with the flag queued.
@@ -723,7 +723,7 @@ namespace DentalScannerWrapper
 							case ScreenState.Interrupt:			// 30002
 								switch (key)
 								{
-									case Obroria.Api.DentalScanner741.Key.Key0:	// DownArrow=1
+									case Obroria.Api.DentalScanner741.Key.btnStart:	// DownArrow=1
 										// Retry from Interrupt writes the current _FoilSize,
 										// queues the loading move again and returns to Insert.
 										_log.Debug("_Device.ImagePlateSize = " + _FoilSize);
@@ -732,7 +732,7 @@ namespace DentalScannerWrapper
 										_log.Debug("Add Task _Device.MoveToLoadingPosition()");
 										nextScreenState = ScreenState.Insert;
 										break;
-									case Obroria.Api.DentalScanner741.Key.Key1:	// UpArrow=2
+									case Obroria.Api.DentalScanner741.Key.btnCancel:	// UpArrow=2
 
 										// In Interrupt, UpArrow and Enter only call SetFoilSize
 										// and stay put. The slider was already retracted on the
@@ -740,12 +740,12 @@ namespace DentalScannerWrapper
 										SetFoilSize(false);
 										nextScreenState = _ScreenState;
 										break;
-									case Obroria.Api.DentalScanner741.Key.Key2:	// Enter=4
+									case Obroria.Api.DentalScanner741.Key.btnAck:	// Enter=4
 
 										SetFoilSize(true);
 										nextScreenState = _ScreenState;
 										break;
-									case Obroria.Api.DentalScanner741.Key.Key3:	// Escape=8
+									case Obroria.Api.DentalScanner741.Key.btnClean:	// Escape=8
 										// Escape goes back to Ready without queuing any move.
 										nextScreenState = ScreenState.Ready;
 										break;
@@ -767,10 +767,10 @@ namespace DentalScannerWrapper
 								// press cannot disturb a running scan.
 								switch (key)
 								{
-									case Obroria.Api.DentalScanner741.Key.Key0:	// DownArrow=1
-									case Obroria.Api.DentalScanner741.Key.Key1:	// UpArrow=2
-									case Obroria.Api.DentalScanner741.Key.Key2:	// Enter=4
-									case Obroria.Api.DentalScanner741.Key.Key3:	// Escape=8
+									case Obroria.Api.DentalScanner741.Key.btnStart:	// DownArrow=1
+									case Obroria.Api.DentalScanner741.Key.btnCancel:	// UpArrow=2
+									case Obroria.Api.DentalScanner741.Key.btnAck:	// Enter=4
+									case Obroria.Api.DentalScanner741.Key.btnClean:	// Escape=8
 									case Obroria.Api.DentalScanner741.Key.btnSettings:	// F1
 									case Obroria.Api.DentalScanner741.Key.btnInfo:	// F4
 										break;
@@ -785,7 +785,7 @@ namespace DentalScannerWrapper
 							case ScreenState.ConstCheckStart:	// 31000
 								switch (key)
 								{
-									case Obroria.Api.DentalScanner741.Key.Key0:	// DownArrow=1
+									case Obroria.Api.DentalScanner741.Key.btnStart:	// DownArrow=1
 										// The ConstCheck flow writes a fixed plate size of 2 and
 										// StandardReadMode, not _FoilSize. Both are set before the
 										// loading move is queued.
@@ -796,14 +796,14 @@ namespace DentalScannerWrapper
 										_log.Debug("Add Task _Device.MoveToLoadingPosition()");
 										nextScreenState = ScreenState.ConstCheckInsert;
 										break;
-									case Obroria.Api.DentalScanner741.Key.Key1:	// UpArrow=2
+									case Obroria.Api.DentalScanner741.Key.btnCancel:	// UpArrow=2
 										nextScreenState = _ScreenState;
 										break;
-									case Obroria.Api.DentalScanner741.Key.Key2:	// Enter=4
+									case Obroria.Api.DentalScanner741.Key.btnAck:	// Enter=4
 										nextScreenState = _ScreenState;
 										break;
 									// Escape returns to Open and queues the ready flag.
-									case Obroria.Api.DentalScanner741.Key.Key3:	// Escape=8
+									case Obroria.Api.DentalScanner741.Key.btnClean:	// Escape=8
 										nextScreenState = ScreenState.Open;
 										_taskQueue.AddTask(() => { DotNetPluginReady = true; });
 										break;
@@ -823,19 +823,19 @@ namespace DentalScannerWrapper
 							case ScreenState.ConstCheckInsert:	// 31001
 								switch (key)
 								{
-									case Obroria.Api.DentalScanner741.Key.Key0:	// DownArrow=1
+									case Obroria.Api.DentalScanner741.Key.btnStart:	// DownArrow=1
 										nextScreenState = _ScreenState;
 										break;
-									case Obroria.Api.DentalScanner741.Key.Key1:	// UpArrow=2
+									case Obroria.Api.DentalScanner741.Key.btnCancel:	// UpArrow=2
 										nextScreenState = _ScreenState;
 										break;
-									case Obroria.Api.DentalScanner741.Key.Key2:	// Enter=4
+									case Obroria.Api.DentalScanner741.Key.btnAck:	// Enter=4
 										nextScreenState = _ScreenState;
 										break;
 									// Escape is the only key with an effect here. It queues the
 									// retract, moves to ConstCheckReady and queues the ready flag
 									// behind the retract task.
-									case Obroria.Api.DentalScanner741.Key.Key3:	// Escape=8
+									case Obroria.Api.DentalScanner741.Key.btnClean:	// Escape=8
 
 										_taskQueue.AddTask(() => { _Device.RetractSlider(); });
 										_log.Debug("Add Task _Device.RetractSlider()");
@@ -862,16 +862,16 @@ namespace DentalScannerWrapper
 								// the queued ready flag or a change outside this method leaves it.
 								switch (key)
 								{
-									case Obroria.Api.DentalScanner741.Key.Key0:	// DownArrow=1
+									case Obroria.Api.DentalScanner741.Key.btnStart:	// DownArrow=1
 										nextScreenState = _ScreenState;
 										break;
-									case Obroria.Api.DentalScanner741.Key.Key1:	// UpArrow=2
+									case Obroria.Api.DentalScanner741.Key.btnCancel:	// UpArrow=2
 										nextScreenState = _ScreenState;
 										break;
-									case Obroria.Api.DentalScanner741.Key.Key2:	// Enter=4
+									case Obroria.Api.DentalScanner741.Key.btnAck:	// Enter=4
 										nextScreenState = _ScreenState;
 										break;
-									case Obroria.Api.DentalScanner741.Key.Key3:	// Escape=8
+									case Obroria.Api.DentalScanner741.Key.btnClean:	// Escape=8
 										nextScreenState = _ScreenState;
 										break;
 									case Obroria.Api.DentalScanner741.Key.btnSettings:

@@ -67,7 +67,7 @@ namespace DentalScannerWrapper
         private string[] _Patient = new string[Enum.GetValues(typeof(PatientData)).Length];
 
         /// <summary>
-        /// Starts as the text form of ScannerState.Available, not as the enum value itself.
+        /// Starts as the text form of ScannerState.Ready, not as the enum value itself.
         /// </summary>
         private string _Status = ScannerState.Ready.ToString();
         /// <summary>
@@ -89,6 +89,8 @@ namespace DentalScannerWrapper
         private object thisLock = new object();
 
         private int _ScanTemplateSize = -1;
+        /// <summary> Set by CreateSimulation: the device is the scanner simulator. </summary>
+        private bool _UseSimulator = _Simulator;
 
         #endregion
 

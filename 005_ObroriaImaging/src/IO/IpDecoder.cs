@@ -325,12 +325,10 @@ namespace Obroria.Imaging.IO
         }
 
         /// <summary>
-        /// Reads from the current position to the header end, or to the end of file if that comes
-        /// first, and cuts the text at the first NUL character.
+        /// Reads one line and counts the characters taken. Code page 1252 has one byte per
+        /// character, so the count is the file position of the text read, which the buffered
+        /// Stream.Position is not.
         /// </summary>
-        // Reads one line and counts the characters taken. Code page 1252 has one byte per
-        // character, so the count is the file position of the text read, which the buffered
-        // Stream.Position is not.
         private string ReadLine()
         {
             var line = new System.Text.StringBuilder();
@@ -345,6 +343,10 @@ namespace Obroria.Imaging.IO
             return line.Length > 0 ? line.ToString() : null;
         }
 
+        /// <summary>
+        /// Reads from the current position to the header end, or to the end of file if that comes
+        /// first, and cuts the text at the first NUL character.
+        /// </summary>
         protected string ReadComment()
         {
             long end = Math.Min((long)_headerLength, this.Stream.Length);

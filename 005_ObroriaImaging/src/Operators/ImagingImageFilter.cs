@@ -534,7 +534,7 @@ namespace Obroria.Imaging.Operators
                 // columns
                 while ( offset2 < boundary )
                 {
-                    // The cast truncates the result to 8 bits.
+                    // Results above 255 are clamped to 255.
                     dst[offset2++] = (byte) Math.Min( 255, ComputePixel(
                         src[offset + ul], src[offset + um], src[offset + ur],
                         src[offset + ml], src[offset + mm], src[offset + mr],
@@ -614,7 +614,7 @@ namespace Obroria.Imaging.Operators
                 // columns
                 while ( offset2 < boundary )
                 {
-                    // The cast truncates the result to 16 bits.
+                    // Results above 65535 are clamped to 65535.
                     dst[offset2++] = (ushort) Math.Min( 65535, ComputePixel(
                         src[offset + ul], src[offset + um], src[offset + ur],
                         src[offset + ml], src[offset + mm], src[offset + mr],

@@ -22,7 +22,7 @@ namespace Obroria.DotNetBar.Dialogs
             set { base.Text = value; }
         }
 
-        public string PresetDirectory { get; set; }
+        public string PresetsDirectory { get; set; }
 
         public string PresetExtension { get; set; }
 
@@ -34,11 +34,11 @@ namespace Obroria.DotNetBar.Dialogs
         {
             get
             {
-                if (String.IsNullOrWhiteSpace(this.PresetDirectory) || String.IsNullOrWhiteSpace(this.PresetExtension))
+                if (String.IsNullOrWhiteSpace(this.PresetsDirectory) || String.IsNullOrWhiteSpace(this.PresetExtension))
                     return null;
 
                 string presetFilename = System.IO.Path.ChangeExtension(_filenameBox.Text, this.PresetExtension);
-                return System.IO.Path.Combine(PresetDirectory, presetFilename);
+                return System.IO.Path.Combine(PresetsDirectory, presetFilename);
             }
         }
 
