@@ -83,9 +83,9 @@ namespace Wrapper.Tests
                 Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
         }
 
-        protected HostJob NewJob(string job)
+        protected UserJob NewJob(string job)
         {
-            return new HostJob
+            return new UserJob
             {
                 Job = job,
                 PluginDirectory = _pluginDir,
@@ -93,18 +93,18 @@ namespace Wrapper.Tests
                 HostDirectory = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + "/",
                 Patient = new[] { "Erika", "Muster", "1970-01-31", "ID42", "", "Praxis" },
                 Output = TextWriter.Synchronized(_hostOutput),
-                AutoUser = true,
                 PollInterval = 200,
             };
         }
 
         /// <summary>
-        /// The host: an STA thread with a window and a message loop, running the jobs in turn. The
-        /// plug-in keeps its device for the next start, which disposes it through the window's
-        /// thread; this thread ends with the jobs, so it disposes the device then, as the end of
-        /// the host's process would.
+        /// The host: an STA thread with a window and a message loop, running the jobs in turn, and
+        /// the user at the computer, played on a timer of that thread (in the plug-in's modal
+        /// dialogs too) for the job that runs. The plug-in keeps its device for the next start,
+        /// which disposes it through the window's thread; this thread ends with the jobs, so it
+        /// disposes the device then, as the end of the host's process would.
         /// </summary>
-        protected Thread RunHost(params HostJob[] jobs)
+        protected Thread RunHost(params UserJob[] jobs)
         {
             Assembly.Load("DentalScannerWrapper");
             var thread = new Thread(() =>
@@ -114,6 +114,8 @@ namespace Wrapper.Tests
                     var window = new Form { Text = "Host" };
                     lock (_windows) _windows.Add(window);
                     int next = 0;
+                    var user = new System.Windows.Forms.Timer { Interval = 200 };
+                    user.Tick += (sender, e) => jobs[next - 1].Play();
                     Action run = null;
                     run = () =>
                     {
@@ -130,7 +132,7 @@ namespace Wrapper.Tests
                             run();
                         });
                     };
-                    window.Shown += (sender, e) => run();
+                    window.Shown += (sender, e) => { user.Start(); run(); };
                     Application.Run(window);
                 }
                 catch (Exception e)

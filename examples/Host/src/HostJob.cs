@@ -18,16 +18,8 @@ namespace Host
         public TextWriter Output = Console.Out;
         /// <summary> Polling interval of the host in milliseconds. </summary>
         public int PollInterval = 300;
-        /// <summary>
-        /// The user at the computer, played by the host when set: in the service dialog ticks
-        /// "initialise scanner" (InitScanner) and presses OK; closes the status dialog once it may;
-        /// presses the scan dialog's done button once it lists DonePlates images and may close.
-        /// </summary>
-        public bool AutoUser;
         /// <summary> The plug-in runs on its in-process scanner simulator (CreateSimulation). </summary>
         public bool Simulate;
-        public bool InitScanner = true;
-        public int DonePlates = 1;
 
         /// <summary> The images the plug-in handed over in the last job. </summary>
         public readonly System.Collections.Generic.List<string> Images = new System.Collections.Generic.List<string>();
@@ -65,7 +57,7 @@ namespace Host
                         w.SetPatientData(i, Patient[i]);
                         Print("SetPatientData(" + i + ", '" + Patient[i] + "')");
                     }
-                    started = WithUser(() => (bool)w.StartScan());
+                    started = w.StartScan();
                     Print("StartScan()", started);
                     break;
                 case "service":
@@ -78,11 +70,7 @@ namespace Host
                         if (authorize)
                         {
                             // The host asks for the service password here; it is taken as right.
-                            var user = new Timer { Interval = PollInterval };
-                            user.Tick += (sender, e) => { AnswerServiceDialog(); PlayOthers(); };
-                            user.Enabled = AutoUser;
                             started = w.SetAuthorized(true);
-                            user.Dispose();
                             Print("SetAuthorized(true)", started);
                         }
                     }
@@ -99,10 +87,6 @@ namespace Host
 
             int no = 0;
             var timer = new Timer { Interval = PollInterval };
-            if (AutoUser)
-            {
-                timer.Tick += (sender, e) => PlayUser();
-            }
             timer.Tick += (sender, e) =>
             {
                 string image = "ready";
@@ -127,79 +111,6 @@ namespace Host
                 }
             };
             timer.Start();
-        }
-
-        /// <summary>
-        /// What the user at the computer does to finish a scan: clicks the done button of the open
-        /// scan dialog. Returns whether there was one to click.
-        /// </summary>
-        public static bool ClickDone()
-        {
-            foreach (Form form in new System.Collections.ArrayList(Application.OpenForms))
-            {
-                if (form.GetType().Name == "ScanDialog" && form.Visible)
-                {
-                    var button = (Button)form.GetType().GetField("buttonFertig").GetValue(form);
-                    if (button.Enabled)
-                    {
-                        button.PerformClick();
-                        return true;
-                    }
-                }
-            }
-            return false;
-        }
-
-        private void PlayUser()
-        {
-            foreach (Form form in new System.Collections.ArrayList(Application.OpenForms))
-            {
-                if (!form.Visible)
-                {
-                    continue;
-                }
-                switch (form.GetType().Name)
-                {
-                    case "ScanDialog":
-                        var list = (ListBox)Field(form, "listImages");
-                        if (list.Items.Count >= DonePlates && (Job != "rescue" || Answered("LostImage")))
-                        {
-                            ClickDone();
-                        }
-                        break;
-                    case "StatusDialog":
-                        var close = (Button)Field(form, "buttonClose");
-                        if (close.Enabled)
-                        {
-                            close.PerformClick();
-                        }
-                        break;
-                    default:
-                        PlayOther(form);
-                        break;
-                }
-            }
-        }
-
-        /// <summary>
-        /// The user in the modal service dialog: ticks "initialise scanner" and presses OK.
-        /// </summary>
-        private void AnswerServiceDialog()
-        {
-            foreach (Form form in new System.Collections.ArrayList(Application.OpenForms))
-            {
-                if (form.GetType().Name == "ServiceDialog" && form.Visible)
-                {
-                    ((CheckBox)Field(form, "checkInitScanner")).Checked = InitScanner;
-                    form.DialogResult = DialogResult.OK;
-                    return;
-                }
-            }
-        }
-
-        private static object Field(Form form, string name)
-        {
-            return form.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(form);
         }
 
         private void Print(string call, object result = null)

@@ -6,23 +6,18 @@
 // Usage: Host <job>[,<job>...] [options]        jobs: service, scan, config, erase, clean, panel,
 //                                                update, const, test, queries, rescue
 //   --bitmap FILE      test: the bitmap shown on the scanner
-//   --firmware FILE    update: the firmware file picked in the file dialog (none: cancel)
 //   --plugin-dir DIR   central plug-in directory (default: PluginDirectory beside Host.exe)
 //   --host-dir DIR     host directory holding Omega\ (default: the directory of Host.exe)
 //   --lang LCID        language (default 1033)
 //   --patient a,b,...  the six patient fields (default: an empty doctor field)
 //   --repeat N         run the job N times, each with a new plug-in object
-//   --user auto        the host also plays the user at the computer (see HostJob.AutoUser)
-//   --plates N         with --user auto: press done in the scan dialog after N images (default 1)
 //   --simulate         run on the plug-in's scanner simulator window instead of the device
-// Otherwise the user at the computer types on stdin: "done" clicks the scan dialog's done button;
-// "ok" the configuration dialog's OK button (with --user auto, after its workflow button).
-// Start beside the device stand-in: MONO_IOMAP=all xvfb-run -a mono Host.exe scan
+// The user at the computer answers the plug-in's dialogs and message boxes on the display.
+// Start beside the device stand-in: MONO_IOMAP=all mono Host.exe scan
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 
 namespace Host
@@ -55,10 +50,7 @@ namespace Host
                 Language = Get(options, "--lang", "1033"),
                 Patient = Get(options, "--patient", "Erika,Muster,1970-01-31,ID42,,Praxis Sonnenschein").Split(','),
                 Output = Console.Out,
-                AutoUser = Get(options, "--user", "") == "auto",
-                DonePlates = int.Parse(Get(options, "--plates", "1")),
                 TestBitmap = Get(options, "--bitmap", Path.Combine(baseDir, "PluginDirectory", "Screens", "1033_en", "DisplayMemoryPage_0.xio")),
-                FirmwareFile = Get(options, "--firmware", null),
                 Simulate = simulate,
             };
             string[] jobs = args[0].Split(',');
@@ -69,23 +61,6 @@ namespace Host
             Assembly.Load("DentalScannerWrapper");
 
             var window = new Form { Text = "Host", Width = 300, Height = 120 };
-            var stdin = new Thread(() =>
-            {
-                string line;
-                while ((line = Console.ReadLine()) != null)
-                {
-                    if (line.Trim() == "done")
-                    {
-                        window.BeginInvoke((Action)(() => Console.WriteLine("done button clicked: " + HostJob.ClickDone())));
-                    }
-                    else if (line.Trim() == "ok")
-                    {
-                        job.ConfigurationOk = true;
-                    }
-                }
-            });
-            stdin.IsBackground = true;
-            stdin.Start();
 
             bool ok = true;
             window.Shown += (sender, e) =>

@@ -16,7 +16,7 @@ namespace DentalScannerWrapper.Resources
         private readonly Label labelScanner = new Label();
         private readonly Label labelPlugin = new Label();
         private readonly ListBox listImages = new ListBox();
-        public Button buttonFertig = new Button();
+        internal readonly Button buttonFertig = new Button();
 
         private readonly List<string> _images = new List<string>();
         private volatile bool _closeEnabled = true;
