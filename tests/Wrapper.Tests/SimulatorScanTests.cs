@@ -21,9 +21,11 @@ namespace Wrapper.Tests
         [Fact]
         public void ScanOnTheSimulatorHandsOverTheImageOfTheInsertedFoilAndKeepsItsStandbyTime()
         {
+            // a scan on the shipped simulator (blank user area) is refused; the service initialises it
+            var refused = NewJob("scan");
             var service = NewJob("service");
-            service.Simulate = true;
-            Assert.True(RunHost(service).Join(60000), "the service did not finish: " + _hostOutput);
+            refused.Simulate = service.Simulate = true;
+            Assert.True(RunHost(refused, service).Join(60000), "the service did not finish: " + _hostOutput);
             var scan = NewJob("scan");
             scan.Simulate = true;
             var host = RunHost(scan);
@@ -59,7 +61,7 @@ namespace Wrapper.Tests
             }, "the scan dialog to be done");
             Assert.True(host.Join(60000), "the host did not finish: " + _hostOutput);
 
-            AssertResults(true, true);
+            AssertResults(false, true, true);
             Assert.Equal(300, scanner.DiplayStandByTime);
             string image = scan.Images.Single();
             Assert.Equal(Path.Combine(_pluginDir, "Scans"), Path.GetDirectoryName(image.Replace('\\', '/')));

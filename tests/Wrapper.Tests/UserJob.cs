@@ -8,10 +8,11 @@ namespace Wrapper.Tests
     /// <summary>
     /// A job of the host example, with the user at the computer played by the test: in the service
     /// dialog ticks "initialise scanner" and presses OK; closes the status dialog once it may;
-    /// presses the scan dialog's done button once it lists DonePlates images and may close; in
-    /// the configuration dialog presses the job's workflow button, then OK when told; reads and
-    /// closes each message box; in the firmware file dialog picks FirmwareFile, or cancels.
-    /// HostTest calls Play on a timer of the host's thread.
+    /// presses the scan dialog's done button once it lists DonePlates images and may close (at
+    /// once for a dialog that a refused scan left); in the configuration dialog presses the job's
+    /// workflow button, then OK when told; reads and closes each message box; in the firmware
+    /// file dialog picks FirmwareFile, or cancels. HostTest calls Play on a timer of the host's
+    /// thread.
     /// </summary>
     public class UserJob : HostJob
     {
@@ -54,7 +55,9 @@ namespace Wrapper.Tests
                     case "ScanDialog":
                         var list = (ListBox)Field(form, "listImages");
                         var done = (Button)Field(form, "buttonFertig");
-                        if (list.Items.Count >= DonePlates && (Job != "rescue" || Answered("LostImage")) && done.Enabled)
+                        // a scan dialog left by a scan that was refused is closed at once
+                        bool scan = Job == "scan" || Job == "rescue";
+                        if ((!scan || list.Items.Count >= DonePlates && (Job != "rescue" || Answered("LostImage"))) && done.Enabled)
                         {
                             done.PerformClick();
                         }

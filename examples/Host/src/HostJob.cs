@@ -85,6 +85,13 @@ namespace Host
                     return;
             }
 
+            // A job that did not start is not waited for.
+            if (!started)
+            {
+                done(false);
+                return;
+            }
+
             int no = 0;
             var timer = new Timer { Interval = PollInterval };
             timer.Tick += (sender, e) =>
