@@ -2,7 +2,7 @@ namespace Host
 {
     /// <summary>
     /// The host's other jobs: configuration (config, and its erase, clean and panel workflows),
-    /// update, const, test, queries and rescue.
+    /// update, const, test and queries.
     /// </summary>
     public partial class HostJob
     {
@@ -62,16 +62,6 @@ namespace Host
                     Print("StartSoftwareUpdate()", w.StartSoftwareUpdate());
                     PrintDevice(w);
                     Print("State()", w.State());
-                    break;
-                case "rescue":
-                    // A scan, while an image of an earlier scan waits on the scanner.
-                    for (int i = 0; i < Patient.Length; i++)
-                    {
-                        w.SetPatientData(i, Patient[i]);
-                        Print("SetPatientData(" + i + ", '" + Patient[i] + "')");
-                    }
-                    started = w.StartScan();
-                    Print("StartScan()", started);
                     break;
                 default:
                     return false;

@@ -52,6 +52,8 @@ namespace Host
             switch (Job)
             {
                 case "scan":
+                // A scan, while an image of an earlier scan waits on the scanner.
+                case "rescue":
                     for (int i = 0; i < Patient.Length; i++)
                     {
                         w.SetPatientData(i, Patient[i]);
