@@ -67,6 +67,8 @@ namespace Obroria.Imaging
 
             ManualResetEvent mre = null;
             object syncRoot = new object();
+            // An exception of a queued partition, thrown to the caller after the wait.
+            Exception error = null;
             if (partitionCount > 1)
             {
                 mre = new ManualResetEvent(false);
@@ -80,7 +82,8 @@ namespace Obroria.Imaging
                         int yStart = RegionOfInterest.Y + index * partitionHeight;
                         ThreadPool.QueueUserWorkItem(param =>
                         {
-                            CalcStatisticsPartition(yStart, partitionHeight, partitionData, index);
+                            try { CalcStatisticsPartition(yStart, partitionHeight, partitionData, index); }
+                            catch (Exception e) { error = e; }
                             // Whichever worker brings the counter to zero signals the event, no
                             // matter which order the workers finish in.
                             if (Interlocked.Decrement(ref done) == 0)
@@ -100,6 +103,8 @@ namespace Obroria.Imaging
                 // signal could see unfilled slots.
                 mre.WaitOne();
                 mre.Close();
+                if (error != null)
+                    throw error;
             }
 
             // Start from the last partition, which always exists, then fold in the others. This

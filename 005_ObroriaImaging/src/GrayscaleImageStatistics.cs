@@ -81,6 +81,8 @@ namespace Obroria.Imaging
 			int done = partitionCount;
 			ManualResetEvent mre = null;
 			object syncObject = new object();
+			// An exception of a queued partition, thrown to the caller after the wait.
+			Exception error = null;
 			if (threadCount > 1)
 			{
 				mre = new ManualResetEvent (false);
@@ -98,7 +100,8 @@ namespace Obroria.Imaging
 						ThreadPool.QueueUserWorkItem (param =>
 						{
 							// Computes the sum over a partition
-							GetCentroidCore (lowThreshold, highThreshold, yStart, partitionHeight, partitionData, index);
+							try { GetCentroidCore (lowThreshold, highThreshold, yStart, partitionHeight, partitionData, index); }
+							catch (Exception e) { error = e; }
 
 							// If it is the last work item, set the ManualResetEvent to signal the caller
 							if (Interlocked.Decrement (ref done) == 0)
@@ -119,6 +122,8 @@ namespace Obroria.Imaging
 				// slots in it.
 				mre.WaitOne();
 				mre.Close();
+				if (error != null)
+					throw error;
 			}
 
 			// Sum up all partitions to the centroid

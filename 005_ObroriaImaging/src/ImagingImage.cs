@@ -412,6 +412,8 @@ namespace Obroria.Imaging
             // partition itself, so the last queued item to finish is the one that sets the event.
             int done = numThreads - 1;
             System.Threading.ManualResetEvent mre = null;
+            // An exception of a queued partition, thrown to the caller after the wait.
+            Exception error = null;
 
             // intermediate histograms
             int[][] intHists = new int[numThreads][];
@@ -436,7 +438,8 @@ namespace Obroria.Imaging
 
                         ThreadPool.QueueUserWorkItem(delegate
                                                          {
-                                                             FillBins(localBins, localY, partitionHeight, roi);
+                                                             try { FillBins(localBins, localY, partitionHeight, roi); }
+                                                             catch (Exception e) { error = e; }
                                                              if (Interlocked.Decrement(ref done) == 0)
                                                                  mre.Set();
                                                          }
@@ -457,6 +460,8 @@ namespace Obroria.Imaging
             {
                 mre.WaitOne();
                 mre.Close();
+                if (error != null)
+                    throw error;
             }
 
             // combine all together

@@ -187,6 +187,8 @@ namespace Obroria.Imaging.Operators
             // end.
             ManualResetEvent mre = null;
             Object locker = new Object( );
+            // An exception of a queued part, thrown to the caller after the wait.
+            Exception error = null;
 
             // queue worker tasks
             if ( threadCount > 1 )
@@ -211,8 +213,9 @@ namespace Obroria.Imaging.Operators
                         {
                             // Every queued part has exactly partitionHeight rows; the remainder
                             // rows go only to the calling thread.
-                            Process( image1, roi1, image2, roi2, destinationImage,
-                                roi1.Y + yStart, roi2.Y + yStart, partitionHeight );
+                            try { Process( image1, roi1, image2, roi2, destinationImage,
+                                roi1.Y + yStart, roi2.Y + yStart, partitionHeight ); }
+                            catch ( Exception e ) { error = e; }
 
                             // Interlocked keeps concurrent decrements exact; only the decrement
                             // that reaches zero sets the event.
@@ -237,11 +240,12 @@ namespace Obroria.Imaging.Operators
             // wait for worker tasks to complete
             if ( mre != null )
             {
-                // Blocks until every queued worker has finished; an exception thrown in a pool
-                // thread never sets the event.
+                // Blocks until every queued worker has finished, also one whose part threw.
                 mre.WaitOne( );
                 // Closed only after the wait returns, so no worker can still call Set on it.
                 mre.Close( );
+                if ( error != null )
+                    throw error;
             }
 
             // The destination is returned only after all row bands are written.
