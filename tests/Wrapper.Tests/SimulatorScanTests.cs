@@ -21,20 +21,19 @@ namespace Wrapper.Tests
         [Fact]
         public void ScanOnTheSimulatorHandsOverTheImageOfTheInsertedFoilAndKeepsItsStandbyTime()
         {
-            // a scan on the shipped simulator (blank user area) is refused; the service initialises it
+            // a scan on the shipped simulator (blank user area) is refused and gives the standby
+            // time back; the service initialises the simulator
             var refused = NewJob("scan");
             var service = NewJob("service");
             refused.Simulate = service.Simulate = true;
-            Assert.True(RunHost(refused, service).Join(60000), "the service did not finish: " + _hostOutput);
+            var host = RunHost(refused, service);
+            var scanner = StandByTime(5);
+            Assert.True(host.Join(60000), "the service did not finish: " + _hostOutput);
+            Assert.Equal(5, scanner.DiplayStandByTime);
             var scan = NewJob("scan");
             scan.Simulate = true;
-            var host = RunHost(scan);
-
-            // the display standby time of the simulated scanner that the plug-in connects (Ready
-            // until it is locked), before the plug-in's settings reach it
-            ScannerSimulator.DentalScanner scanner = null;
-            WaitFor(() => (scanner = CDentalScannerController._Device as ScannerSimulator.DentalScanner) != null && scanner.State == ScannerState.Ready, "the simulator");
-            scanner.DiplayStandByTime = 300;
+            host = RunHost(scan);
+            scanner = StandByTime(300);
             // the user at the simulated scanner: the start key (first key) until the tray is out,
             // "Folie 1 einlegen", and once the image is listed the escape key (last key)
             WaitFor(() =>
@@ -70,6 +69,18 @@ namespace Wrapper.Tests
             // there with the plug-in: user area, foil 1 = Foil1.tif).
             int width, height;
             Assert.Equal(StandIn.ReadTiff(_pluginDir + "C:/Calronor/ScannerSimulator/Foil1.tif", out width, out height), StandIn.ReadTiff(image, out width, out height));
+        }
+
+        /// <summary>
+        /// Sets the display standby time of the simulated scanner that the plug-in connects (Ready
+        /// until it is locked), before the plug-in's settings reach it.
+        /// </summary>
+        private ScannerSimulator.DentalScanner StandByTime(ushort time)
+        {
+            ScannerSimulator.DentalScanner scanner = null;
+            WaitFor(() => (scanner = CDentalScannerController._Device as ScannerSimulator.DentalScanner) != null && scanner.State == ScannerState.Ready, "the simulator");
+            scanner.DiplayStandByTime = time;
+            return scanner;
         }
 
         /// <summary>

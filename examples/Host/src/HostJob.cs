@@ -87,19 +87,14 @@ namespace Host
                     return;
             }
 
-            // A job that did not start is not waited for.
-            if (!started)
-            {
-                done(false);
-                return;
-            }
-
+            // A job that did not start asks for no image: the host polls Ready() alone, so the
+            // plug-in shuts down, then the job ends as not started.
             int no = 0;
             var timer = new Timer { Interval = PollInterval };
             timer.Tick += (sender, e) =>
             {
                 string image = "ready";
-                if (Job == "scan" || Job == "rescue" || Job == "const")
+                if (started && (Job == "scan" || Job == "rescue" || Job == "const"))
                 {
                     image = w.GetImage(no);
                 }
@@ -113,7 +108,10 @@ namespace Host
                 {
                     timer.Stop();
                     timer.Dispose();
-                    Print("GetImage(" + no + ")", image);
+                    if (started)
+                    {
+                        Print("GetImage(" + no + ")", image);
+                    }
                     Print("Ready()", true);
                     Print("State()", w.State());
                     done(started);
