@@ -127,7 +127,7 @@ namespace DentalScannerWrapper
                 if (count > maxSize)
                 {
                     // keep the newest files and remove the rest
-                    List<FileInfo> toRemove = new DirectoryInfo(path).EnumerateFiles()
+                    List<FileInfo> toRemove = new DirectoryInfo(path).EnumerateFiles("*.tif")
                     .OrderByDescending(f => f.CreationTime)
                     .Skip(maxSize)
                     .ToList();
@@ -391,7 +391,7 @@ namespace DentalScannerWrapper
             IScannerPollInfo poll = _Device.PollInfo;
 
             bool lockOwner = false;
-            foreach (IPAddress localIP in localIPs)
+            foreach (IPAddress localIP in ((null != poll) && (null != poll.HostIp)) ? localIPs : new IPAddress[0])
             {
                 _log.Debug("compare IP " + localIP.ToString() + " with lock-IP " + poll.HostIp.ToString());
                 if (poll.HostIp.Equals(localIP))
