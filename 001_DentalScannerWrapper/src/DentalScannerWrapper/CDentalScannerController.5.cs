@@ -160,8 +160,14 @@ namespace DentalScannerWrapper
                 Bitmap memPageBMP = BitmapFromFile(sourceFile);
                 // The page 9 background is converted to RGB565 first. The strip is then cut from
                 // that converted copy, so _DataSectionBitmap has the same pixel format.
-                Bitmap clonedPageBMP = new Bitmap(memPageBMP.Clone(new Rectangle(0, 0, memPageBMP.Width, memPageBMP.Height), PixelFormat.Format16bppRgb565));
-                this._DataSectionBitmap = new Bitmap(clonedPageBMP.Clone(rectSection, PixelFormat.Format16bppRgb565));
+                Bitmap convertedPageBMP = memPageBMP.Clone(new Rectangle(0, 0, memPageBMP.Width, memPageBMP.Height), PixelFormat.Format16bppRgb565);
+                Bitmap clonedPageBMP = new Bitmap(convertedPageBMP);
+                convertedPageBMP.Dispose();
+                Bitmap sectionBMP = clonedPageBMP.Clone(rectSection, PixelFormat.Format16bppRgb565);
+                this._DataSectionBitmap = new Bitmap(sectionBMP);
+                sectionBMP.Dispose();
+                clonedPageBMP.Dispose();
+                memPageBMP.Dispose();
 
                 Graphics g = Graphics.FromImage(this._DataSectionBitmap);
                 Font font = new Font(fontFamily, 18f, FontStyle.Regular, GraphicsUnit.Pixel);
@@ -252,6 +258,7 @@ namespace DentalScannerWrapper
                 // can find on disk under the page id.
                 sourceFile = CentralPluginDirectory + _ScreenDirectory + @"\DisplayMemoryPage_" + _ScreenImageHostLostLock + ".xio";
                 SaveBitmap(memPageBMP, sourceFile);
+                memPageBMP.Dispose();
 
                 //LAN Connection lost
                 Point ptLANPoint = new Point(0, 0);
@@ -266,6 +273,7 @@ namespace DentalScannerWrapper
 
                 sourceFile = CentralPluginDirectory + _ScreenDirectory + @"\DisplayMemoryPage_" + _ScreenImageLinkLostLock + ".xio";
                 SaveBitmap(memPageBMP, sourceFile);
+                memPageBMP.Dispose();
 
                 // Host lost
                 imageLinkLostLockBMP = memPageBMP = CreateMemoryPage(5, "", StringResource.DisplayMemoryPage_203_center, String.Format(StringResource.DisplayMemoryPage_203_center2, System.Environment.MachineName), "", _ScreenImageHostLost);
@@ -277,6 +285,7 @@ namespace DentalScannerWrapper
 
                 sourceFile = CentralPluginDirectory + _ScreenDirectory + @"\DisplayMemoryPage_" + _ScreenImageHostLost + ".xio";
                 SaveBitmap(memPageBMP, sourceFile);
+                memPageBMP.Dispose();
 
                 //LAN Connection LinkLost
                 imageLinkLostLockBMP = memPageBMP = CreateMemoryPage(5, "", String.Format(StringResource.DisplayMemoryPage_204_center, System.Environment.MachineName), StringResource.DisplayMemoryPage_204_center2, "", _ScreenImageLinkLost);
@@ -288,6 +297,7 @@ namespace DentalScannerWrapper
 
                 sourceFile = CentralPluginDirectory + _ScreenDirectory + @"\DisplayMemoryPage_" + _ScreenImageLinkLost + ".xio";
                 SaveBitmap(memPageBMP, sourceFile);
+                memPageBMP.Dispose();
             }
             catch (Exception ex)
             {
@@ -323,6 +333,7 @@ namespace DentalScannerWrapper
 
                 _log.Debug("_Device.SetDisplayPage(" + _ScreenImageHostLost + ptLostConnectionHost.ToString() + ", bmpLostConnectionHost, -1, -1, -1, -1)");
                 _Device.SetDisplayPage(_ScreenImageHostLost, ptLostConnectionHost, bmpLostConnectionHost, -1, -1, -1, -1);
+                bmpLostConnectionHost.Dispose();
 
                 //LAN Connection lost
                 string sFileLANPage = CentralPluginDirectory + this._ScreenDirectory + @"\DisplayMemoryPage_" + _ScreenOffsetLANConnectionLost + ".xio";
@@ -333,6 +344,7 @@ namespace DentalScannerWrapper
                 _log.Debug("_Device.SetDisplayPage(" + _ScreenOffsetLANConnectionLost + ptLostConnectionLAN.ToString() + ", bmpLostConnectionLAN, -1, -1, -1, -1)");
                 _Device.SetDisplayPage(_ScreenImageLinkLostLock, ptLostConnectionLAN, bmpLostConnectionLAN, -1, -1, -1, -1);
                 _Device.SetDisplayPage(_ScreenImageLinkLost,     ptLostConnectionLAN, bmpLostConnectionLAN, -1, -1, -1, -1);
+                bmpLostConnectionLAN.Dispose();
 
             }
             catch (Exception ex)
@@ -384,6 +396,7 @@ namespace DentalScannerWrapper
                     // Returning null here also sets _DotNetPluginReady. Callers that draw on or
                     // save the result then throw and land in their own catch blocks.
                     _DotNetPluginReady = true;
+                    memPageBMP.Dispose();
                     return null;
                 }
                 memPageBMP.Dispose();
@@ -408,6 +421,7 @@ namespace DentalScannerWrapper
                         if (fHead > _ScreenOffsetLANConnectionLost)
                         {
                             fHead--;
+                            fontHead.Dispose();
                             bReduce = true;
                             _log.Warn("CreateMemoryPage: Reduced font size to " + fHead);
                         }
@@ -439,6 +453,11 @@ namespace DentalScannerWrapper
                 Font fontFoot = new Font(fontFamily, 26f, FontStyle.Regular, GraphicsUnit.Pixel);
                 g.DrawString(foot, fontFoot, Brushes.WhiteSmoke, this.FootlineSection, stringFormat);
 
+                g.Dispose();
+                fontHead.Dispose();
+                fontBodyOrange.Dispose();
+                fontBodyWhite.Dispose();
+                fontFoot.Dispose();
                 return clonedPageBMP;
             }
             catch (Exception ex)
@@ -523,7 +542,9 @@ namespace DentalScannerWrapper
                 Rectangle recSection = this.SeriesDataSection;
                 recSection.X = 0;
                 recSection.Width = this.DisplaySize.Width;
-                Bitmap img = new Bitmap(this._scannerScreenBody.Clone(recSection, PixelFormat.Format16bppRgb565));
+                Bitmap sectionBmp = this._scannerScreenBody.Clone(recSection, PixelFormat.Format16bppRgb565);
+                Bitmap img = new Bitmap(sectionBmp);
+                sectionBmp.Dispose();
                 Graphics g = Graphics.FromImage(img);
                 Font font = new Font(fontFamily, 20f, FontStyle.Regular, GraphicsUnit.Pixel);
                 Rectangle destSection = new Rectangle(0, 0, this.SeriesDataSection.Width - 1, this.SeriesDataSection.Height - 1);
@@ -533,8 +554,10 @@ namespace DentalScannerWrapper
                 // it as a 1-based position.
                 string text = "Serie: " + (CDentalScannerController._scanCount + 1) + "/" + this._ScanTemplateSize;
                 g.DrawString(text, font, Brushes.Orange, destSection, stringFormat);
+                g.Dispose();
                 _log.Debug("DisplayOnScreen(" + recSection.Location + ", SeriesDataSectionBitmap)");
                 this.DisplayOnScreen(recSection.Location, img);
+                img.Dispose();
             }
         }
 
@@ -551,6 +574,7 @@ namespace DentalScannerWrapper
                 recSection.Width = this.DisplaySize.Width;
                 Bitmap backgroundBmp = (Bitmap)this._scannerScreenBody.Clone(recSection, PixelFormat.Format16bppRgb565);
                 Bitmap img = new Bitmap(backgroundBmp);
+                backgroundBmp.Dispose();
                 Graphics g = Graphics.FromImage(img);
                 Font fontBold = new Font(fontFamily, 18f, FontStyle.Bold, GraphicsUnit.Pixel);
                 Font fontRegular = new Font(fontFamily, 18f, FontStyle.Regular, GraphicsUnit.Pixel);
@@ -564,6 +588,7 @@ namespace DentalScannerWrapper
                 destSection = new Rectangle(0, 0, DemoModeSection.Width - 1, DemoModeSection.Height - 1);
                 destSection.X += 10;
                 g.DrawString(text, fontBold, Brushes.Orange, destSection, stringFormat);
+                g.Dispose();
 
                 // The background is cut at the section's Y in _scannerScreenBody, but the device
                 // location is moved down by _HeadHeight. The two use coordinates that differ by
@@ -571,6 +596,7 @@ namespace DentalScannerWrapper
                 recSection.Y += this._HeadHeight;
                 _log.Debug("_Device.DisplayOnScreen( " + recSection.Location + ", DemoModeSectionBitmap, -1, -1, -1, -1 )");
                 _Device.DisplayOnScreen(recSection.Location, img, -1, -1, -1, -1);
+                img.Dispose();
             }
         }
 
@@ -589,6 +615,7 @@ namespace DentalScannerWrapper
                 recSection.Width = this.DisplaySize.Width;
                 Bitmap backgroundBmp = (Bitmap)backGround.Clone(recSection, PixelFormat.Format16bppRgb565);
                 Bitmap img = new Bitmap(backgroundBmp);
+                backgroundBmp.Dispose();
                 Graphics g = Graphics.FromImage(img);
 
                 // part runs from 0, an empty bar, to 24, a full bar. For example, part 6 gives
@@ -607,6 +634,7 @@ namespace DentalScannerWrapper
                 recSection.Y += this._HeadHeight;
                 _log.Debug("_Device.SetDisplayPage(" + fileNo + recSection.Location + " ScrollbarSectionBitmap, -1, -1, -1, -1);");
                 _Device.SetDisplayPage(fileNo, recSection.Location, img, -1, -1, -1, -1);
+                img.Dispose();
             }
             catch (Exception eEx)
             {

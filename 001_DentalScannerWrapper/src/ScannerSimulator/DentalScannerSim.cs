@@ -657,7 +657,7 @@ namespace ScannerSimulator
         public void SetDisplayPage(int page, Point point, Image image, short key1, short key2, short key3, short key4)
         {
             // A page outside 0..229 throws here.
-            _DisplayMemory[page].Clip = (Bitmap)image;
+            _DisplayMemory[page].Clip = new Bitmap(image);
             _DisplayMemory[page].Origin = point;
             // Pages below 200 are saved to three files named after the page: .xio for the image,
             // .ori for the origin as Point.ToString text, and .key for the keys.
