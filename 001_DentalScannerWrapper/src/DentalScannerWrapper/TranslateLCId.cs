@@ -130,7 +130,7 @@ namespace DentalScannerWrapper
 						CountryAbbr = "en-PH";
 						break;
 					}
-				case 8441:
+				case 18441:
 					{
 						CountryAbbr = "en-SG";
 						break;
@@ -224,7 +224,7 @@ namespace DentalScannerWrapper
 					}
 				case 1044:
 					{
-						CountryAbbr = "ko-NO-NO";
+						CountryAbbr = "nb-NO-NO";
 						break;
 					}
 				case 2068:
@@ -256,7 +256,6 @@ namespace DentalScannerWrapper
 				// their own regional code.
 				case 3082:
 				case 1034:
-				case 10250:
 				case 22538:
 					{
 						CountryAbbr = "es-ES";
@@ -332,17 +331,22 @@ namespace DentalScannerWrapper
 						CountryAbbr = "es-PY";
 						break;
 					}
-				case 20490:
+				case 10250:
 					{
 						CountryAbbr = "es-PE";
 						break;
 					}
-				case 1514:
+				case 20490:
+					{
+						CountryAbbr = "es-PR";
+						break;
+					}
+				case 21514:
 					{
 						CountryAbbr = "es-US";
 						break;
 					}
-				case 4346:
+				case 14346:
 					{
 						CountryAbbr = "es-UY";
 						break;
