@@ -62,6 +62,8 @@ namespace ScannerSimulator
                     var path = pathpraefix + "DisplayMemoryPage_" + i + ".xio";
                     _DisplayMemory[i].Origin = new Point(0, 0);
                     _DisplayMemory[i].Previews = new short[4];
+                    try
+                    {
                     if (System.IO.File.Exists(path))
                     {
                         Bitmap tmp = null;
@@ -70,8 +72,9 @@ namespace ScannerSimulator
                         using (var stream = new System.IO.FileStream(path, System.IO.FileMode.Open))
                         {
                             tmp = (Bitmap)Image.FromStream(stream);
+                            _DisplayMemory[i].Clip = new Bitmap(tmp);
+                            tmp.Dispose();
                         }
-                        _DisplayMemory[i].Clip = new Bitmap(tmp);
                     }
                     else
                     {
@@ -109,6 +112,14 @@ namespace ScannerSimulator
                         _DisplayMemory[i].Previews[1] = 255;
                         _DisplayMemory[i].Previews[2] = 255;
                         _DisplayMemory[i].Previews[3] = 255;
+                    }
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show("Error: DentalScanner throwed an exception: " + ex.Message, Resources.StringResource.DisplayMemoryPage_18, MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
+                        if (_DisplayMemory[i].Clip == null)
+                            _DisplayMemory[i].Clip = new Bitmap(DisplaySize.Width, DisplaySize.Height,
+                                System.Drawing.Imaging.PixelFormat.Format24bppRgb);
                     }
                 }
 
@@ -460,6 +471,7 @@ namespace ScannerSimulator
         public void SetGain(int gain)
         {
             _Gain = gain;
+            Gain = gain;
             GainChanged(this, EventArgs.Empty);
         }
 
@@ -1408,7 +1420,7 @@ namespace ScannerSimulator
         {
             // Expects the text written by SetDisplayPage, e.g. "{3,7,255,255}" gives {3, 7, 255,
             // 255}. Int16.Parse accepts spaces around each value. Fewer than four values or a
-            // non-number throws, which in the constructor aborts loading all later pages.
+            // non-number throws, which the constructor reports before going on to the next page.
             var txt = System.IO.File.ReadAllText( fileNameOrigin);
 
             var delimiters = new char[] { '{', '}' };
