@@ -72,7 +72,13 @@ namespace Obroria.Api.DentalScanner741.Communication
 
                             // Receive answer
                             var header = new byte[HeaderLength];
-                            stream.Read(header, 0, HeaderLength);
+                            var headerRead = 0;
+                            while (headerRead < HeaderLength)
+                            {
+                                var n = stream.Read(header, headerRead, HeaderLength - headerRead);
+                                if (n == 0) throw new IOException("Connection closed");
+                                headerRead += n;
+                            }
                             var length = (int) header.ToUInt32(4);
                             receivedData.AddRange(header);
 
@@ -101,6 +107,7 @@ namespace Obroria.Api.DentalScanner741.Communication
                                     }
                                 }
                                 Si.GetSession("TcpApi").LogException(ex);
+                                throw;
                             }
                         }
                     }
@@ -240,6 +247,7 @@ namespace Obroria.Api.DentalScanner741.Communication
             }
             catch (Exception ex)
             {
+                MessageData = new byte[0];
                 Si.GetSession("TcpApi").LogException(ex);
             }
         }
@@ -284,6 +292,7 @@ namespace Obroria.Api.DentalScanner741.Communication
             {
                 request.DoWork();
                 MessageData = request.MessageData;
+                return MessageData.Length > 0;
             }
 
             return true;
