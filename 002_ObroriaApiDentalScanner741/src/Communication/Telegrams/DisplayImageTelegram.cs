@@ -67,8 +67,8 @@ namespace Obroria.Api.DentalScanner741.Communication.Telegrams
 		protected override void DeserializeCore(Queue<byte> data)
 		{
 			base.DeserializeCore(data);
-			// One byte is read where two were written, so Deserialize does not mirror Serialize.
-			Page = DequeueByte(data); //USHORT
+			// Both bytes written by Serialize are read, in the same order.
+			Page = DequeueUInt16(data); //USHORT
 		}
 	}
 }
