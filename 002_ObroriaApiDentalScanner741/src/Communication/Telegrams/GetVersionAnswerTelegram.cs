@@ -5,7 +5,7 @@ namespace Obroria.Api.DentalScanner741.Communication.Telegrams
 {
 	/// <summary>
 	/// Answer to GetVersion. Deserialization skips one leading word before InitializationErrorNo,
-	/// but SerializeCore writes no such word, so the two layouts differ by 2 bytes.
+	/// and SerializeCore writes that word, so the two layouts match.
 	/// </summary>
 	internal class GetVersionAnswerTelegram : CommandAnswerTelegram
 	{
@@ -34,6 +34,7 @@ namespace Obroria.Api.DentalScanner741.Communication.Telegrams
 		{
 			base.SerializeCore(data);
 
+			Enqueue(data, (ushort)(0xFF)); // USHORT fixed characteristic field
 			Enqueue(data, (ushort)(InitializationErrorNo)); // USHORT 
 			Enqueue(data, (ushort)(SerialNumber)); // USHORT 
 			Enqueue(data, (ushort)(InstrumentType)); // USHORT 
@@ -60,9 +61,9 @@ namespace Obroria.Api.DentalScanner741.Communication.Telegrams
 			}
 			else
 			{
-				// The placeholder here is a 2-byte ushort, so a null FpgaVersion produces 2 bytes
-				// where a Version would take 4.
-				Enqueue(data, (ushort)(0));
+				// The int literal 0 selects the 4-byte overload, keeping the same width as a
+				// serialized Version.
+				Enqueue(data, 0);
 			}
 
 			Enqueue(data, (ushort)(HardwareVersion)); // USHORT
