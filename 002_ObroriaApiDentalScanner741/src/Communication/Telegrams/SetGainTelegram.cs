@@ -44,11 +44,14 @@ namespace Obroria.Api.DentalScanner741.Communication.Telegrams
 		{
 			base.DeserializeCore(data);
 			Hv = DequeueUInt16(data);
-			// Only a byte value of exactly 1 sets Store. Any other value leaves its previous value
-			// unchanged and does not clear it.
+			// Only a byte value of exactly 1 sets Store. Any other value clears it.
 			if (DequeueByte(data) == 1)
 			{
 				Store = true;  // stored
+			}
+			else
+			{
+				Store = false; // not stored
 			}
 		}
 	}
