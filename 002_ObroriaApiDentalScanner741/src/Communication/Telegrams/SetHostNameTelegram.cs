@@ -77,10 +77,14 @@ namespace Obroria.Api.DentalScanner741.Communication.Telegrams
 		protected override void DeserializeCore(Queue<byte> data)
 		{
 			base.DeserializeCore(data);
-			DequeueByte(data);   // UCHAR Namelength	- value includes '\0'
-			// Any trailing terminator bytes stay in the decoded name, and a name over 64
-			// characters makes the setter throw.
-			Name = Encoding.Unicode.GetString(data.ToArray());
+			int nameLength = DequeueByte(data);   // UCHAR Namelength	- value includes '\0'
+			// Only the announced bytes are decoded, and the trailing terminator is dropped.
+			var nameBytes = new byte[Math.Min(nameLength, data.Count)];
+			for (int i = 0; i < nameBytes.Length; i++)
+			{
+				nameBytes[i] = data.Dequeue();
+			}
+			Name = Encoding.Unicode.GetString(nameBytes).TrimEnd('\0');
 		}
 	}
 }
