@@ -76,6 +76,11 @@ namespace Obroria.Api.DentalScanner741.Communication
                     Gurock.SmartInspect.SiAuto.Si.GetSession("TcpApi").LogException(fe);
                     return null;
                 }
+                catch (OverflowException oe)
+                {
+                    Gurock.SmartInspect.SiAuto.Si.GetSession("TcpApi").LogException(oe);
+                    return null;
+                }
             }
             return byteArray;
         }
