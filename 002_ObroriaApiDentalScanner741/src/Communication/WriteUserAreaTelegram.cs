@@ -104,9 +104,10 @@ namespace Obroria.Api.DentalScanner741.Communication
         {
             base.DeserializeCore(data);
 
-            // Only the length byte is consumed; no block position is read back here. The remainder
-            // must not be longer than Length, or the UserData setter throws.
-            this.DequeueByte(data);
+            // The block position (low byte first) and the length byte are read back in the order
+            // they were written. The remainder must not be longer than Length, or the UserData setter throws.
+            this.BlockPosition = this.DequeueUInt16(data, ByteOrder.LeastFirst);
+            this.Length = this.DequeueByte(data);
             this.UserData = data.ToArray();
         }
 
