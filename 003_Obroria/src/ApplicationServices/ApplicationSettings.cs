@@ -75,7 +75,7 @@ namespace Obroria.ApplicationServices
                 {
                     if (cmpKey != null)
                     {
-                        using (Microsoft.Win32.RegistryKey appKey = cmpKey.OpenSubKey(this.ApplicationName, true))
+                        using (Microsoft.Win32.RegistryKey appKey = cmpKey.OpenSubKey(this.ApplicationName, false))
                         {
                             if (appKey != null)
                             {
