@@ -223,7 +223,7 @@ namespace Obroria
         {
             // alpha values are removed from each end of the sorted series. For example, Count 10
             // and alpha 2 average the sorted elements at positions 2 through 7 and divide by 6.
-            if (alpha < 0 || alpha > this.Count / 2)
+            if (alpha < 0 || alpha > (this.Count - 1) / 2)
                 throw new ArgumentException("alpha");
 
             if (this._sortedArray == null)
