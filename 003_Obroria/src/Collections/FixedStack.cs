@@ -164,7 +164,7 @@ namespace Obroria.Collections
 				while (e.MoveNext())
 				{
 					f.MoveNext();
-					if (!e.Current.Equals(f.Current))
+					if (!object.Equals(e.Current, f.Current))
 					{
 						return false;
 					}
@@ -191,7 +191,12 @@ namespace Obroria.Collections
 			}
 			public override int GetHashCode()
 			{
-				return Stack.GetHashCode();
+				int hash = 17;
+				foreach (object o in this)
+				{
+					hash = unchecked(hash * 31 + (o == null ? 0 : o.GetHashCode()));
+				}
+				return hash;
 			}
 			public virtual object Peek()
 			{
@@ -349,7 +354,7 @@ namespace Obroria.Collections
 		{
 			get
 			{
-				return true;
+				return false;
 			}
 		}
 		public virtual object SyncRoot
