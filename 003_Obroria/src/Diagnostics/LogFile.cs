@@ -172,11 +172,14 @@ namespace Obroria.Diagnostics
 				}
 
 				// Clean before move.
-				if ( File.Exists( FileName ) )
+				if ( !string.Equals( Path.GetFullPath( fileName ), Path.GetFullPath( FileName ), StringComparison.Ordinal ) )
 				{
-					File.Delete( FileName );
+					if ( File.Exists( FileName ) )
+					{
+						File.Delete( FileName );
+					}
+					File.Move( fileName, FileName );
 				}
-				File.Move( fileName, FileName );
 				CreateCore( LogFileMode.Append );
 				// Reopening in append mode leaves the position at the end, so this restores where
 				// writing had reached.
@@ -199,7 +202,7 @@ namespace Obroria.Diagnostics
 			{
 				throw new ArgumentNullException( "message" );
 			}
-			message = message.Replace( "\r\n", NewLine );
+			message = message.Replace( "\r\n", "\n" );
 			message = message.Replace( "\n", NewLine );
 			// Empty messages get no timestamp, so blank lines stay blank.
 			if ( WriteTimeStamps && message != "" )
