@@ -66,6 +66,11 @@ namespace Obroria
         {
             // Recompute before restarting. This runs just after midnight, so the next target is
             // the following midnight plus Delay, not this one.
+            if (!_enabled)
+            {
+                return;
+            }
+
             CalculateInterval();
             _timer.Start();
 
