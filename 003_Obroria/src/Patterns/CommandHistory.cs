@@ -73,12 +73,12 @@ namespace Obroria.Patterns
             get { return _stack.PoppedCount; }
         }
 
-        /// <summary>Indicates that the API for this command history instance is thread safe. </summary>
+        /// <summary>Indicates whether the API for this command history instance is thread safe. </summary>
         public bool IsSynchronized
         {
             // The stack underneath is marked not thread-safe, so callers must lock SyncRoot around
             // every sequence of calls.
-            get { return true; }
+            get { return false; }
         }
 
         /// <summary>Returns an object that can be used to synchronize access to this command history. The returned object is backed by the stack used internally by this command history. </summary>
