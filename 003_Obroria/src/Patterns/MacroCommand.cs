@@ -63,9 +63,10 @@ namespace Obroria.Patterns
             // Children run in insertion order through their public Do, so each child's own history
             // and undo handling applies. An exception from one child stops the rest, and the
             // children already done stay done.
-            foreach (var command in Commands) command.Do();
-            // The macro always reports completion. A child that is canceled does not cancel the
-            // macro.
+            foreach (var command in Commands)
+                if (!command.Do()) return false;
+            // The macro reports completion only when no child was canceled. A canceled child stops
+            // the rest and cancels the macro.
             return true;
         }
 
