@@ -147,13 +147,16 @@ namespace Obroria
 
             set
             {
-                // The old item keeps its handlers, so it still raises Changed on this list.
+                // The old item is detached before it is replaced, so it no longer raises events on this list.
+                this._progressList[index].Changed -= this.ItemProgressChanged;
+                this._progressList[index].Finished -= this.ItemFinished;
                 this._progressList[index] = value;
                 // The setter subscribes without first unsubscribing the new item. Assigning an
                 // item that is already in the list doubles its events.
                 value.Changed += this.ItemProgressChanged;
-                // IsFinished is not recalculated after a replacement.
+                // IsFinished is recalculated after a replacement.
                 value.Finished += this.ItemFinished;
+                this.UpdateIsFinished();
                 OnChanged();
             }
         }
