@@ -125,8 +125,8 @@ namespace Obroria
         private void UpdateProgress()
         {
             // A zero duration yields 0%. For example, 3 s elapsed of 12 s gives 25.
-            _progress = Duration.Ticks > 0 ? 100.0 * ElapsedTime.Ticks / Duration.Ticks : 0;
-            if (_progress == 100)
+            _progress = Duration.Ticks > 0 ? Math.Min(100.0 * ElapsedTime.Ticks / Duration.Ticks, 100) : 0;
+            if (_progress == 100 && this._isDefined)
                 this.IsFinished = true;
         }
 
