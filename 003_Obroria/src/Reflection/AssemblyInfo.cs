@@ -91,7 +91,8 @@ namespace Obroria.Reflection
 		{
 			get
 			{
-				return ((AssemblyTrademarkAttribute)Attribute.GetCustomAttribute(_assembly, typeof(AssemblyTrademarkAttribute))).Trademark;
+				AssemblyTrademarkAttribute attribute = (AssemblyTrademarkAttribute)Attribute.GetCustomAttribute(_assembly, typeof(AssemblyTrademarkAttribute));
+				return attribute == null ? null : attribute.Trademark;
 			}
 		}
 		/// <summary>
