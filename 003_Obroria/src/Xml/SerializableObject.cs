@@ -80,7 +80,8 @@ namespace Obroria.Xml
 			if (SerializableSubObjects != null)
 				foreach (var obj in SerializableSubObjects)
 				{
-					obj.ResetUnsavedChanges();
+					if (obj != null)
+						obj.ResetUnsavedChanges();
 				}
 			HasUnsavedChanges = false;
 		}
