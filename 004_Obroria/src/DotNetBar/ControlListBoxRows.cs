@@ -128,9 +128,10 @@ namespace Obroria.DotNetBar
 
         protected override void OnRemoveComplete(int index, T item) {
             _parent.Controls.Remove(_rows[item]);
+            DisposeRow(item);
             _rows.Remove(item);
             UpdateRowPositions(index);
-            base.OnRemove(index, item);
+            base.OnRemoveComplete(index, item);
 
             // Selection
             if (_selectedIndexAtRemove == index) {  // removed item was selected
@@ -158,8 +159,10 @@ namespace Obroria.DotNetBar
             _parent.Controls.Clear();
             _parent.AddColumnHeaderControl();
 
+            foreach (T item in _rows.Keys)
+                DisposeRow(item);
             _rows.Clear();
-            base.OnClear();
+            base.OnClearComplete();
         }
 
         #endregion
@@ -181,6 +184,13 @@ namespace Obroria.DotNetBar
         /// and sits 1 pixel below any header. For example, Padding.Top 3, scroll -20 and header 24
         /// give 3 - 20 + 25 = 8.
         /// </summary>
+        void DisposeRow(T item) {
+            ControlListBoxRow<T> row = _rows[item];
+            if (item.Parent != null)
+                item.Parent.Controls.Remove(item);
+            row.Dispose();
+        }
+
         int GetTop(int index) {
             if (index >= 1)
                 return GetRow(index - 1).Bottom + RowSpacing;
