@@ -37,7 +37,10 @@ namespace Obroria.DotNetBar.Dialogs
                 if (String.IsNullOrWhiteSpace(this.PresetsDirectory) || String.IsNullOrWhiteSpace(this.PresetExtension))
                     return null;
 
-                string presetFilename = System.IO.Path.ChangeExtension(_filenameBox.Text, this.PresetExtension);
+                string extension = this.PresetExtension.StartsWith(".") ? this.PresetExtension : "." + this.PresetExtension;
+                string presetFilename = _filenameBox.Text.EndsWith(extension, StringComparison.OrdinalIgnoreCase)
+                    ? _filenameBox.Text
+                    : _filenameBox.Text + extension;
                 return System.IO.Path.Combine(PresetsDirectory, presetFilename);
             }
         }
