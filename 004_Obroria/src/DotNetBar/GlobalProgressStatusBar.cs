@@ -36,6 +36,19 @@ namespace Obroria.DotNetBar
         }
 
         /// <summary>
+        /// Detaches from both providers before the bar is disposed.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                GlobalProgressProvider = null;
+                SingleStepProgressProvider = null;
+            }
+            base.Dispose(disposing);
+        }
+
+        /// <summary>
         /// Initializes the progressbars and the label items and adds them to the bar.
         /// </summary>
         private void InitializeProgressBars()
