@@ -24,6 +24,13 @@ namespace Obroria.DotNetBar
             _ellipsisType = EllipsisType.EndEllipses;
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && _toolTip != null)
+                _toolTip.Dispose();
+            base.Dispose(disposing);
+        }
+
         /// <summary>
         /// Toggles whether or not the drawing will be antialiased.
         /// </summary>
