@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Forms;
 using DevComponents.DotNetBar.Rendering;
 using DevComponents.DotNetBar;
@@ -10,16 +11,29 @@ namespace Obroria.DotNetBar
     /// reapplies them whenever that renderer's color table changes.
     /// </summary>
     public class NumericUpDownControl2 : NumericUpDownControl {
+        Office2007Renderer colorRenderer;
+
         public NumericUpDownControl2() {
             // The cast throws InvalidCastException unless the global renderer is an
             // Office2007Renderer.
             Office2007Renderer renderer =
                 (Office2007Renderer)DevComponents.DotNetBar.Rendering.GlobalManager.Renderer;
-            renderer.ColorTableChanged += (sender, e) => {
-                UpdateColors();
-                this.UpdateBaseBackColor();
-            };
+            colorRenderer = renderer;
+            renderer.ColorTableChanged += Renderer_ColorTableChanged;
             UpdateColors();
+        }
+
+        void Renderer_ColorTableChanged(object sender, EventArgs e) {
+            UpdateColors();
+            this.UpdateBaseBackColor();
+        }
+
+        protected override void Dispose(bool disposing) {
+            if (disposing && colorRenderer != null) {
+                colorRenderer.ColorTableChanged -= Renderer_ColorTableChanged;
+                colorRenderer = null;
+            }
+            base.Dispose(disposing);
         }
 
         void UpdateColors() {
