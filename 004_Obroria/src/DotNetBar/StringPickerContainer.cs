@@ -49,6 +49,10 @@ namespace Obroria.DotNetBar
             set
             {
                 _stringList = new Collection2<StringsContainer>(value);
+                _stringList.CollectionChanged += (sender, args) =>
+                {
+                    ChangeItems();
+                };
                 ChangeItems();
             }
         }
