@@ -587,7 +587,7 @@ namespace Obroria.Windows.Forms
                             Native.SetWindowPos(DialogHandle, IntPtr.Zero, 0, 0, 0, 0, HideFlags);
                             //Так как эффекты анимации главного окна влияет на диалоговое окно, то размеры окна могут немного измениться
                             Native.GetWindowRect(DialogHandle, ref _dialogWindowRect);
-                            Native.SetWindowPos(DialogHandle, IntPtr.Zero, _dialogWindowRect.Left, _dialogWindowRect.Top, _originalSize.Width, _originalSize.Height, SetWindowPosFlags.DoNotActivate | SetWindowPosFlags.IgnoreMove | SetWindowPosFlags.IgnoreResize);
+                            Native.SetWindowPos(DialogHandle, IntPtr.Zero, _dialogWindowRect.Left, _dialogWindowRect.Top, _originalSize.Width, _originalSize.Height, SetWindowPosFlags.DoNotActivate | SetWindowPosFlags.IgnoreMove);
                         }
                         break;
                 }
@@ -646,6 +646,11 @@ namespace Obroria.Windows.Forms
                         if (_backColorBrush != IntPtr.Zero)
                             Native.DeleteObject(_backColorBrush);
                         _backColorBrush = Native.CreateSolidBrush(BackColor);
+                    }
+                    else if (_backColorBrush != IntPtr.Zero)
+                    {
+                        Native.DeleteObject(_backColorBrush);
+                        _backColorBrush = IntPtr.Zero;
                     }
                 }
             }
