@@ -209,6 +209,7 @@ namespace Obroria.Windows.Forms
 			}
 
 			SelectedNode = selectedNode ?? DefaultNode;
+			_treeView.SelectedNode = FindTreeNode(_selectedNode);
 		}
 
 		/// <summary>
