@@ -237,9 +237,10 @@ namespace Obroria.Imaging
         public void CopyFromBitmap (Bitmap bmp, int sourceX, int sourceY, int destinationX, int destinationY, int width, int height, Color transparentColor) {
 
             ValidateCopyFromBitmapArguments(bmp, sourceX, sourceY, destinationX, destinationY, width, height);
+            if (height == 0) return;
             #region Configure threads
             // Partitioning matches ScaleBrightness but works over the copy height, not the image
-            // height. A zero-height copy gives 0 threads and the division fails.
+            // height. A zero-height copy returns above, so there is always at least one thread.
             int threadCount = Math.Min(height, DefaultThreadCount);
             int partitionHeight = height / threadCount;     // Calculate how many rows each thread will analyze
             int done = threadCount - 1;                     // The calling thread processes the last partition itself
@@ -274,6 +275,7 @@ namespace Obroria.Imaging
         }
         public void CopyFromBitmap (Bitmap bmp, int sourceX, int sourceY, int destinationX, int destinationY, int width, int height) {
             ValidateCopyFromBitmapArguments(bmp, sourceX, sourceY, destinationX, destinationY, width, height);
+            if (height == 0) return;
             // The elapsed copy time goes to the Trace output before invalidation.
             Stopwatch sw = Stopwatch.StartNew();
             #region Configure threads
