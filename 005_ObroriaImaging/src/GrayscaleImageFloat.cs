@@ -88,8 +88,8 @@ namespace Obroria.Imaging
             if (roi.Mask != null && !(roi.Mask is IGrayscaleImage)) throw new NotSupportedException();
             IGrayscaleImage mask = (IGrayscaleImage)roi.Mask;
             // Spreads the value range across bins 0 to Length - 1. For 256 bins over [0,1], a
-            // value of 0.5 goes to bin 127 after truncation. A value outside the range indexes
-            // past either end.
+            // value of 0.5 goes to bin 127 after truncation. A value outside the range goes to
+            // the nearest end bin.
             float binsFactor = (bins.Length - 1) / (MaxValue - MinValue);
             Int32 xStart = roi.X;
             Int32 width = roi.Width;
@@ -100,7 +100,7 @@ namespace Obroria.Imaging
                     Int32 index = y * Width + xStart;
                     // Note that yStart and height describe a partition of the rows, while the x
                     // extent comes from the ROI.
-                    for (Int32 x = xStart; x < xEnd; x++) bins[(Int32)((Data[index++] - MinValue) * binsFactor)]++;   // Converts each value in image data to a bin index
+                    for (Int32 x = xStart; x < xEnd; x++) bins[ToBinIndex((Data[index++] - MinValue) * binsFactor, bins.Length)]++;   // Converts each value in image data to a bin index
                 }
             } else {
                 Int32 j = roi.Y;
@@ -111,9 +111,14 @@ namespace Obroria.Imaging
                     Int32 j2 = y - j;
                     for (Int32 x = 0; x < width; x++, index++)
                         if (mask.GetPixel(x, j2) != 0)// if value is 0 => discard it
-                            bins[(Int32)((Data[index] - MinValue) * binsFactor)]++;   // Converts each value in image data to a bin index
+                            bins[ToBinIndex((Data[index] - MinValue) * binsFactor, bins.Length)]++;   // Converts each value in image data to a bin index
                 }
             }
+        }
+        private static Int32 ToBinIndex(Single scaled, Int32 binCount) {
+            if (!(scaled > 0f)) return 0;
+            if (scaled >= binCount - 1) return binCount - 1;
+            return (Int32)scaled;
         }
         private void UpdateNormalizationFactor() {
             // Must be rerun whenever MinValue or MaxValue changes. Otherwise brightness keeps
