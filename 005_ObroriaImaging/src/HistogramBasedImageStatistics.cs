@@ -30,8 +30,9 @@ namespace Obroria.Imaging
 			// Thresholds at the float limits mean "no bound". Other thresholds are rounded inward
 			// to whole bins, so only bins fully inside the range count: 10.2 starts at bin 11, and
 			// 200.7 ends at bin 200.
-			uint low = (this.LowThreshold != Single.MinValue) ? (uint)Math.Ceiling(this.LowThreshold) : 0;
-			uint high = (this.HighThreshold != Single.MaxValue) ? (uint)Math.Floor(this.HighThreshold) : (uint)histogramData.Length - 1;
+			float binSize = this.Histogram.BinSize;
+			uint low = (this.LowThreshold / binSize > 0) ? (uint)Math.Ceiling(this.LowThreshold / binSize) : 0;
+			uint high = (this.HighThreshold / binSize < histogramData.Length - 1) ? (uint)Math.Floor(this.HighThreshold / binSize) : (uint)histogramData.Length - 1;
 
 			int count = 0;
 			long sum = 0;
