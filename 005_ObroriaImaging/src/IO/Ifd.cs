@@ -167,10 +167,9 @@ namespace Obroria.Imaging.IO
             // Bits 16-23 of the fourth element hold the decimal scale; the mask keeps only 4 of
             // them, so scales up to 15 are read.
             int[] bits = decimal.GetBits(value);
-            int divider = (bits[3] & 0x000F0000) >> 16;
-            // ToInt32 drops the fractional part, so 2.5 is written as 2/1 while the scale is not
-            // used as a power of ten.
-            int temp = decimal.ToInt32(value);
+            int divider = (int)Math.Pow(10, (bits[3] & 0x000F0000) >> 16);
+            // The value is scaled by the power of ten, so 2.5 is written as 25/10.
+            int temp = decimal.ToInt32(value * divider);
 
             byte[] data1 = BitConverter.GetBytes(temp);
             byte[] data2 = BitConverter.GetBytes(divider);
@@ -271,7 +270,7 @@ namespace Obroria.Imaging.IO
                     return TiffFieldType.Long;
 
                 case TiffTag.ExtraSamples:
-                    return TiffFieldType.Byte;
+                    return TiffFieldType.Short;
 
                 case TiffTag.ImageWidth:
                 case TiffTag.ImageLength:
