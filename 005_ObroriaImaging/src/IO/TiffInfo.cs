@@ -45,7 +45,7 @@ namespace Obroria.Imaging.IO
 			case TiffResolutionUnit.Inch:
 				return value;
 			case TiffResolutionUnit.Centimeter:
-				return value / 2.54f;
+				return value * 2.54f;
 			default:
 				return 0;
 			}
