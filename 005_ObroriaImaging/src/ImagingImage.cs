@@ -775,6 +775,10 @@ namespace Obroria.Imaging
                 throw new ArgumentOutOfRangeException("sourceX");
             if ((sourceY < 0) || (sourceY >= Height))
                 throw new ArgumentOutOfRangeException("sourceY");
+            if (destX < 0)
+                throw new ArgumentOutOfRangeException("destX");
+            if (destY < 0)
+                throw new ArgumentOutOfRangeException("destY");
             // The width and height checks bound both the source and the destination rectangles, so
             // CopyToCore never runs past either buffer.
             if ((width < 0) || (sourceX + width > Width) || (destX + width > image.Width))
