@@ -64,6 +64,7 @@ namespace Obroria.Imaging
 				if (_regionOfInterest != value)
 				{
 					_regionOfInterest = value;
+					InvalidateHistogram();
 					InvalidateStatistics();
 				}
 			}
