@@ -139,10 +139,9 @@ namespace Obroria.Imaging
             set {
                 if (this._wedgeColor != value) {
                     this._wedgeColor = value;
-                    // Update already raises LookupTableChanged, so the next line raises it a
-                    // second time. The table is not recomputed here; only Reset applies the new
-                    // colour.
-                    this.Update();
+                    // A built table is recomputed with the new colour, keeping the other settings,
+                    // and LookupTableChanged is raised once.
+                    if (Lut != null) CreateTable();
                     OnLookupTableChanged();
                 }
             }
