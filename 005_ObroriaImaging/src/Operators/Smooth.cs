@@ -22,7 +22,7 @@ namespace Obroria.Imaging.Operators
 
         public Smooth(int rank, SmoothKernelType kernelType)
         {
-            this.KernelType = kernelType;
+            this.kernelType = kernelType;
             // Rank is assigned after KernelType because the rank change triggers CreateFilter,
             // which reads KernelType.
             this.Rank = rank;
@@ -36,9 +36,8 @@ namespace Obroria.Imaging.Operators
         public SmoothKernelType KernelType
         {
             get { return this.kernelType; }
-            // Changing the type does not rebuild the kernel. It takes effect only on the next rank
-            // change.
-            set { this.kernelType = value; }
+            // Changing the type rebuilds the kernel for the current rank.
+            set { this.kernelType = value; CreateFilter(); }
         }
 
         protected override void OnRankChanged()
@@ -63,9 +62,9 @@ namespace Obroria.Imaging.Operators
                         }
 
                         this.Kernel = kernel;
-                        // The divisor is 90% of the kernel sum, which brightens the output
-                        // slightly. For rank 3, 9*9/10 gives 8.
-                        this.Scale = rank * rank * 9 / 10;
+                        // The divisor is the kernel sum, so the output is the plain average.
+                        // For rank 3 this gives 9.
+                        this.Scale = rank * rank;
                     }
                     break;
                 case SmoothKernelType.Standard:
