@@ -86,6 +86,7 @@ namespace Obroria.Imaging.TemplateMatching {
       int done = threadCount - 1;
       ManualResetEvent mre = null;
       object o = new object();
+      Exception workerError = null;
 
       // start threads (if threadCount > 1, main thread will be extra (+1) thread
       if (threadCount > 1) {
@@ -96,9 +97,14 @@ namespace Obroria.Imaging.TemplateMatching {
           int yStart = roi.Top + t * partitionHeight;
           // Capturing the values is indispensible otherwise all threads would use the same y value
           lock (o) ThreadPool.QueueUserWorkItem(delegate(object param) {
-            ProcessMatcher(image, roi, template, templateRoi, resultImage, yStart, partitionHeight);
-            // Interlocked keeps the countdown correct when workers finish at the same time.
-            if (Interlocked.Decrement(ref done) == 0) mre.Set();
+            try {
+              ProcessMatcher(image, roi, template, templateRoi, resultImage, yStart, partitionHeight);
+            } catch (Exception ex) {
+              workerError = ex;
+            } finally {
+              // Interlocked keeps the countdown correct when workers finish at the same time.
+              if (Interlocked.Decrement(ref done) == 0) mre.Set();
+            }
           });
         }
       }
@@ -116,6 +122,7 @@ namespace Obroria.Imaging.TemplateMatching {
         // The event is closed only after every worker has signalled it, so no worker can call Set
         // on a closed handle.
         mre.Close();
+        if (workerError != null) throw workerError;
       }
 
       return resultImage;
