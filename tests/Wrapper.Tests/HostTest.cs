@@ -159,8 +159,10 @@ namespace Wrapper.Tests
             var watch = Stopwatch.StartNew();
             while (!condition())
             {
-                Assert.True(watch.ElapsedMilliseconds < 60000, "timed out waiting for " + what + ": " + _hostOutput
-                    + "\nscanner: " + _device?.Tail());
+                // The message reads the host's output, which the host thread is writing, so it is
+                // built only once the time is up.
+                if (watch.ElapsedMilliseconds >= 60000)
+                    Assert.True(false, "timed out waiting for " + what + ": " + _hostOutput + "\nscanner: " + _device?.Tail());
                 Thread.Sleep(50);
             }
         }
