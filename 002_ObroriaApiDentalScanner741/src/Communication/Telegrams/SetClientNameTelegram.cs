@@ -75,9 +75,9 @@ namespace Obroria.Api.DentalScanner741.Communication.Telegrams
 		protected override void DeserializeCore(Queue<byte> data)
 		{
 			base.DeserializeCore(data);
-			DequeueByte(data); //Namelength
-			// The length byte is ignored, and all remaining bytes are decoded as the name.
-			Name = Encoding.Unicode.GetString(data.ToArray());
+			int nameLength = DequeueByte(data); //Namelength
+			// Only the announced bytes are decoded, and the trailing terminator is dropped.
+			Name = Encoding.Unicode.GetString(data.ToArray(), 0, Math.Min(nameLength, data.Count)).TrimEnd('\0');
 		}
 	}
 }
