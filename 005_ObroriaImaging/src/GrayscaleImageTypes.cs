@@ -333,6 +333,7 @@ namespace Obroria.Imaging
         {
             ValidateToDibSectionArguments(imgX, imgY, width, height, bmp, bmpX, bmpY);
             if (lut == null) throw new ArgumentNullException();
+            if (height == 0) return;
 
             int[] colors = lut.GetTable();
 
