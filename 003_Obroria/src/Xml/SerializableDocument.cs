@@ -86,7 +86,8 @@ namespace Obroria.Xml
         {
             if ( SerializableSubObjects != null)
                 foreach (var item in SerializableSubObjects)
-                    item.ResetUnsavedChanges();
+                    if (item != null)
+                        item.ResetUnsavedChanges();
             HasUnsavedChanges = false;
         }
 
@@ -96,7 +97,8 @@ namespace Obroria.Xml
             ToXmlCore(node);
             if (SerializableSubObjects != null)
                 foreach (var item in SerializableSubObjects)
-                    node.Add(item.ToXml());
+                    if (item != null)
+                        node.Add(item.ToXml());
             ResetUnsavedChanges();
             return node;
         }
