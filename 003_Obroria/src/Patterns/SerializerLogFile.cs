@@ -93,7 +93,7 @@ namespace Obroria.Patterns
         {
             // Each message line gets eight spaces of indent and the closing tag four, so "a\nb"
             // becomes "\r\n        a\r\n        b\r\n    ".
-            message = "\n" + message;
+            message = "\n" + message.Replace("\r\n", "\n");
             message = message.Replace("\n", "\r\n        ");
             message += "\r\n    ";
             return new LogEntry(message);
