@@ -351,7 +351,7 @@ namespace Obroria.Windows.Forms
 			return accepted;
 		}
 
-		private TreeNode FindTreeNode(PropertyPageNode node)
+		protected TreeNode FindTreeNode(PropertyPageNode node)
 		{
 			return FindTreeNode(_treeView.Nodes, node);
 		}

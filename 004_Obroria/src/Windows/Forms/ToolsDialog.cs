@@ -58,6 +58,7 @@ namespace Obroria.Windows.Forms
 			// The array holds exactly one button per node. The shared OptionGroup keeps only one
 			// button checked at a time.
 			_navigationPane.Items.AddRange(buttons);
+			_treeView.SelectedNode = FindTreeNode(SelectedNode);
 		}
 
 		private void ButtonClick(object sender, EventArgs e)
@@ -67,6 +68,7 @@ namespace Obroria.Windows.Forms
 			_treeView.Nodes.Clear();
 			foreach (PropertyPageNode childNode in node.Nodes)
 				AddPropertyTreeNode(_treeView.Nodes, childNode);
+			_treeView.SelectedNode = FindTreeNode(SelectedNode);
 		}
 
 		/// <summary> 
