@@ -182,7 +182,9 @@ namespace Obroria.DotNetBar
 					_parent.SelectedIndex = -1;
 				else if (_parent._selectedIndex > index)
 					_parent._selectedIndex--;
+				T2 line = this[index];
 				_parent.Controls.RemoveAt(index);
+				line.Dispose();
 				// Later lines move up, stacked as AddLine places them.
 				for (int i = index; i < Count; i++)
 					this[i].Top = i > 0 ? this[i - 1].Bottom + LineSpacing : _parent.Padding.Top + _parent.AutoScrollPosition.Y;
