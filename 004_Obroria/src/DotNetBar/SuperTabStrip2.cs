@@ -140,5 +140,13 @@ namespace Obroria.DotNetBar
             if (_lastMouseOverTab != null)
                 ShowSuperTooltip(_lastMouseOverTab);
         }
+
+        protected override void Dispose(bool disposing) {
+            if (disposing) {
+                _tooltipDisplayDelay.Dispose();
+                _superTooltip.Dispose();
+            }
+            base.Dispose(disposing);
+        }
     }
 }
