@@ -44,6 +44,13 @@ namespace Obroria.Tests
 		public OtherAppendCommand(List<string> target, string text) : base(target, text) { }
 	}
 
+	public class CanceledCommand : Command
+	{
+		public CanceledCommand() : base("Canceled", UndoBehavior.Normal, false) { }
+		protected override bool DoCore() { return false; }
+		protected override void UndoCore() { }
+	}
+
 	public class CommandProcessorTests
 	{
 		readonly List<string> _list = new List<string>();
@@ -72,6 +79,19 @@ namespace Obroria.Tests
 			Assert.Equal("", Text);
 			Assert.Equal(0, p.DoneCount);
 			Assert.Equal(3, p.UndoneCount);
+		}
+
+		[Fact]
+		public void AMacroWhoseChildIsCanceledStopsAndIsNotRecorded()
+		{
+			var p = new CommandProcessor();
+			var macro = new MacroCommand("Three");
+			macro.Add(Append("a"));
+			macro.Add(new CanceledCommand());
+			macro.Add(Append("c"));
+			Assert.False(p.Do(macro));
+			Assert.Equal("a", Text);
+			Assert.Equal(0, p.DoneCount);
 		}
 
 		[Theory]

@@ -29,6 +29,7 @@ namespace Obroria.Tests
 				log.Written += (s, e) => written = e.Message;
 				log.WriteLine("two");
 				log.ChangeLogFileName("renamed.log");
+				log.ChangeLogFileName("renamed.log");
 				log.WriteLine("three");
 			}
 			Assert.Equal("three", written);
@@ -80,6 +81,9 @@ namespace Obroria.Tests
 			Assert.True(finished > 0);
 			first.Reset();
 			Assert.False(first.IsFinished);
+			first.ElapsedTime = TimeSpan.FromSeconds(12);
+			Assert.Equal(100, first.Progress);
+			Assert.True(first.IsFinished);
 		}
 
 		[Fact]

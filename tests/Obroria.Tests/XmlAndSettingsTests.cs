@@ -23,6 +23,12 @@ namespace Obroria.Tests
 		public Drawing() : base("Drawing") { SerializableSubObjects = new List<ISerializableObject> { Part }; }
 	}
 
+	public class PartGroup : SerializableObject
+	{
+		public readonly Part Part = new Part { Name = "jaw" };
+		public PartGroup() : base("PartGroup") { SerializableSubObjects = new List<ISerializableObject> { Part, null }; }
+	}
+
 	public class XmlAndSettingsTests
 	{
 		[Fact]
@@ -43,6 +49,16 @@ namespace Obroria.Tests
 			loaded.FromXml(new XElement("File", xml));
 			Assert.Equal("jaw", loaded.Part.Name);
 			Assert.True(loaded.IsRecovery);
+			Assert.False(loaded.Part.HasUnsavedChanges);
+		}
+
+		[Fact]
+		public void NullSubObjectsAreSkipped()
+		{
+			var xml = new PartGroup().ToXml();
+			Assert.Equal("<PartGroup><Part name=\"jaw\" /></PartGroup>", xml.ToString(SaveOptions.DisableFormatting));
+			var loaded = new PartGroup();
+			loaded.FromXml(xml);
 			Assert.False(loaded.Part.HasUnsavedChanges);
 		}
 
