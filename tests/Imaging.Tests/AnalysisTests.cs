@@ -47,6 +47,34 @@ namespace Imaging.Tests
 		}
 
 		[Fact]
+		public void FloatHistogramPutsOutOfRangeValuesInTheEndBins()
+		{
+			var image = new GrayscaleImageFloat(2, 2);
+			image.SetPixel(0, 0, 2f);
+			image.SetPixel(1, 0, -1f);
+			image.SetPixel(0, 1, float.NaN);
+			image.SetPixel(1, 1, 0.5f);
+			var histogram = image.GetHistogram();
+			Assert.Equal(2, histogram.Bins[0]);
+			Assert.Equal(1, histogram.Bins[histogram.BinCount - 1]);
+			Assert.Equal(4, histogram.GetCount(0, histogram.BinCount - 1));
+		}
+
+		[Fact]
+		public void ThresholdsOutsideTheBinsAreClamped()
+		{
+			var image = new GrayscaleImage8Bps(2, 2);
+			image.SetPixels(0, 0, new[] { 10, 20 });
+			image.SetPixels(0, 1, new[] { 30, 40 });
+			var statistics = image.GetStatistics();
+			statistics.HighThreshold = 300;
+			Assert.Equal(4, statistics.Count);
+			statistics.LowThreshold = -5;
+			Assert.Equal(4, statistics.Count);
+			Assert.Equal(10, statistics.Min);
+		}
+
+		[Fact]
 		public void MaskedMedianOf31BitImageUsesOnlyMaskedPixels()
 		{
 			// Values 1..12 in a 4x3 image; the mask selects the last row, 9..12.

@@ -41,6 +41,17 @@ namespace Imaging.Tests
 		}
 
 		[Fact]
+		public void ZeroHeightCopiesDoNothingAndNegativeDestinationsAreRefused()
+		{
+			var image = new GrayscaleImage8Bps(4, 3);
+			using (var bitmap = new Bitmap(4, 3, System.Drawing.Imaging.PixelFormat.Format32bppRgb))
+				image.CopyFromBitmap(bitmap, 0, 0, 0, 0, 4, 0);
+			var source = (ImagingImage)Pattern(SampleResolution.Byte, 2, 2);
+			Assert.Throws<System.ArgumentOutOfRangeException>(() => source.CopyTo(0, 0, 2, 2, image, -1, 1));
+			Assert.Equal(0, image.GetPixel(3, 0));
+		}
+
+		[Fact]
 		public void ResizesCopiesRotatesConvertsAndSplits()
 		{
 			var image = Pattern(SampleResolution.Byte, 5, 3);
