@@ -3,7 +3,11 @@ using System.Collections.Concurrent;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Collections.Generic;
 using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
 using Obroria.Api.DentalScanner741;
 using Obroria.Api.DentalScanner741.Communication;
 using Obroria.Api.DentalScanner741.Communication.Telegrams;
@@ -141,6 +145,58 @@ namespace Api.Tests
                 Assert.Equal("03 00 70 10 C8 00", Hex.String(device.Frames.Last(f => f[0] == 3).Take(2).Concat(device.Frames.Last(f => f[0] == 3).Skip(8))));
                 scanner.Dispose();
             }
+        }
+
+        /// <summary>Answers one TcpApi request with <paramref name="parts"/>, 200 ms apart; resets the connection when <paramref name="reset"/>.</summary>
+        private static byte[] FirmwareExchange(bool reset, out bool result, params string[] parts)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var server = Task.Run(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                {
+                    var stream = client.GetStream();
+                    stream.Read(new byte[9], 0, 9);
+                    foreach (var part in parts)
+                    {
+                        var bytes = Hex.Bytes(part);
+                        stream.Write(bytes, 0, bytes.Length);
+                        stream.Flush();
+                        Thread.Sleep(200);
+                    }
+                    if (reset)
+                    {
+                        client.Client.LingerState = new LingerOption(true, 0);
+                        client.Client.Close();
+                    }
+                }
+            });
+            var api = new TcpApi(new IPEndPoint(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port));
+            result = api.SendReceiveTelegramm(9, 1, new List<byte> { 0xAA });
+            server.Wait(5000);
+            listener.Stop();
+            return api.MessageData;
+        }
+
+        [Fact]
+        public void TcpApiReadsAnAnswerWhoseHeaderArrivesInTwoParts()
+        {
+            bool result;
+            var answer = FirmwareExchange(false, out result, "09 01 00 00", "00 00 00 01 00");
+
+            Assert.True(result);
+            Assert.Equal("09 01 00 00 00 00 00 01 00", Hex.String(answer));
+        }
+
+        [Fact]
+        public void TcpApiReportsAnAnswerCutOffByAReset()
+        {
+            bool result;
+            var answer = FirmwareExchange(true, out result, "09 01 00 00 00 00 00 0A 00 00 00");
+
+            Assert.False(result);
+            Assert.Empty(answer);
         }
     }
 }
