@@ -91,5 +91,15 @@ namespace Forms.Tests
 				Assert.Equal(new[] { "b.preset", "c.txt" }, Directory.GetFiles(_dir).Select(Path.GetFileName).OrderBy(n => n));
 			}
 		}
+
+		[Fact]
+		public void SavePresetKeepsADottedNameWhole()
+		{
+			using (var d = new SavePresetDialog { PresetsDirectory = _dir, PresetExtension = "preset", DefaultName = "New" }) {
+				DialogResult result = Ui.Modal(() => d.ShowDialog(), f => Name(f, "Scan v1.2"));
+				Assert.Equal(DialogResult.OK, result);
+				Assert.Equal(Path.Combine(_dir, "Scan v1.2.preset"), d.Path);
+			}
+		}
 	}
 }

@@ -165,5 +165,28 @@ namespace Forms.Tests
 				d.Close();
 			}
 		}
+
+		[Fact]
+		public void TheTreeKeepsShowingTheSelectedPageAfterExpertModeChanges()
+		{
+			var general = new Page();
+			var network = new Page();
+			using (var d = new Dialog { AllowExpert = true }) {
+				d.Nodes.Add(new PropertyPageNode("General", general));
+				d.Nodes.Add(new PropertyPageNode("Network", network));
+				d.Show();
+				Application.DoEvents();
+				var tree = Ui.Find<TreeView>(d, t => true);
+				tree.SelectedNode = tree.Nodes[1];
+				Assert.Same(network, d.SelectedPage);
+
+				Ui.Find<CheckBoxX>(d, c => true).Checked = true;
+				Assert.True(d.ExpertMode);
+				Assert.Same(network, d.SelectedPage);
+				Assert.NotNull(tree.SelectedNode);
+				Assert.Equal("Network", tree.SelectedNode.Text);
+				d.Close();
+			}
+		}
 	}
 }
