@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
@@ -137,6 +138,9 @@ namespace Wrapper.Tests
         [InlineData(12297, true, "en-US")]
         [InlineData(1031, true, "de-DE")]
         [InlineData(2052, true, "zh-CN")]
+        [InlineData(1044, true, "nb-NO-NO")]
+        [InlineData(10250, true, "es-PE")]
+        [InlineData(18441, true, "en-SG")]
         [InlineData(0, false, "unknown")]
         [InlineData(99999, false, "unknown")]
         public void TranslateLCIdGivesTheCultureOrUnknown(int lcid, bool known, string culture)
@@ -144,6 +148,21 @@ namespace Wrapper.Tests
             string result = "previous";
             Assert.Equal(known, TranslateLCId.TranslateLCIdToCountryAbbr(lcid, ref result));
             Assert.Equal(culture, result);
+        }
+
+        [Fact]
+        public void ShrinkingTheBackupFolderDeletesOnlyTheOldestScans()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(dir);
+            foreach (string name in new[] { "notes.txt", "1.tif", "2.tif", "3.tif" })
+            {
+                File.WriteAllText(dir + name, name);
+                Thread.Sleep(50);
+            }
+            new CDentalScannerController().ShrinkSizeOfDir(dir, 2);
+            Assert.Equal(new[] { "2.tif", "3.tif", "notes.txt" }, Array.ConvertAll(Directory.GetFiles(dir), Path.GetFileName).OrderBy(n => n));
+            Directory.Delete(dir, true);
         }
 
         [Fact]
