@@ -126,8 +126,7 @@ namespace Obroria
             int index = 0;
             foreach (float value in array)
             {
-                float value2 = value;
-                CollectionArray[index++] = value2;
+                CollectionArray[index++] = value;
             }
 
             this.CalcStatistics();
@@ -140,8 +139,7 @@ namespace Obroria
             int index = 0;
             foreach (double value in array)
             {
-                var value2 = (double)value;
-                CollectionArray[index++] = value2;
+                CollectionArray[index++] = value;
             }
 
             this.CalcStatistics();
