@@ -208,10 +208,10 @@ namespace Obroria
         {
             while (!_progressWorker.CancellationPending)
             {
-                int progress = Environment.TickCount - _startTimeTicks;
+                int elapsedMilliseconds = Environment.TickCount - _startTimeTicks;
                 // The percentage is derived from wall time. For example, 1500 ms of an expected
                 // 3000 gives 50. It is capped at 99, so only Finish reaches 100.
-                float value = this.ExecutionDuration == 0 ? 0 : (float)progress / this.ExecutionDuration * 100;
+                float value = this.ExecutionDuration == 0 ? 0 : (float)elapsedMilliseconds / this.ExecutionDuration * 100;
                 this.Progress = Math.Min(value, 99);
             }
         }

@@ -31,10 +31,10 @@ namespace Obroria.Collections
 		    {
 			    // The comparison uses the full path, so setting an equivalent relative path raises
 			    // no PathChanged.
-			    string v = System.IO.Path.GetFullPath(value);
-			    if (_path != v)
+			    string fullPath = System.IO.Path.GetFullPath(value);
+			    if (_path != fullPath)
 			    {
-                    _path = System.IO.Path.GetFullPath(value);
+                    _path = fullPath;
 				    OnPathChanged();
 			    }
             }

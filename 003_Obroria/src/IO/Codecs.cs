@@ -12,11 +12,11 @@ namespace Obroria.IO
 	/// </summary>
 	public class Codecs<T> : IEnumerable<Codec<T>> where T : new()
 	{
-		private List<Codec<T>> _codes = new List<Codec<T>>();
+		private List<Codec<T>> _codecs = new List<Codec<T>>();
 
 		public Codec<T> this[int index]
 		{
-			get { return _codes[index]; }
+			get { return _codecs[index]; }
 		}
 
 		/// <summary>
@@ -27,8 +27,8 @@ namespace Obroria.IO
 		{
 			get
 			{
-				List<Codec<T>> codecs = new List<Codec<T>>(_codes.Count);
-				codecs.AddRange(_codes.Where(codec => (codec.Type & CodecTypes.Decoder) != 0));
+				List<Codec<T>> codecs = new List<Codec<T>>(_codecs.Count);
+				codecs.AddRange(_codecs.Where(codec => (codec.Type & CodecTypes.Decoder) != 0));
 				return new CodecCollection<T>(codecs);
 			}
 		}
@@ -37,27 +37,27 @@ namespace Obroria.IO
 		{
 			get
 			{
-				List<Codec<T>> codecs = new List<Codec<T>>(_codes.Count);
-				codecs.AddRange(_codes.Where(codec => (codec.Type & CodecTypes.Encoder) != 0));
+				List<Codec<T>> codecs = new List<Codec<T>>(_codecs.Count);
+				codecs.AddRange(_codecs.Where(codec => (codec.Type & CodecTypes.Encoder) != 0));
 				return new CodecCollection<T>(codecs);
 			}
 		}
 
 		public void Add(Codec<T> codec)
 		{
-			_codes.Add(codec);
+			_codecs.Add(codec);
 		}
 
 		#region IEnumerable members
 
 		public IEnumerator<Codec<T>> GetEnumerator()
 		{
-			return _codes.GetEnumerator();
+			return _codecs.GetEnumerator();
 		}
 
 		IEnumerator IEnumerable.GetEnumerator()
 		{
-			return _codes.GetEnumerator();
+			return _codecs.GetEnumerator();
 		}
 
 		#endregion

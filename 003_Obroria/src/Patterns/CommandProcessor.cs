@@ -852,8 +852,7 @@ namespace Obroria.Patterns
         /// </summary>
         public virtual void Repeat()
         {
-            var repeat = CreateCommand<RepeatCommand>();
-            Do(repeat);
+            Do(CreateCommand<RepeatCommand>());
             OnCommandCompleted(new CommandCompletedEventArgs(_commandProcessorCommandCompletedCommand));
             OnUpdateUI();
         }
@@ -1086,9 +1085,9 @@ namespace Obroria.Patterns
                         if ((_commandHistory.DoneCount > 0) && (_commandHistory.PeekDone() is NoPromptMacro))
                         {
                             var noPromptMacro = (NoPromptMacro)_commandHistory.PeekDone();
-                            foreach (var qCommand in _noPromptMacro)
+                            foreach (var pendingCommand in _noPromptMacro)
                             {
-                                noPromptMacro.Add(qCommand);
+                                noPromptMacro.Add(pendingCommand);
                             }
                         }
                         else

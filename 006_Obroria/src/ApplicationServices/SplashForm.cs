@@ -307,13 +307,13 @@ namespace Obroria.ApplicationServices
 			}
 		}
 
-		private void SetRemainingTimeCrossThread(string myParameter)
+		private void SetRemainingTimeCrossThread(string text)
 		{
             // ReadIncrements runs on whichever thread calls SetReference.
             if (InvokeRequired)
-				Invoke(new MethodInvoker(() => SetRemainingTimeCrossThread(myParameter) ));
+				Invoke(new MethodInvoker(() => SetRemainingTimeCrossThread(text) ));
 			else
-				_remainingTimeLabel.Text = myParameter;
+				_remainingTimeLabel.Text = text;
 		}
 
 		private void PanelStatus_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
