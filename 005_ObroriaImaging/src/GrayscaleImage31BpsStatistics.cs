@@ -93,10 +93,10 @@ namespace Obroria.Imaging
                 }
             }
 
-            var yStart2 = RegionOfInterest.Y + (partitionCount - 1) * partitionHeight;
+            var lastYStart = RegionOfInterest.Y + (partitionCount - 1) * partitionHeight;
             // The last partition's height runs to the region's bottom edge, so it also takes the
             // remainder rows left by the integer division.
-            CalcStatisticsPartition(yStart2, RegionOfInterest.Y + RegionOfInterest.Height - yStart2, partitionData, partitionCount - 1);
+            CalcStatisticsPartition(lastYStart, RegionOfInterest.Y + RegionOfInterest.Height - lastYStart, partitionData, partitionCount - 1);
             if (mre != null)
             {
                 // Wait here because the workers write into partitionData. Reading it before the
@@ -109,14 +109,14 @@ namespace Obroria.Imaging
 
             // Start from the last partition, which always exists, then fold in the others. This
             // works even when only one partition was used.
-            double pixelMean = partitionData[partitionCount - 1].PixelSum;
+            double pixelSum = partitionData[partitionCount - 1].PixelSum;
             double sumV = partitionData[partitionCount - 1].SumV;
             double min = partitionData[partitionCount - 1].Min;
             double max = partitionData[partitionCount - 1].Max;
             int pixelCount = partitionData[partitionCount - 1].PixelCount;
             for (int i = 0; i < partitionCount - 1; ++i)
             {
-                pixelMean += partitionData[i].PixelSum;
+                pixelSum += partitionData[i].PixelSum;
                 sumV += partitionData[i].SumV;
                 min = Math.Min(partitionData[i].Min, min);
                 max = Math.Max(partitionData[i].Max, max);
@@ -126,10 +126,10 @@ namespace Obroria.Imaging
             Min = min;
             Max = max;
             Count = pixelCount;
-            Sum = pixelMean;
+            Sum = pixelSum;
             SquaredSum = sumV;
 
-            double avg = pixelMean / pixelCount;
+            double avg = pixelSum / pixelCount;
             // Sample variance from running sums: (sum of squares - n * mean squared) / (n - 1).
             // For example, values 1, 2, 3 give sum 6 and squares 14, so (14 - 3 * 4) / 2 = 1.
             Variance = (sumV - pixelCount * avg * avg) / (pixelCount - 1);
@@ -157,7 +157,7 @@ namespace Obroria.Imaging
             int max = 0;
             // Use 64-bit accumulators, and widen each value before squaring. A single 2^30 value
             // squared is 2^60, which does not fit in an int.
-            long pixelMean = 0;
+            long pixelSum = 0;
             long sumV = 0;
             int pixelCount = 0;
 
@@ -181,7 +181,7 @@ namespace Obroria.Imaging
                         if (value > max)
                             max = value;
 
-                        pixelMean += value;
+                        pixelSum += value;
                         sumV += (long)value * value;
                         ++pixelCount;
                     }
@@ -215,7 +215,7 @@ namespace Obroria.Imaging
                         if (value > max)
                             max = value;
 
-                        pixelMean += value;
+                        pixelSum += value;
                         sumV += (long)value * value;
                         ++pixelCount;
                     }
@@ -225,7 +225,7 @@ namespace Obroria.Imaging
             // Each partition writes only its own slot, so the array needs no locking.
             statistics[partitionIndex].Min = min;
             statistics[partitionIndex].Max = max;
-            statistics[partitionIndex].PixelSum = pixelMean;
+            statistics[partitionIndex].PixelSum = pixelSum;
             statistics[partitionIndex].SumV = sumV;
             statistics[partitionIndex].PixelCount = pixelCount;
         }        

@@ -124,7 +124,7 @@ namespace Obroria.Imaging
                 PixelFormat.Format32bppArgb);
 
             int[] arr = new int[width];
-            int mod = bData.Stride;
+            int stride = bData.Stride;
             long p = bData.Scan0.ToInt64();
 
             // write pixel
@@ -139,7 +139,7 @@ namespace Obroria.Imaging
                 // Copies one converted row into the locked bitmap memory, then moves to the next
                 // bitmap row.
                 Marshal.Copy(arr, 0, new System.IntPtr(p), width);
-                p += mod;
+                p += stride;
             }
             // The bits must be unlocked before the bitmap is used again; an exception above leaves
             // them locked.

@@ -201,7 +201,7 @@ namespace Obroria.Imaging
                         int yStart = i * partitionHeight;
                         // yStart is declared inside the loop, so each closure captures its own
                         // copy rather than the shared i.
-                        ThreadPool.QueueUserWorkItem((param0) => {
+                        ThreadPool.QueueUserWorkItem(state => {
                             ScaleBrightnessCore(image, yStart, partitionHeight, scaleFactor);
                             // Only the pool items decrement, so the event fires when all
                             // threadCount - 1 of them finish. The calling thread's share is
@@ -252,7 +252,7 @@ namespace Obroria.Imaging
                 for (int i = 0; i < threadCount - 1; i++) {
                     lock (syncEvent) {
                         int yStart = i * partitionHeight;
-                        ThreadPool.QueueUserWorkItem((param0) => {
+                        ThreadPool.QueueUserWorkItem(state => {
                             // Each partition offsets both the source and the destination row by
                             // yStart, so the rows stay aligned.
                             CopyFromBitmapCore(bmp, sourceX, sourceY + yStart, width, partitionHeight, destinationX, destinationY + yStart, transparentColor);
@@ -290,7 +290,7 @@ namespace Obroria.Imaging
                 for (int i = 0; i < threadCount - 1; i++) {
                     lock (syncEvent) {
                         int yStart = i * partitionHeight;
-                        ThreadPool.QueueUserWorkItem ((param0) => {
+                        ThreadPool.QueueUserWorkItem (state => {
                             CopyFromBitmapCore (bmp, sourceX, sourceY + yStart, width, partitionHeight, destinationX, destinationY + yStart);
                             if (Interlocked.Decrement (ref done) == 0) tdone.Set ();
                         });

@@ -103,14 +103,14 @@ namespace Obroria.Imaging
                     for (Int32 x = xStart; x < xEnd; x++) bins[ToBinIndex((Data[index++] - MinValue) * binsFactor, bins.Length)]++;   // Converts each value in image data to a bin index
                 }
             } else {
-                Int32 j = roi.Y;
+                Int32 roiY = roi.Y;
                 for (Int32 y = yStart; y < yEnd; y++) {
                     Int32 index = y * Width + xStart;
                     // The mask is read in ROI-relative coordinates, so mask (0,0) corresponds to
                     // the ROI origin (roi.X, roi.Y).
-                    Int32 j2 = y - j;
+                    Int32 maskY = y - roiY;
                     for (Int32 x = 0; x < width; x++, index++)
-                        if (mask.GetPixel(x, j2) != 0)// if value is 0 => discard it
+                        if (mask.GetPixel(x, maskY) != 0)// if value is 0 => discard it
                             bins[ToBinIndex((Data[index] - MinValue) * binsFactor, bins.Length)]++;   // Converts each value in image data to a bin index
                 }
             }

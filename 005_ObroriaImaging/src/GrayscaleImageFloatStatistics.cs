@@ -69,7 +69,7 @@ namespace Obroria.Imaging
                         // Copies the loop values per iteration, because the delegate would
                         // otherwise see the shared loop variable after it has changed.
                         var iThreadStart = new { index = i, yStart = RegionOfInterest.Y + i * partitionHeight };
-                        ThreadPool.QueueUserWorkItem(delegate(object param0)
+                        ThreadPool.QueueUserWorkItem(delegate(object state)
                         {
                             try { CalcStatisticsPartition(iThreadStart.yStart, partitionHeight, partitionData,
                                 iThreadStart.index); }

@@ -68,7 +68,7 @@ namespace Obroria.Imaging
 			// The thread count is capped by the region height, so every partition gets at least
 			// one row. A height of 3 on 8 cores gives 3 threads.
 			int threadCount = Math.Min (this.RegionOfInterest.Height, Environment.ProcessorCount);
-			int partitionCount = threadCount - 1;
+			int lastPartition = threadCount - 1;
 
 			PartitionStatistics[] partitionData = new PartitionStatistics[threadCount];
 
@@ -78,7 +78,7 @@ namespace Obroria.Imaging
 
 			// Counts only the queued work items. The one that brings it to zero sets the event,
 			// and the calling thread's own partition is not counted.
-			int done = partitionCount;
+			int done = lastPartition;
 			ManualResetEvent mre = null;
 			object syncObject = new object();
 			// An exception of a queued partition, thrown to the caller after the wait.
@@ -127,10 +127,10 @@ namespace Obroria.Imaging
 			}
 
 			// Sum up all partitions to the centroid
-			double sumX = partitionData[partitionCount].SumX;
-			double sumY = partitionData[partitionCount].SumY;
-			int count = partitionData[partitionCount].PixelCount;
-			for (int i = 0; i < partitionCount; i++)
+			double sumX = partitionData[lastPartition].SumX;
+			double sumY = partitionData[lastPartition].SumY;
+			int count = partitionData[lastPartition].PixelCount;
+			for (int i = 0; i < lastPartition; i++)
 			{
 				sumX += partitionData[i].SumX;
 				sumY += partitionData[i].SumY;

@@ -527,8 +527,8 @@ namespace Obroria.Imaging
 
         public override void GetPixels(RegionOfInterest roi, int[] values)
         {
-            int offserSrc = 0;
-            int offsetDest = roi.Y*Width + roi.X;
+            int valuesIndex = 0;
+            int sourceIndex = roi.Y*Width + roi.X;
             // Amount to step forward after each row to reach the start of the next row of the
             // region.
             int add = Width - roi.Width;
@@ -537,8 +537,8 @@ namespace Obroria.Imaging
             for (int y0 = roi.Height, y = 0; y < y0; y++)
             {
                 for (int x = 0; x < width; x++)
-                    values[offserSrc++] = Data[offsetDest++];
-                offsetDest += add;
+                    values[valuesIndex++] = Data[sourceIndex++];
+                sourceIndex += add;
             }
         }
 
@@ -787,16 +787,16 @@ namespace Obroria.Imaging
 
         public override void GetPixels(RegionOfInterest roi, int[] values)
         {
-            int offserSrc = 0;
-            int offsetDest = roi.Y*Width + roi.X;
+            int valuesIndex = 0;
+            int sourceIndex = roi.Y*Width + roi.X;
             int add = Width - roi.Width;
             int width = roi.Width;
 
             for (int y0 = roi.Height, y = 0; y < y0; y++)
             {
                 for (int x = 0; x < width; x++)
-                    values[offserSrc++] = Data[offsetDest++];
-                offsetDest += add;
+                    values[valuesIndex++] = Data[sourceIndex++];
+                sourceIndex += add;
             }
         }
 

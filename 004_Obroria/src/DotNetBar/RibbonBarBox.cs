@@ -159,11 +159,11 @@ namespace Obroria.DotNetBar
 						int c = value - Count;
 						// The first new index; only lines from there on are updated, in one batch
 						// after all are added.
-						int li = Count;
+						int firstNewLine = Count;
 						for (int i = 0; i < c; i++)
 							AddCore();
 						if (c > 0)
-							_parent.UpdateLines(li);
+							_parent.UpdateLines(firstNewLine);
 					}
 				}
 			}

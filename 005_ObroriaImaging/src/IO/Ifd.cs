@@ -149,11 +149,11 @@ namespace Obroria.Imaging.IO
             if (fieldType != TiffFieldType.Rational &&
                 fieldType != TiffFieldType.SRational)
                 throw new ArgumentException();
-            byte[] data1 = BitConverter.GetBytes(numerator);
-            byte[] data2 = BitConverter.GetBytes(denominator);
+            byte[] numeratorBytes = BitConverter.GetBytes(numerator);
+            byte[] denominatorBytes = BitConverter.GetBytes(denominator);
             _entries.Add(new IfdOffsetValueEntry(tag, fieldType, 1, _offset, this.BitConverter));
-            _valuesBuffer.AddRange(data1);
-            _valuesBuffer.AddRange(data2);
+            _valuesBuffer.AddRange(numeratorBytes);
+            _valuesBuffer.AddRange(denominatorBytes);
             _offset += 8;
         }
 
@@ -169,13 +169,13 @@ namespace Obroria.Imaging.IO
             int[] bits = decimal.GetBits(value);
             int divider = (int)Math.Pow(10, (bits[3] & 0x000F0000) >> 16);
             // The value is scaled by the power of ten, so 2.5 is written as 25/10.
-            int temp = decimal.ToInt32(value * divider);
+            int numerator = decimal.ToInt32(value * divider);
 
-            byte[] data1 = BitConverter.GetBytes(temp);
-            byte[] data2 = BitConverter.GetBytes(divider);
+            byte[] numeratorBytes = BitConverter.GetBytes(numerator);
+            byte[] denominatorBytes = BitConverter.GetBytes(divider);
             _entries.Add(new IfdOffsetValueEntry(tag, fieldType, 1, _offset, this.BitConverter));
-            _valuesBuffer.AddRange(data1);
-            _valuesBuffer.AddRange(data2);
+            _valuesBuffer.AddRange(numeratorBytes);
+            _valuesBuffer.AddRange(denominatorBytes);
             _offset += 8;
         }
 

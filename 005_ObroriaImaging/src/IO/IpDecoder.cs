@@ -259,12 +259,12 @@ namespace Obroria.Imaging.IO
                     // Format "x y width color / text"; color is parsed as an unsigned value.
                     case "MICRON-MARK":
                         {
-                            string[] temp1 = value.Trim().Split('/');
-                            string[] temp2 = temp1[0].Split(' ');
-                            info.MicronMarkPosition = new Point(int.Parse(temp2[0]), int.Parse(temp2[1]));
-                            info.MicronMarkWidth = int.Parse(temp2[2]);
-                            info.MicronMarkColor = uint.Parse(temp2[3]);
-                            info.MicronMarkText = temp1[1].Trim();
+                            string[] markAndText = value.Trim().Split('/');
+                            string[] markFields = markAndText[0].Split(' ');
+                            info.MicronMarkPosition = new Point(int.Parse(markFields[0]), int.Parse(markFields[1]));
+                            info.MicronMarkWidth = int.Parse(markFields[2]);
+                            info.MicronMarkColor = uint.Parse(markFields[3]);
+                            info.MicronMarkText = markAndText[1].Trim();
                         } break;
                     case "DETAIL":
                         info.Detail = (value.Trim().ToUpper() == "YES") ? true : false;

@@ -230,19 +230,19 @@ namespace Obroria.Imaging.IO
 				int done;
 				ManualResetEvent mre;
 				object sync = new object();
-				int nubmerOfCores = Math.Min(thisStripHeight, Environment.ProcessorCount);
+				int numberOfCores = Math.Min(thisStripHeight, Environment.ProcessorCount);
 				// Integer division; the remainder rows go to the last partition, which this thread
 				// copies below. Example: 214 rows on 4 cores gives partitions of 53, 53, 53, 55.
-				int partitionHeight = thisStripHeight / nubmerOfCores;
+				int partitionHeight = thisStripHeight / numberOfCores;
 
 				// Counts only the pooled work items, so the event is set when the last of them
 				// finishes. This thread's own part is waited for by running it inline.
-				done = nubmerOfCores-1;
+				done = numberOfCores-1;
 				mre = null;
-				if (nubmerOfCores > 1)
+				if (numberOfCores > 1)
 				{
 					mre = new ManualResetEvent(false); //initial state set to false=nonsignaled
-					for (int k = 0; k < nubmerOfCores-1; ++k)
+					for (int k = 0; k < numberOfCores-1; ++k)
 					{
 						bool lockTaken = false;
 						try
@@ -271,7 +271,7 @@ namespace Obroria.Imaging.IO
 				// This thread copies the last partition, the one that includes the leftover rows,
 				// and is the only one that reports progress, so Progress is never set from several
 				// threads.
-				int y2 = (nubmerOfCores - 1)*partitionHeight;
+				int y2 = (numberOfCores - 1)*partitionHeight;
 				CopyImageDataToStrip(image, stripY + y2, thisStripHeight-y2, stripData, y2, pixelLength, true);
 				if (mre != null)
 				{

@@ -209,7 +209,7 @@ namespace Obroria.Imaging.Operators
 
                         // The closure shares image, ROI and destination references with every
                         // worker, so they all write disjoint row bands of the same destination.
-                        WaitCallback callback = delegate ( object param0 )
+                        WaitCallback callback = delegate ( object state )
                         {
                             // Every queued part has exactly partitionHeight rows; the remainder
                             // rows go only to the calling thread.

@@ -35,10 +35,10 @@ namespace Obroria.Imaging.Operators
 
             int srcStartX = left + 1;
 
-            int hRank = this.Rank;
+            int rank = this.Rank;
             // Assumes an odd rank, so that -center..center covers exactly rank columns and rows.
-            int center = hRank / 2;
-            int sqrRank = hRank * hRank;
+            int center = rank / 2;
+            int sqrRank = rank * rank;
             // For rank 3 this is 1/9. The window 1, 1, ..., 512 (eight 1s) gives a product of
             // 512^(1/9), which is 2.
             double sqrRankInverce = 1.0 / sqrRank;

@@ -35,11 +35,11 @@ namespace Obroria.Imaging.Operators
 
             int srcStartX = left + 1;
 
-            int hRank = this.Rank;
+            int rank = this.Rank;
             // Assumes an odd rank, so that the -center..center loops cover exactly rank pixels per
             // side.
-            int center = hRank / 2;
-            int sqrRank = hRank * hRank;
+            int center = rank / 2;
+            int sqrRank = rank * rank;
 
             int maxValue = source.MaxValue;
 
@@ -60,7 +60,7 @@ namespace Obroria.Imaging.Operators
                 }
 
                 // compute first pixel
-                SetHarmonicMeanPixel(destination, hRank, sqrRank, maxValue, values, dstY, destLeft);
+                SetHarmonicMeanPixel(destination, rank, sqrRank, maxValue, values, dstY, destLeft);
 
                 // for all other pixels
                 for (int srcX = srcStartX, dstX = destLeft; srcX < srcRight; srcX++, dstX++)
@@ -84,7 +84,7 @@ namespace Obroria.Imaging.Operators
                     }
 
                     // compute pixel
-                    SetHarmonicMeanPixel(destination, hRank, sqrRank, maxValue, values, dstY, dstX + 1);
+                    SetHarmonicMeanPixel(destination, rank, sqrRank, maxValue, values, dstY, dstX + 1);
                 }
             }
         }

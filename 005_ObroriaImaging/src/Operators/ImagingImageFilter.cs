@@ -240,16 +240,16 @@ namespace Obroria.Imaging.Operators
             int[] rgb = new int[Rank * Rank];
 
             // do the job
-            int destOffset  = ( top - mc ) * wid + left - mc;
-            // offset indexes the destination; the name destOffset above is actually the top-left
-            // kernel corner in the source.
+            int srcOffset   = ( top - mc ) * wid + left - mc;
+            // offset indexes the destination; srcOffset is the top-left kernel corner in the
+            // source.
             int offset      = destTop * wid2 + destLeft;
 
             // processing lines
             for ( int x = 0; x < width; x++ )
             {
                 // elements of filter's rank
-                int elements    = destOffset + x;
+                int elements    = srcOffset + x;
                 // Refilled row by row, so the first window is stored in row order.
                 int k           = 0;
 
@@ -266,7 +266,7 @@ namespace Obroria.Imaging.Operators
                 dst[offset + x] = (byte) ComputePixel( rgb, threadLocalData );
 
                 // loop while not border pixels
-                elements = destOffset + m * wid + x;
+                elements = srcOffset + m * wid + x;
 
                 // Walks down the column one output row at a time; y is the destination index.
                 for ( int y = ( destTop + 1 ) * wid2 + destLeft + x, i = 1; i < height; i++, y += wid2 )
@@ -331,8 +331,8 @@ namespace Obroria.Imaging.Operators
             int[] rgb   = new int[Rank * Rank];
 
             // do the job
-            int destOffset  = ( top - mc ) * wid + left - mc;
-            // offset indexes the destination; destOffset is the top-left kernel corner in the
+            int srcOffset   = ( top - mc ) * wid + left - mc;
+            // offset indexes the destination; srcOffset is the top-left kernel corner in the
             // source.
             int offset      = destTop * wid2 + destLeft;
 
@@ -340,7 +340,7 @@ namespace Obroria.Imaging.Operators
             for ( int x = 0; x < width; x++ )
             {
                 // elements of filter's rank
-                int elements    = destOffset + x;
+                int elements    = srcOffset + x;
                 // Refilled row by row, so the first window is stored in row order.
                 int k           = 0;
 
@@ -357,7 +357,7 @@ namespace Obroria.Imaging.Operators
                 dst[offset + x] = (ushort) ComputePixel( rgb, threadLocalData );
 
                 // loop while not border pixels
-                elements = destOffset + m * wid + x;
+                elements = srcOffset + m * wid + x;
 
                 // Walks down the column one output row at a time; y is the destination index.
                 for ( int y = ( destTop + 1 ) * wid2 + destLeft + x, i = 1; i < height; i++, y += wid2 )
@@ -422,8 +422,8 @@ namespace Obroria.Imaging.Operators
             int[] rgb   = new int[Rank * Rank];
 
             // do the job
-            int destOffset  = ( top - mc ) * wid + left - mc;
-            // offset indexes the destination; destOffset is the top-left kernel corner in the
+            int srcOffset   = ( top - mc ) * wid + left - mc;
+            // offset indexes the destination; srcOffset is the top-left kernel corner in the
             // source.
             int offset      = destTop * wid2 + destLeft;
 
@@ -431,7 +431,7 @@ namespace Obroria.Imaging.Operators
             for ( int x = 0; x < width; x++ )
             {
                 // elements of filter's rank
-                int elements    = destOffset + x;
+                int elements    = srcOffset + x;
                 // Refilled row by row, so the first window is stored in row order.
                 int k           = 0;
 
@@ -448,7 +448,7 @@ namespace Obroria.Imaging.Operators
                 dst[offset + x] = ComputePixel( rgb, threadLocalData );
 
                 // loop while not border pixels
-                elements = destOffset + m * wid + x;
+                elements = srcOffset + m * wid + x;
 
                 // Walks down the column one output row at a time; y is the destination index.
                 for ( int y = ( destTop + 1 ) * wid2 + destLeft + x, i = 1; i < height; i++, y += wid2 )

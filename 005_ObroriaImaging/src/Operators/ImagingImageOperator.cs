@@ -170,7 +170,7 @@ namespace Obroria.Imaging.Operators
 
                         // All workers share the destination image and write to disjoint row bands
                         // of it.
-                        WaitCallback callback = delegate ( object param0 )
+                        WaitCallback callback = delegate ( object state )
                         {
                             // The band passed in is a range of output rows; filters read beyond it
                             // into neighbouring rows only.

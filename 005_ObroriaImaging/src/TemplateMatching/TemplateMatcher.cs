@@ -85,7 +85,7 @@ namespace Obroria.Imaging.TemplateMatching {
       // not decrement. The last worker to finish gets zero and signals the event.
       int done = threadCount - 1;
       ManualResetEvent mre = null;
-      object o = new object();
+      object locker = new object();
       Exception workerError = null;
 
       // start threads (if threadCount > 1, main thread will be extra (+1) thread
@@ -96,7 +96,7 @@ namespace Obroria.Imaging.TemplateMatching {
           // the shared loop variable.
           int yStart = roi.Top + t * partitionHeight;
           // Capturing the values is indispensible otherwise all threads would use the same y value
-          lock (o) ThreadPool.QueueUserWorkItem(delegate(object param) {
+          lock (locker) ThreadPool.QueueUserWorkItem(delegate(object param) {
             try {
               ProcessMatcher(image, roi, template, templateRoi, resultImage, yStart, partitionHeight);
             } catch (Exception ex) {

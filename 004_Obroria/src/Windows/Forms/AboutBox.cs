@@ -29,19 +29,19 @@ namespace Obroria.Windows.Forms
         {
             InitializeComponent();
 
-            AssemblyInfo ai = new AssemblyInfo(System.Reflection.Assembly.GetEntryAssembly());
-            this.ProductName = ai.Product;
+            AssemblyInfo assemblyInfo = new AssemblyInfo(System.Reflection.Assembly.GetEntryAssembly());
+            this.ProductName = assemblyInfo.Product;
 
             // FileVersion must have at least three dot-separated parts or the indexing below
             // throws; e.g. "2.5.1234.0" shows as "Version 2.5 (Build 1234)" and the fourth part is
             // dropped.
-            string[] ss = ai.FileVersion.Split('.');
+            string[] versionParts = assemblyInfo.FileVersion.Split('.');
             StringBuilder builder = new StringBuilder();
-            builder.AppendFormat("{0}.{1}", ss[0], ss[1]);
-            builder.AppendFormat(" (Build {0})", ss[2]);
+            builder.AppendFormat("{0}.{1}", versionParts[0], versionParts[1]);
+            builder.AppendFormat(" (Build {0})", versionParts[2]);
             this.ProductVersion = builder.ToString();
 
-            this.Copyright = ai.Copyright;
+            this.Copyright = assemblyInfo.Copyright;
         }
 
         #region Public properties

@@ -48,7 +48,7 @@ namespace Obroria.Windows.Forms
                     {
                         // The handler reads the field at load time, so it uses whichever extension
                         // is current; it stays attached to an extension after it is replaced.
-                        _dialogExtension.Load += (param0, param1) => {
+                        _dialogExtension.Load += (sender, e) => {
                             if (_dialogExtension != null && _nativeDialog != null)
                                 _dialogExtension.BackColor = _nativeDialog.BackColor;
                         };
@@ -146,7 +146,7 @@ namespace Obroria.Windows.Forms
         {
             _nativeDialog = CreateNativeDialogCore(hwnd);
             _nativeDialog.Style = this.Style;
-            _nativeDialog.Resize += (param0, param1) => {
+            _nativeDialog.Resize += (sender, e) => {
                 OnResize();
             };
         }
