@@ -567,7 +567,7 @@ namespace Obroria.Imaging
             if (roi == null) throw new ArgumentNullException("roi");
 
             // filter the image
-            IImagingImage filteredImage = ((IImagingImageOperator)filter).Apply(this, roi);
+            IImagingImage filteredImage = filter.Apply(this, roi);
 
             // copy the filtered part back to the original image; the Rank/2 wide image border,
             // which the filter leaves unfiltered, keeps its pixels

@@ -88,10 +88,9 @@ namespace Obroria.Imaging
             int n = Lut.Length;
             long range = _max - _min + 1;
             for (int i = 0; i < n; i++) {
-                // Scales i across [min, max]: i * range / n + min. i * range is computed in int
-                // before the cast to long, so it can overflow for large tables. With min 0 and max
-                // n - 1 the result is i.
-                Lut[i] = (int)(((long)(i * range)) / n + _min);
+                // Scales i across [min, max]: i * range / n + min. range is a long, so i * range is
+                // computed in long and cannot overflow. With min 0 and max n - 1 the result is i.
+                Lut[i] = (int)(i * range / n + _min);
             }
         }
         /// <summary>

@@ -39,7 +39,7 @@ namespace Obroria.DotNetBar
 			// Lines are the child controls themselves, so SelectedIndex is an index into Controls.
 			get { return _selectedIndex == -1 ? null : (T)Controls[_selectedIndex]; }
 			// An item not among the controls gives -1, which clears the selection.
-			set { SelectedIndex = Controls.IndexOf((T)value); }
+			set { SelectedIndex = Controls.IndexOf(value); }
 		}
 
 		public int SelectedIndex

@@ -13,14 +13,13 @@ namespace Obroria.DotNetBar
         private Workspace _workspace;
 
         protected Scope(string ribbonTabTitle) {
-            var ribbonTab = new RibbonTabItem() {
+            RibbonTab = new RibbonTabItem() {
                 Checked = false,
                 Name = ribbonTabTitle.Replace("&", ""),
                 Text = ribbonTabTitle,
                 Tag = this
             };
 
-            RibbonTab = ribbonTab;
             // Reading Handle forces the window handle to be created during construction.
             var handle = this.Handle;
         }

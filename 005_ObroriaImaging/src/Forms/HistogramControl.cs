@@ -391,22 +391,18 @@ namespace Obroria.Imaging.Forms
                 {
                     if (_externalHotBins != null)
                     {
-                        int lastHotBin;
                         foreach (int hotBin in _externalHotBins)
                         {
-                            lastHotBin = hotBin;
-                            Invalidate(new Rectangle((int)(lastHotBin * _xScale), 0, (int)Math.Ceiling(_xScale) + 1, ClientSize.Height));
+                            Invalidate(new Rectangle((int)(hotBin * _xScale), 0, (int)Math.Ceiling(_xScale) + 1, ClientSize.Height));
                         }
                     }
 
                     _externalHotBins = value;
                     if (_externalHotBins != null)
                     {
-                        int lastHotBin;
                         foreach (int hotBin in _externalHotBins)
                         {
-                            lastHotBin = hotBin;
-                            Invalidate(new Rectangle((int)(lastHotBin * _xScale), 0, (int)Math.Ceiling(_xScale) + 1, ClientSize.Height));
+                            Invalidate(new Rectangle((int)(hotBin * _xScale), 0, (int)Math.Ceiling(_xScale) + 1, ClientSize.Height));
                         }
                     }
                 }
@@ -891,14 +887,9 @@ namespace Obroria.Imaging.Forms
             public int Compare(T x, T y)
             {
 
-                int result;
-                int temp;
-                temp = x.First;
                 // Only First is compared, so pairs with equal First compare as equal whatever
                 // their Second.
-                result = temp.CompareTo(y.First) * -1;
-
-                return result;
+                return x.First.CompareTo(y.First) * -1;
             }
 
         }

@@ -283,7 +283,7 @@ namespace Obroria.Imaging.IO
 
 				int thisStripByteCount = lineSize * thisStripHeight;
 
-				((System.IO.BinaryWriter)Writer).Write(stripData, 0, thisStripByteCount);
+				Writer.Write(stripData, 0, thisStripByteCount);
 				stripByteCounts[strip] = thisStripByteCount;
 
 				stripY += rowsPerStrip;
@@ -357,12 +357,12 @@ namespace Obroria.Imaging.IO
 		protected void WriteShort(int value)
 		{
 			Debug.Assert(value <= 0xFFFF);
-			((System.IO.BinaryWriter)Writer).Write((ushort)value);
+			Writer.Write((ushort)value);
 		}
 
 		protected void WriteLong(int value)
 		{
-			((System.IO.BinaryWriter)Writer).Write((int)value);
+			Writer.Write((int)value);
 		}
 	}
 }

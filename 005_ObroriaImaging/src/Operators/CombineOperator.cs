@@ -346,13 +346,12 @@ namespace Obroria.Imaging.Operators
             // check pixel format
             if ( image1 is GrayscaleImage8Bps )
             {
-                // The double cast converts the concrete type to its generic base; image2 and the
-                // destination must be the same concrete type or the cast throws.
+                // image2 and the destination must be the same concrete type or the cast throws.
                 ProcessOperator<byte>(
-                    (GrayscaleImage<byte>) (GrayscaleImage8Bps) image1, left1, top1,
-                    (GrayscaleImage<byte>) (GrayscaleImage8Bps) image2, left2, top2,
+                    (GrayscaleImage8Bps) image1, left1, top1,
+                    (GrayscaleImage8Bps) image2, left2, top2,
                     width, height,
-                    (GrayscaleImage<byte>) (GrayscaleImage8Bps) destImage,
+                    (GrayscaleImage8Bps) destImage,
                     destLeft, destTop );
             }
             else if ( image1 is GrayscaleImage16Bps )
@@ -360,20 +359,20 @@ namespace Obroria.Imaging.Operators
                 // 16-bit images take the ushort path; the pixel values still travel through int
                 // buffers.
                 ProcessOperator<ushort>(
-                    (GrayscaleImage<ushort>) (GrayscaleImage16Bps) image1, left1, top1,
-                    (GrayscaleImage<ushort>) (GrayscaleImage16Bps) image2, left2, top2,
+                    (GrayscaleImage16Bps) image1, left1, top1,
+                    (GrayscaleImage16Bps) image2, left2, top2,
                     width, height,
-                    (GrayscaleImage<ushort>) (GrayscaleImage16Bps) destImage,
+                    (GrayscaleImage16Bps) destImage,
                     destLeft, destTop );
             }
             else if ( image1 is GrayscaleImage31Bps )
             {
                 // The 31 bit type keeps values within a non-negative int range.
                 ProcessOperator<int>(
-                    (GrayscaleImage<int>) (GrayscaleImage31Bps) image1, left1, top1,
-                    (GrayscaleImage<int>) (GrayscaleImage31Bps) image2, left2, top2,
+                    (GrayscaleImage31Bps) image1, left1, top1,
+                    (GrayscaleImage31Bps) image2, left2, top2,
                     width, height,
-                    (GrayscaleImage<int>) (GrayscaleImage31Bps) destImage,
+                    (GrayscaleImage31Bps) destImage,
                     destLeft, destTop );
             }
             else if ( image1 is GrayscaleImageFloat )

@@ -52,8 +52,7 @@ namespace Obroria.Windows.Forms
             set
             {
                 _productName = value;
-                var text = _productName;
-                this.productName.Text = text;
+                this.productName.Text = _productName;
             }
         }
 
