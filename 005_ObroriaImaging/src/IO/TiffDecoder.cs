@@ -175,7 +175,7 @@ namespace Obroria.Imaging.IO
                         break;
                     case TiffTag.PhotometricInterpretation:
                         int photometric = (int)ReadValue(type, count);
-                        if (info.SamplesPerPixel == 0 && (photometric == 0 || photometric == 1))		// Assume greyscale if there's no SamplesPerPixel value.
+                        if (info.SamplesPerPixel == 0 && (photometric == (int)TiffPhotometricInterpretation.WhiteIsZero || photometric == (int)TiffPhotometricInterpretation.BlackIsZero))		// Assume greyscale if there's no SamplesPerPixel value.
                             info.SamplesPerPixel = 1;
                         break;
                     case TiffTag.Compression:

@@ -160,10 +160,10 @@ namespace Obroria.Imaging.IO
 			if (tiffInfo == null || tiffInfo.ResolutionUnit == TiffResolutionUnit.NoAbsoluteUnit)
 			{
 				// Resolution is stored as a rational with denominator 100, so 300.5 dpi becomes
-				// 30050/100. A ResolutionUnit of 2 means inches.
+				// 30050/100.
 				ifd.AddTag(TiffTag.XResolution, (int)(image.HorizontalResolution * 100), 100);
 				ifd.AddTag(TiffTag.YResolution, (int)(image.VerticalResolution * 100), 100);
-				ifd.AddTag(TiffTag.ResolutionUnit, 2);
+				ifd.AddTag(TiffTag.ResolutionUnit, (int)TiffResolutionUnit.Inch);
 			}
 			else
 			{
