@@ -122,7 +122,7 @@ namespace Api.Tests
                 "05 06 00 00 00 2A 00 00 00 01" + string.Concat(Enumerable.Repeat(" 00", 32)) + " 3F F0 00 00 00 00 00 00 40 00 00 00 00 00 00 00 07 08 09",
                 t => { var f = ((ReadFlatFieldCorrectionAnswerTelegram)t).FlatFieldCorrection; return $"{f.SerialNumber} {f.FlatfieldCorrVersion} {f.MinRange} {f.MaxRange} {Hex.String(f.CorrectionBufferBytes)}"; },
                 "42 1 1 2 07 08 09"),
-            // slip: a command answer without acknowledge byte used to read index 3 of 3 bytes
+            // a command answer without an acknowledge byte reads as acknowledge 0
             Answer("command answer without acknowledge", () => TelegramFactory.SetState(ScannerInternalState.Erase), "03 00 A9",
                 t => (byte)((CommandAnswerTelegram)t).Acknowledge, "0"),
         };

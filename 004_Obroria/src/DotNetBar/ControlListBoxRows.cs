@@ -184,13 +184,6 @@ namespace Obroria.DotNetBar
         /// and sits 1 pixel below any header. For example, Padding.Top 3, scroll -20 and header 24
         /// give 3 - 20 + 25 = 8.
         /// </summary>
-        void DisposeRow(T item) {
-            ControlListBoxRow<T> row = _rows[item];
-            if (item.Parent != null)
-                item.Parent.Controls.Remove(item);
-            row.Dispose();
-        }
-
         int GetTop(int index) {
             if (index >= 1)
                 return GetRow(index - 1).Bottom + RowSpacing;
@@ -200,6 +193,13 @@ namespace Obroria.DotNetBar
                     top += _parent.ColumnHeaderControl.Height + 1;
                 return top;
             }
+        }
+
+        void DisposeRow(T item) {
+            ControlListBoxRow<T> row = _rows[item];
+            if (item.Parent != null)
+                item.Parent.Controls.Remove(item);
+            row.Dispose();
         }
 
         #endregion
