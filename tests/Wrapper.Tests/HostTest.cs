@@ -162,7 +162,7 @@ namespace Wrapper.Tests
                 // The message reads the host's output, which the host thread is writing, so it is
                 // built only once the time is up.
                 if (watch.ElapsedMilliseconds >= 60000)
-                    Assert.True(false, "timed out waiting for " + what + ": " + _hostOutput + "\nscanner: " + _device?.Tail());
+                    Assert.Fail("timed out waiting for " + what + ": " + _hostOutput + "\nscanner: " + _device?.Tail());
                 Thread.Sleep(50);
             }
         }
