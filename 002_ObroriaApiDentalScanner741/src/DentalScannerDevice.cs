@@ -985,12 +985,12 @@ namespace Obroria.Api.DentalScanner741
             ImageRawData imageRawData,
             string targetFileName)
         {
-            var r2400Suffix = "_Raw";
+            var rawSuffix = "_Raw";
             var newExtension = Path.GetExtension(targetFileName);
             var filePath = Path.GetDirectoryName(targetFileName);
             var fileNameWithoutExtension = Path.GetFileNameWithoutExtension(targetFileName);
             // Example: C:\img\scan.tif gives C:\img\scan_Raw.tif.
-            var rawTargetFileName = filePath + Path.DirectorySeparatorChar + fileNameWithoutExtension + r2400Suffix+newExtension;
+            var rawTargetFileName = filePath + Path.DirectorySeparatorChar + fileNameWithoutExtension + rawSuffix+newExtension;
 
             // Written first, and kept even when the correction check below throws.
             StoreImageAsTiff(
@@ -1737,7 +1737,6 @@ namespace Obroria.Api.DentalScanner741
             // padded to 4 bytes: the pixel rows of a 16-bit BMP of the vertically flipped image.
             // They are built by hand, since drawing into a Format16bppRgb565 bitmap fails under
             // libgdiplus.
-            var im16Bit = src;
             var stride = (src.Width * 2 + 3) & ~3;
             var pixels = new byte[stride * src.Height];
             for (var i = 0; i < src.Width * src.Height; i++)
@@ -1769,7 +1768,7 @@ namespace Obroria.Api.DentalScanner741
 
             this.SendTelegram(TelegramFactory.UploadImage(pageNo,
                 position,
-                im16Bit.Size,
+                src.Size,
                 true,
                 showDirectly,
                 data,

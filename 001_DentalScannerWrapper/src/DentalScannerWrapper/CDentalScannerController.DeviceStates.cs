@@ -20,12 +20,12 @@ namespace DentalScannerWrapper
     public partial class CDentalScannerController : IDentalScannerWrapper
     {
         /// <summary>
-        /// Handles one device state notification: it reports the state through q, chooses
-        /// nextScreenState in the switch and always ends in ProcessScreenState unless it returns
-        /// early or throws. Branches that assign nothing leave nextScreenState at Invalid, and that
-        /// value is passed on unchanged. Examples are the Error case, WaitingForImagePlate while
-        /// the screen is Open, and a ReadyForScanning whose screen state does not match the
-        /// workflow.
+        /// Handles one device state notification: it reports the state through
+        /// ScannerStatusChanged, chooses nextScreenState in the switch and always ends in
+        /// ProcessScreenState unless it returns early or throws. Branches that assign nothing leave
+        /// nextScreenState at Invalid, and that value is passed on unchanged. Examples are the
+        /// Error case, WaitingForImagePlate while the screen is Open, and a ReadyForScanning whose
+        /// screen state does not match the workflow.
         /// </summary>
         private void StateChanged(ScannerState scannerState)
         {
@@ -51,11 +51,12 @@ namespace DentalScannerWrapper
                     // assigns a state.
                     ScreenState nextScreenState = ScreenState.Invalid;
 
-                    // q is an optional callback and receives the translated state text before the
-                    // _Device check, so listeners see the state even when no device is attached.
-                    if (null != q)
+                    // ScannerStatusChanged is an optional callback and receives the translated
+                    // state text before the _Device check, so listeners see the state even when no
+                    // device is attached.
+                    if (null != ScannerStatusChanged)
                     {
-                        q(TranslateScannerState.ScannerStateToString(scannerState));
+                        ScannerStatusChanged(TranslateScannerState.ScannerStateToString(scannerState));
                     }
                     if (null == _Device)
                     {
@@ -88,14 +89,14 @@ namespace DentalScannerWrapper
                             try
                             {
                                 // A non-null error becomes its number as decimal text, for example
-                                // error number 2105 gives "2105". That same text is sent to q and
-                                // shown to the user.
+                                // error number 2105 gives "2105". That same text is sent to
+                                // ScannerStatusChanged and shown to the user.
                                 sCurrentError = ((_Device.Error == null) ? "no connection" : $"{(int)_Device.Error.Number}");
                                 _log.Error("Error Occured: " + sCurrentError);
 
-                                if (null != q)
+                                if (null != ScannerStatusChanged)
                                 {
-                                    q(sCurrentError);
+                                    ScannerStatusChanged(sCurrentError);
                                 }
                                 // Each open dialog gets its close button enabled, so the user can
                                 // leave a dialog stuck by the error.

@@ -585,7 +585,7 @@ namespace DentalScannerWrapper
 
                 if (System.IO.File.Exists(scrollbarCountDownPath))
                 {
-                    Bitmap src14BitBitmap = BitmapFromFile(scrollbarCountDownPath);
+                    Bitmap readyPageBitmap = BitmapFromFile(scrollbarCountDownPath);
                     for (int page = 0; (page < 24) && !DotNetPluginReady; page++)
                     {
                         int num = _NoOfScreens + page;
@@ -596,7 +596,7 @@ namespace DentalScannerWrapper
                         {
                             MessageProgress(DentalScannerWrapper.Resources.StringResource.TRANSFER_SCREEN_NO + " " + num.ToString());
                         }
-                        StoreScrollbarWithCountDown(page, num, src14BitBitmap);
+                        StoreScrollbarWithCountDown(page, num, readyPageBitmap);
                     }
                 }
                 else

@@ -371,13 +371,13 @@ namespace DentalScannerWrapper
                             break;
                     }
 
-                    // Texts of zero or one character are skipped. r is called only when it is not
-                    // null.
+                    // Texts of zero or one character are skipped. PluginStatusChanged is called
+                    // only when it is not null.
                     if (info.Length > 1)
                     {
-                        if (r != null)
+                        if (PluginStatusChanged != null)
                         {
-                            r(info);
+                            PluginStatusChanged(info);
                         }
                     }
                 }
@@ -590,7 +590,7 @@ namespace DentalScannerWrapper
                                         _Device.GetImage(filename_const);
 
 
-                                        String sourcePath = SidexisPath + "Omega\\Omega_XIOSScan_neutral.xml";
+                                        String xmlFilterPath = SidexisPath + "Omega\\Omega_XIOSScan_neutral.xml";
                                         string destinationPath = filename_const.Replace("_raw.tif", ".tif");
 
                                         // Filter applies the neutral Omega settings file under
@@ -598,7 +598,7 @@ namespace DentalScannerWrapper
                                         // success, and only then is ConstCheckImage pointed at the
                                         // filtered file. Any other code is logged with an E prefix
                                         // and reported in a message box.
-                                        int retVal = Filter(filename_const, destinationPath, sourcePath);
+                                        int retVal = Filter(filename_const, destinationPath, xmlFilterPath);
 
                                         if (retVal != 0)
                                         {

@@ -1,8 +1,9 @@
 /*
  * Members of CDentalScannerController that the other parts use and that none of them holds: the
- * class logger, the size and cache flag of the scanner user area, the status raisers (q for the
- * scanner status, r for the plugin status, MessageProgress for transfer progress), the host's
- * optional error callback, the preview keys sent with each display page, and the status delegate.
+ * class logger, the size and cache flag of the scanner user area, the status raisers
+ * (ScannerStatusChanged for the scanner status, PluginStatusChanged for the plugin status,
+ * MessageProgress for transfer progress), the host's optional error callback, the preview keys
+ * sent with each display page, and the status delegate.
  */
 using System;
 using System.Drawing;
@@ -31,7 +32,7 @@ namespace DentalScannerWrapper
         /// Raises a scanner status text to the subscribers of _ScannerStatusChangedEvent; null when
         /// nobody listens.
         /// </summary>
-        private ScannerStatusChangedHandler q
+        private ScannerStatusChangedHandler ScannerStatusChanged
         {
             get { return statusChanged; }
         }
@@ -40,7 +41,7 @@ namespace DentalScannerWrapper
         /// Raises a plugin status text to the subscribers of _PluginStatusChangedEvent; null when
         /// nobody listens.
         /// </summary>
-        private PluginStatusChangedHandler r
+        private PluginStatusChangedHandler PluginStatusChanged
         {
             get { return pluginStatusChanged; }
         }
@@ -55,7 +56,7 @@ namespace DentalScannerWrapper
 
         private void ProcessStatusMessage(string message)
         {
-            r?.Invoke(message);
+            PluginStatusChanged?.Invoke(message);
         }
 
         /// <summary>

@@ -307,9 +307,9 @@ namespace DentalScannerWrapper
         private string FilterImage(string filename)
         {
             _log.Debug("FilterImage(" + filename + ")");
-            if (r != null)
+            if (PluginStatusChanged != null)
             {
-                r(
+                PluginStatusChanged(
                     StringResource.FILTERING);
             }
 
@@ -371,17 +371,17 @@ namespace DentalScannerWrapper
                         int retVal = Filter(tmp, absOutName, xmlFilterChar);
                         if (retVal == 0)
                         {
-                            if (r != null)
+                            if (PluginStatusChanged != null)
                             {
-                                r(
+                                PluginStatusChanged(
                                     StringResource.FILTER_SUCCESS);
                             }
                         }
                         else
                         {
-                            if (r != null)
+                            if (PluginStatusChanged != null)
                             {
-                                r(
+                                PluginStatusChanged(
                                     StringResource.FILTER_ERROR + " E" + retVal.ToString());
                             }
                             _log.Error(StringResource.FILTER_ERROR + " E" + retVal.ToString());
@@ -415,9 +415,9 @@ namespace DentalScannerWrapper
         /// </summary>
         public string[] RetrieveAndBackupImage(string path, DateTime now)
         {
-            if (r != null)
+            if (PluginStatusChanged != null)
             {
-                r(
+                PluginStatusChanged(
                     StringResource.PLUGIN_TRANSFER_IMAGE);
             }
 
@@ -481,11 +481,11 @@ namespace DentalScannerWrapper
                 // Backup names start with _Patient[3] followed by the scan time, as in
                 // "{_Patient[3]}_yyyy-MM-dd_HH.mm.ss.tif". The filtered name inserts the filter
                 // setting and the raw name adds "_raw".
-                string psz_xDocOutPath1 = _Patient[3];
+                string patientId = _Patient[3];
                 const string tifExt = ".tif";
-                absBackupName = ToValidFileName(string.Format("{0}_{1:yyyy-MM-dd_HH.mm.ss}" + tifExt, psz_xDocOutPath1, now));
-                absFilteredBackupName = string.Format("{0}_{1:yyyy-MM-dd_HH.mm.ss}_{2}" + tifExt, psz_xDocOutPath1, now, _persistence.Filter);
-                absRawBackupName = ToValidFileName(string.Format("{0}_{1:yyyy-MM-dd_HH.mm.ss}_raw" + tifExt, psz_xDocOutPath1, now));
+                absBackupName = ToValidFileName(string.Format("{0}_{1:yyyy-MM-dd_HH.mm.ss}" + tifExt, patientId, now));
+                absFilteredBackupName = string.Format("{0}_{1:yyyy-MM-dd_HH.mm.ss}_{2}" + tifExt, patientId, now, _persistence.Filter);
+                absRawBackupName = ToValidFileName(string.Format("{0}_{1:yyyy-MM-dd_HH.mm.ss}_raw" + tifExt, patientId, now));
                 int i = 0;
                 // While the plain backup name already exists, a counter in parentheses is added to
                 // all three names. This prevents File.Copy below, which does not overwrite, from
@@ -493,11 +493,11 @@ namespace DentalScannerWrapper
                 while (System.IO.File.Exists(_persistence.ScanBackupPath + absBackupName))
                 {
                     absBackupName = ToValidFileName(string.Format("{0}_{1:yyyy-MM-dd_HH.mm.ss}({2})" + tifExt,
-                                                                    psz_xDocOutPath1, now, (++i).ToString()));
+                                                                    patientId, now, (++i).ToString()));
                     absFilteredBackupName = string.Format("{0}_{1:yyyy-MM-dd_HH.mm.ss}_{3}({2})" + tifExt,
-                                                                    psz_xDocOutPath1, now, i.ToString(), _persistence.Filter);
+                                                                    patientId, now, i.ToString(), _persistence.Filter);
                     absRawBackupName = ToValidFileName(string.Format("{0}_{1:yyyy-MM-dd_HH.mm.ss}({2})_raw" + tifExt,
-                                                                    psz_xDocOutPath1, now, i.ToString()));
+                                                                    patientId, now, i.ToString()));
 
                 }
                 // Invalid characters, including any that came from patient data or the filter
@@ -763,9 +763,9 @@ namespace DentalScannerWrapper
             UTF8Encoding x = new UTF8Encoding();
             List<string> stringList = new List<string>();
             string strData = x.GetString(array);
-            string[] test = strData.Split((char)0);
+            string[] fields = strData.Split((char)0);
             _log.Debug("GetStringFromByteArray(): strData = " + strData);
-            foreach (string entry in test)
+            foreach (string entry in fields)
             {
                 _log.Debug("GetStringFromByteArray(): stringList.Add( " + entry + " )");
                 stringList.Add(entry);
@@ -932,9 +932,9 @@ namespace DentalScannerWrapper
                         _timerReady.Stop();
                         LoadImageBody(_ScreenOffsetOpen);
                         _log.Debug("Countdown ready, _timerReady.Stop(), DotNetPluginReady = true; ");
-                        if (q != null)
+                        if (ScannerStatusChanged != null)
                         {
-                            q(StringResource.SCREEN_OPEN);
+                            ScannerStatusChanged(StringResource.SCREEN_OPEN);
                         }
                         DotNetPluginReady = true;
                     }

@@ -691,13 +691,13 @@ namespace DentalScannerWrapper
             log4net.Appender.AppenderCollection collection = h.Root.Appenders;
             for (int i = 0; i < collection.Count; i++)
             {
-                string localio = "registered log4net appender: " + collection[i].GetType().ToString();
-                _log.Debug(localio);
+                string message = "registered log4net appender: " + collection[i].GetType().ToString();
+                _log.Debug(message);
 
                 if (collection[i].GetType() == typeof(log4net.Appender.RollingFileAppender))
                 {
-                    localio = "CDentalScannerController: log4net RollingFileAppender is logging to " + ((log4net.Appender.RollingFileAppender)collection[i]).File;
-                    _log.Debug(localio);
+                    message = "CDentalScannerController: log4net RollingFileAppender is logging to " + ((log4net.Appender.RollingFileAppender)collection[i]).File;
+                    _log.Debug(message);
                 }
             }
 

@@ -112,15 +112,15 @@ namespace Obroria.Api.DentalScanner741.Communication
                         }
                     }
 
-                    var onrDuration = new TimeSpan(DateTime.Now.Ticks - startTicks);
+                    var duration = new TimeSpan(DateTime.Now.Ticks - startTicks);
 
                     MessageData = receivedData.ToArray();
 
                     var logOutput = "";
 
-                    logOutput += $"     Duration: {onrDuration.TotalMilliseconds:F2}\r\n";
+                    logOutput += $"     Duration: {duration.TotalMilliseconds:F2}\r\n";
                     logOutput += $"         Size: {MessageData.ToUInt32(4) + HeaderLength + dTelegram.Count()}\r\n";
-                    logOutput += $"        Speed: {(MessageData.ToUInt32(4) + HeaderLength + dTelegram.Count()) / onrDuration.TotalSeconds:F2} b/s\r\n";
+                    logOutput += $"        Speed: {(MessageData.ToUInt32(4) + HeaderLength + dTelegram.Count()) / duration.TotalSeconds:F2} b/s\r\n";
                     logOutput += "\r\n";
                     logOutput += $"         Type: {MessageData[0]}\r\n";
                     logOutput += $"      SubType: {MessageData[1]}\r\n";
