@@ -55,7 +55,7 @@ namespace DentalScannerWrapper
 
             // x is the title column. The value column x2 starts at 110 and only moves right, to 5
             // pixels past the end of the widest title.
-            int x = _ScreenOffsetOrientationFailure;
+            int x = 36;
             int x2 = 110;
 
             int count = 0;
@@ -407,18 +407,17 @@ namespace DentalScannerWrapper
                 bool bReduce = false;
                 Font fontHead;
                 Size textSize;
-                // The headline font starts at _ScreenOffsetStandbyTime pixels and shrinks by 1
-                // while the text is wider than HeadlineSection. It stops once the text fits or the
-                // size reaches _ScreenOffsetLANConnectionLost. At that floor the text is drawn
-                // even if it is still too wide.
-                int fHead = _ScreenOffsetStandbyTime;
+                // The headline font starts at 26 pixels and shrinks by 1 while the text is wider
+                // than HeadlineSection. It stops once the text fits or the size reaches 20. At that
+                // floor the text is drawn even if it is still too wide.
+                int fHead = 26;
                 do
                 {
                     fontHead = new Font(fontFamily, fHead, FontStyle.Regular, GraphicsUnit.Pixel);
                     textSize = g.MeasureString(head, fontHead).ToSize();
                     if (this.HeadlineSection.Size.Width < textSize.Width)
                     {
-                        if (fHead > _ScreenOffsetLANConnectionLost)
+                        if (fHead > 20)
                         {
                             fHead--;
                             fontHead.Dispose();

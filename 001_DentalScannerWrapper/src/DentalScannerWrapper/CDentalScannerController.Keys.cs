@@ -392,11 +392,10 @@ namespace DentalScannerWrapper
 									case Obroria.Api.DentalScanner741.Key.btnCancel:	// UpArrow=2
 
 										// UpArrow lowers the standby time in steps that shrink
-										// toward the bottom: 10 while above
-										// _ScreenOffsetFirmware1, 5 while above 5, and 1 while
-										// above 1. At 1 nothing changes, so for example 3 goes to
-										// 2, 2 goes to 1, and 1 stays 1.
-										if (_StandbyTime > _ScreenOffsetFirmware1)
+										// toward the bottom: 10 while above 30, 5 while above 5,
+										// and 1 while above 1. At 1 nothing changes, so for
+										// example 3 goes to 2, 2 goes to 1, and 1 stays 1.
+										if (_StandbyTime > 30)
 										{
 											_StandbyTime -= 10;
 										}
@@ -412,15 +411,15 @@ namespace DentalScannerWrapper
 										break;
 									case Obroria.Api.DentalScanner741.Key.btnAck:	// Enter=4
 
-										// Enter raises it in growing steps: 1 below 5, 5 below
-										// _ScreenOffsetFirmware1, and 10 below 50. A value that
-										// passes none of these bounds is set to exactly 60. For
-										// example, 1 becomes 2 and 4 becomes 5.
+										// Enter raises it in growing steps: 1 below 5, 5 below 30,
+										// and 10 below 50. A value that passes none of these
+										// bounds is set to exactly 60. For example, 1 becomes 2
+										// and 4 becomes 5.
 										if (_StandbyTime < 5)
 										{
 											_StandbyTime++;
 										}
-										else if (_StandbyTime < _ScreenOffsetFirmware1)
+										else if (_StandbyTime < 30)
 										{
 											_StandbyTime += 5;
 										}

@@ -339,16 +339,16 @@ namespace DentalScannerWrapper
             // is as wide as the headline and loses one frame at top and bottom.
             FootlineSection = new System.Drawing.Rectangle(_FrameWidthX, 272 - _FootHeight + _FrameWidthY,
                 480 - 2 * _FrameWidthX, _FootHeight - 2 * _FrameWidthY);
-            PraxisDataSection = new System.Drawing.Rectangle(0, 3, 472, _ScreenOffsetLANConnectionLost);
-            PatientDataSection = new System.Drawing.Rectangle(5, _ScreenOffsetEraseInProgress, 435,
-                _ScreenOffsetLANConnectionLost);
+            PraxisDataSection = new System.Drawing.Rectangle(0, 3, 472, 20);
+            PatientDataSection = new System.Drawing.Rectangle(5, 23, 435,
+                20);
             SeparatorSection = new System.Drawing.Rectangle(0, 44, 480, 3);
-            SeriesDataSection = new System.Drawing.Rectangle(0, 120, 160, _ScreenOffsetFirmware1);
-            ScrollbarSection = new System.Drawing.Rectangle(50, 61, 380, _ScreenOffsetFirmware1);
+            SeriesDataSection = new System.Drawing.Rectangle(0, 120, 160, 30);
+            ScrollbarSection = new System.Drawing.Rectangle(50, 61, 380, 30);
             // The property value area is the right-hand 180 pixels (x 300–479) of a 62-pixel band
             // starting at row 105. `DisplayPropertyValue` draws into this band.
             PropertyDataSection = new System.Drawing.Rectangle(300, 105, 180, 62);
-            DemoModeSection = new System.Drawing.Rectangle(0, 130, 480, _ScreenOffsetService);
+            DemoModeSection = new System.Drawing.Rectangle(0, 130, 480, 22);
             int size = 7;
 
             // Holds the seven info-screen text entries.
@@ -384,13 +384,13 @@ namespace DentalScannerWrapper
             SaveMemoryPage(5, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_19, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_19_center, "", "", 19); // DisplayMemoryPageConfigurationError
             SaveMemoryPage(5, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_20, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_20_center, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_20_center2, "", _ScreenOffsetLANConnectionLost); // DisplayMemoryPageLANConnectionLost
             SaveMemoryPage(6, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_21, "", "", "", _ScreenOffsetReady); // DisplayMemoryPageStandardReady
-            SaveMemoryPage(_ScreenOffsetScannerInfo, DentalScannerWrapper.Resources.StringResource.SCREEN_SERVICE, "", "", "", _ScreenOffsetService); // DisplayMemoryPageService
-            SaveMemoryPage(_ScreenOffsetScannerInfo, DentalScannerWrapper.Resources.StringResource.SCREEN_ERASE, "", "", "", _ScreenOffsetEraseInProgress); // DisplayMemoryPageErase
-            SaveMemoryPage(_ScreenOffsetScannerInfo, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_24, "", "", "", 24); // DisplayMemoryPageScanning
+            SaveMemoryPage(13, DentalScannerWrapper.Resources.StringResource.SCREEN_SERVICE, "", "", "", _ScreenOffsetService); // DisplayMemoryPageService
+            SaveMemoryPage(13, DentalScannerWrapper.Resources.StringResource.SCREEN_ERASE, "", "", "", _ScreenOffsetEraseInProgress); // DisplayMemoryPageErase
+            SaveMemoryPage(13, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_24, "", "", "", 24); // DisplayMemoryPageScanning
             SaveMemoryPage(8, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_25, "", "", "", _ScreenOffsetProperties); // DisplayMemoryPageProperties
             SaveMemoryPage(9, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_26, "", "", "", _ScreenOffsetStandbyTime); // DisplayMemoryPageServiceStandbyTime
             SaveMemoryPage(10, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_27, "", "", "", _ScreenOffsetDisplayLight); // DisplayMemoryPageServiceDisplayLight
-            SaveMemoryPage(_ScreenOffsetCleaning, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_28, "", "", "", _ScreenOffsetKeySensibility); // DisplayMemoryPageServiceKeySensibility
+            SaveMemoryPage(11, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_28, "", "", "", _ScreenOffsetKeySensibility); // DisplayMemoryPageServiceKeySensibility
             SaveMemoryPage(12, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_29, "", "", "", _ScreenOffsetStart); // DisplayMemoryPageServiceCycleTimeAdjust
             SaveMemoryPage(5, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_30, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_30_center, "", "", _ScreenOffsetFirmware1); // DisplayMemoryPageSoftwareUpdateRunning
             SaveMemoryPage(5, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_31, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_31_center, "", "", _ScreenOffsetFirmware2); // DisplayMemoryPageSoftwareUpdateSuccessful
@@ -401,16 +401,16 @@ namespace DentalScannerWrapper
             SaveMemoryPage(5, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_36, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_36_center, "", "", _ScreenOffsetOrientationFailure); // DisplayMemoryPageErrorOrientationFailure
             SaveMemoryPage(5, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_37, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_37_center, "", "", _ScreenOffsetRescue); // DisplayMemoryPageRescuePhase
             SaveMemoryPage(3, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_38, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_38_center, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_38_center2, "", _ScreenOffsetConstCheckStart); // DisplayMemoryPageConstancyCheckStart
-            SaveMemoryPage(_ScreenOffsetHostConnectionLost, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_39, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_39_center, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_39_center2, "", _ScreenOffsetConstCheckInsert); // DisplayMemoryPageConstancyCheckInsert
+            SaveMemoryPage(14, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_39, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_39_center, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_39_center2, "", _ScreenOffsetConstCheckInsert); // DisplayMemoryPageConstancyCheckInsert
             SaveMemoryPage(3, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_40, "", DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_40_center2, "", _ScreenOffsetStartErase); // DisplayMemoryPageStartErase
             SaveMemoryPage(3, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_41, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_41_center, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_41_center2, "", _ScreenOffsetConstAcceptanceStart); // DisplayMemoryPageConstancyAcceptanceCheckStart
-            SaveMemoryPage(_ScreenOffsetHostConnectionLost, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_42, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_42_center, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_42_center2, "", _ScreenOffsetConstAcceptanceInsert); // DisplayMemoryPageConstancyAcceptanceCheckInsert
+            SaveMemoryPage(14, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_42, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_42_center, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_42_center2, "", _ScreenOffsetConstAcceptanceInsert); // DisplayMemoryPageConstancyAcceptanceCheckInsert
             SaveMemoryPage(3, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_43, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_43_center, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_43_center2, "", _ScreenOffsetConstServiceStart); // DisplayMemoryPageServiceImageStart
-            SaveMemoryPage(_ScreenOffsetScannerInfo, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_44, "", "", "", 44); // DisplayMemoryPageDemoModeNotAvailable
+            SaveMemoryPage(13, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_44, "", "", "", 44); // DisplayMemoryPageDemoModeNotAvailable
             // The IP reset page is created through its own builder and takes only a headline text,
             // unlike the other pages.
             CreateIpResetPage(3, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_45, 45); // DisplayMemoryPageResetIp
-            SaveMemoryPage(_ScreenOffsetHostConnectionLost, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_46, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_46_center, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_46_center2, "", _ScreenOffsetConstServiceInsert); // DisplayMemoryPageServiceImageInsert
+            SaveMemoryPage(14, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_46, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_46_center, DentalScannerWrapper.Resources.StringResource.DisplayMemoryPage_46_center2, "", _ScreenOffsetConstServiceInsert); // DisplayMemoryPageServiceImageInsert
         }
 
         /// <summary>

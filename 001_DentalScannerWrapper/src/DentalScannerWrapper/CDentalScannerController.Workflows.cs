@@ -677,13 +677,12 @@ namespace DentalScannerWrapper
 
                     _log.Debug("foundInfo = _Device.AllStoredData");
                     byte[] foundInfo = _Device.AllStoredData;
-                    // Every zero byte in the stored device data is replaced by
-                    // _ScreenOffsetFirmware3 before it is written to a .txt file next to the lost
-                    // image.
+                    // Every zero byte in the stored device data is replaced by a space before it
+                    // is written to a .txt file next to the lost image.
                     for (int i = 0; i < foundInfo.Length; i++)
                     {
                         if (foundInfo[i] == 0x00)
-                            foundInfo[i] = _ScreenOffsetFirmware3;
+                            foundInfo[i] = 0x20;
                     }
                     File.WriteAllBytes(absOutFilename.Replace(".tif", ".txt"), foundInfo);
                     message = "Image of not registered patient saved to " + absOutFilename;

@@ -355,9 +355,8 @@ namespace DentalScannerWrapper
                 ua[11] = pv[6];
                 ua[12] = pv[7];
                 ua[13] = pv[8];
-                // _ScreenOffsetHostConnectionLost is 14, so this clears byte 14, the one right
-                // after the version text.
-                ua[_ScreenOffsetHostConnectionLost] = 0;
+                // This clears byte 14, the one right after the version text.
+                ua[14] = 0;
                 ScannerUserArray = ua;
             }
         }
@@ -506,8 +505,7 @@ namespace DentalScannerWrapper
                         // code reads as '?' followed by a NUL.
                         if (null == _ScannerUserArray || _ScannerUserArray.Length < _SizeOfScannerUserArray)
                         {
-                            // These assignments zero bytes 0 to 14. The named constants resolve to
-                            // 11, 13 and 14.
+                            // These assignments set bytes 0 to 14.
                             _ScannerUserArray = new byte[_SizeOfScannerUserArray];
                             _log.Info("Read empty scanner user array");
                             _ScannerUserArray[0] = (byte)'?';
@@ -521,10 +519,10 @@ namespace DentalScannerWrapper
                             _ScannerUserArray[8] = 0x00;
                             _ScannerUserArray[9] = 0x00;
                             _ScannerUserArray[10] = 0x00;
-                            _ScannerUserArray[_ScreenOffsetCleaning] = 0x00;
+                            _ScannerUserArray[11] = 0x00;
                             _ScannerUserArray[12] = 0x00;
-                            _ScannerUserArray[_ScreenOffsetScannerInfo] = 0x00;
-                            _ScannerUserArray[_ScreenOffsetHostConnectionLost] = 0x00;
+                            _ScannerUserArray[13] = 0x00;
+                            _ScannerUserArray[14] = 0x00;
                         }
                         else
                         {
@@ -565,7 +563,7 @@ namespace DentalScannerWrapper
                     _Device.UserArea = ScannerUserArray;
                     // The log text shows byte 14 after the version characters and leaves out byte
                     // 4.
-                    _log.Info(String.Format("Wrote scanner user array: {0}{1}, {2}{3}, {4}{5}{6}{7}{8}{9}{10}{11}{12}{13}", (char)_ScannerUserArray[0], (char)_ScannerUserArray[1], _ScannerUserArray[2], _ScannerUserArray[3], (char)_ScannerUserArray[5], (char)_ScannerUserArray[6], (char)_ScannerUserArray[7], (char)_ScannerUserArray[8], (char)_ScannerUserArray[9], (char)_ScannerUserArray[10], (char)_ScannerUserArray[11], (char)_ScannerUserArray[12], (char)_ScannerUserArray[13], (char)_ScannerUserArray[_ScreenOffsetHostConnectionLost]));
+                    _log.Info(String.Format("Wrote scanner user array: {0}{1}, {2}{3}, {4}{5}{6}{7}{8}{9}{10}{11}{12}{13}", (char)_ScannerUserArray[0], (char)_ScannerUserArray[1], _ScannerUserArray[2], _ScannerUserArray[3], (char)_ScannerUserArray[5], (char)_ScannerUserArray[6], (char)_ScannerUserArray[7], (char)_ScannerUserArray[8], (char)_ScannerUserArray[9], (char)_ScannerUserArray[10], (char)_ScannerUserArray[11], (char)_ScannerUserArray[12], (char)_ScannerUserArray[13], (char)_ScannerUserArray[14]));
                 }
                 catch (Exception e)
                 {
