@@ -142,12 +142,12 @@ namespace Obroria.Api.DentalScanner741
                 this.CheckInit();
                 // 6668 is the port reported when no device exists, and the port UpdateFirmware
                 // always connects to.
-                Si.GetSession(SessionName).LogMessage("Port=" + (this._device != null ? this._device.Port : 6668));
+                Si.GetSession(SessionName).LogMessage("Port=" + (this._device != null ? this._device.Port : DentalScannerDevice.DefaultPort));
 
 
                 if (this._device == null)
                 {
-                    return 6668;
+                    return DentalScannerDevice.DefaultPort;
                 }
 
                 return this._device.Port;

@@ -94,7 +94,7 @@ namespace Obroria.Api.DentalScanner741
         /// </summary>
         /// <param name="logFilePath">Specifies the directory and the file name where the application log is saved.</param>
         public DentalScannerDevice(string logFilePath)
-            : base(new NetworkDeviceDriverTcp(PathCombine(logFilePath, "ScannerComm_" + DateTime.UtcNow.ToFileTimeUtc() + "_.log")))
+            : base(new NetworkDeviceDriverTcp(PathCombine(logFilePath, CommunicationLogFileName + DateTime.UtcNow.ToFileTimeUtc() + "_.log")))
         {
             greenLines = SiAuto.Si.AddSession("Client #111");
             greenLines.Color = Color.GreenYellow;

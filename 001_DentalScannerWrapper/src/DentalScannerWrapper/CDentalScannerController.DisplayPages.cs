@@ -156,7 +156,7 @@ namespace DentalScannerWrapper
                 rectSection.Width = DisplaySize.Width;
                 rectSection.Height = this.PraxisDataSection.Height + this.PatientDataSection.Height + this.SeparatorSection.Height;
 
-                string sourceFile = CentralPluginDirectory + this._ScreenDirectory + @"\DisplayMemoryPage_" + 9 + ".xio";
+                string sourceFile = CentralPluginDirectory + this._ScreenDirectory + @"\DisplayMemoryPage_" + _ScreenOffsetHeadPatient + ".xio";
                 Bitmap memPageBMP = BitmapFromFile(sourceFile);
                 // The page 9 background is converted to RGB565 first. The strip is then cut from
                 // that converted copy, so _DataSectionBitmap has the same pixel format.

@@ -649,7 +649,7 @@ namespace DentalScannerWrapper
 										{
 											_ScanDialog.EnableClose(false);
 										}
-										ReadyCountdown = 24;	// 12 seconds. We change the progress bar color to green now
+										ReadyCountdown = _ReadyCountDownInit;	// 12 seconds. We change the progress bar color to green now
 										_taskQueue.AddTask(() => { _Device.MoveToLoadingPosition(); });
 										_log.Debug("Add Task _Device.MoveToLoadingPosition()");
 										nextScreenState = ScreenState.Insert;
@@ -788,7 +788,7 @@ namespace DentalScannerWrapper
 										// The ConstCheck flow writes a fixed plate size of 2 and
 										// StandardReadMode, not _FoilSize. Both are set before the
 										// loading move is queued.
-										_Device.ImagePlateSize = 2;
+										_Device.ImagePlateSize = _ConstCheckPlateSize;
 										_log.Debug("_Device.ResolutionMode = Obroria.Api.DentalScanner741.ImagePlateResolutionMode.StandardReadMode");
 										_Device.ResolutionMode = ImagePlateResolutionMode.StandardReadMode;
 										_taskQueue.AddTask(() => { _Device.MoveToLoadingPosition(); });

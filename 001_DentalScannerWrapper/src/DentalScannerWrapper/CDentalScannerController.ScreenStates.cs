@@ -92,7 +92,7 @@ namespace DentalScannerWrapper
                             info = StringResource.SCREEN_OPEN;
                             break;
                         case ScreenState.StartClean:
-                            LoadImageBody(7);//Öffnen + Start ba + Einlegen Ba
+                            LoadImageBody(_ScreenOffsetStartClean);//Öffnen + Start ba + Einlegen Ba
                             info = StringResource.SCREEN_CLEAN_START;
                             break;
                         case ScreenState.OrientationFailure:
@@ -111,16 +111,16 @@ namespace DentalScannerWrapper
                         // The footer page depends on the AutoStartScan setting, 5 when it is on
                         // and 6 when it is off; the same choice is made for ScreenState.Insert.
                         case ScreenState.InsertErase:
-                            LoadImageHead(8);
-                            LoadImageBody(1 + _FoilSize);
+                            LoadImageHead(_ScreenOffsetHeadErase);
+                            LoadImageBody(_ScreenOffsetFoilSizes + _FoilSize);
 
                             if (_persistence.AutoStartScan == true)
                             {
-                                LoadImageFoot(5);
+                                LoadImageFoot(_ScreenOffsetFootNokSelect);
                             }
                             else
                             {
-                                LoadImageFoot(6);
+                                LoadImageFoot(_ScreenOffsetFootOkSelect);
                             }
 
                             info = StringResource.SCREEN_ERASE;
@@ -128,9 +128,9 @@ namespace DentalScannerWrapper
                         // Loads the same header and plate-size body as InsertErase, but always
                         // uses footer 6, whatever AutoStartScan is.
                         case ScreenState.InterruptErase:
-                            LoadImageHead(8);
-                            LoadImageBody(1 + _FoilSize);
-                            LoadImageFoot(6);
+                            LoadImageHead(_ScreenOffsetHeadErase);
+                            LoadImageBody(_ScreenOffsetFoilSizes + _FoilSize);
+                            LoadImageFoot(_ScreenOffsetFootOkSelect);
 
                             info = StringResource.SCREEN_ERASE_INTERRUPT;
                             break;
@@ -191,21 +191,22 @@ namespace DentalScannerWrapper
                             info = StringResource.SCREEN_START;
                             break;
                         // The patient header page is shown directly, then the body for the current
-                        // plate size (1 + _FoilSize) and the footer chosen by AutoStartScan.
-                        // Patient data and the demo marker are then drawn onto _CurrentPageBody.
+                        // plate size (_ScreenOffsetFoilSizes + _FoilSize) and the footer chosen by
+                        // AutoStartScan. Patient data and the demo marker are then drawn onto
+                        // _CurrentPageBody.
                         case ScreenState.Insert:
                             _log.Debug("_Device.DisplayPage(" + _ScreenPatientDataHeadLine.ToString() + ")");
                             _Device.DisplayPage(_ScreenPatientDataHeadLine);
                             
-                            LoadImageBody(1 + _FoilSize);
+                            LoadImageBody(_ScreenOffsetFoilSizes + _FoilSize);
 
                             if (_persistence.AutoStartScan == true)
                             {
-                                LoadImageFoot(5);
+                                LoadImageFoot(_ScreenOffsetFootNokSelect);
                             }
                             else
                             {
-                                LoadImageFoot(6);
+                                LoadImageFoot(_ScreenOffsetFootOkSelect);
                             }
 
                             DisplayPatientData();
@@ -214,11 +215,11 @@ namespace DentalScannerWrapper
                             info = StringResource.SCREEN_INSERT;
                             break;
                         case ScreenState.Scanning:
-                            LoadImageBody(24); ;
+                            LoadImageBody(_ScreenOffsetScanInProgress);
                             break;
                         case ScreenState.Interrupt:
-                            LoadImageBody(1 + _FoilSize);
-                            LoadImageFoot(6);
+                            LoadImageBody(_ScreenOffsetFoilSizes + _FoilSize);
+                            LoadImageFoot(_ScreenOffsetFootOkSelect);
 
                             DisplayPatientData();
                             DisplayDemoMode(_CurrentPageBody);
@@ -249,7 +250,7 @@ namespace DentalScannerWrapper
                             LoadImageBody(_ScreenOffsetRescue);
                             info = StringResource.SCREEN_RESCUE;
                             Thread.Sleep(1000);
-                            LoadImageBody(1 + _FoilSize);
+                            LoadImageBody(_ScreenOffsetFoilSizes + _FoilSize);
                             break;
                         // The start page depends on _ServiceImageType. An unknown type is logged
                         // and falls back to the constancy-test page and text.

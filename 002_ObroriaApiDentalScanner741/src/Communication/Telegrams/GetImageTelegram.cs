@@ -24,7 +24,7 @@ namespace Obroria.Api.DentalScanner741.Communication.Telegrams
         #region Constructors
 
         public GetImageAnswerTelegram()
-            : base(TelegramType.ImageChannel, (byte)0x03)
+            : base(TelegramType.ImageChannel, (byte)DataChannelSubType.GetImage)
         { }
 
         #endregion

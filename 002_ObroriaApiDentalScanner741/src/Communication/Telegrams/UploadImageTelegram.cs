@@ -32,7 +32,7 @@ namespace Obroria.Api.DentalScanner741.Communication.Telegrams
 		public uint Checksum { get; set; }
 
 		public UploadImageTelegram(int page, Point position, Size size, bool iscompressed, bool showdirectly, byte[] imageData, short key1, short key2, short key3, short key4)
-			: base(TelegramType.Data, 1)
+			: base(TelegramType.Data, (byte)DataChannelSubType.UploadImage)
 		{
 
 			ShowDirectly = showdirectly;
