@@ -450,8 +450,7 @@ namespace Obroria.Api.DentalScanner741
             get
             {
                 this.CheckInit();
-                var state = this._device.KeyState;
-                return state;
+                return this._device.KeyState;
             }
         }
 

@@ -33,11 +33,10 @@ namespace Obroria.Api.DentalScanner741
         for (int x = 0; x < imageRawData.Width; x++)
         {
           int pos = y * imageRawData.Width + x;
+          ushort value = rawData[pos];
           // Only the column selects the factor, so each column gets the same correction on every
           // row.
-          int index =  x;
-          ushort value = rawData[pos];
-          double corVal = correctionValuesNorm[index];
+          double corVal = correctionValuesNorm[x];
           // Example: raw 30000 with factor 0.5 gives 60000; with factor 0.4 it gives 75000, which
           // is then clamped to 65535.
           uint newValue = (uint)(value / corVal);

@@ -91,7 +91,7 @@ namespace DentalScannerWrapper
                                 // A non-null error becomes its number as decimal text, for example
                                 // error number 2105 gives "2105". That same text is sent to
                                 // ScannerStatusChanged and shown to the user.
-                                sCurrentError = ((_Device.Error == null) ? "no connection" : $"{(int)_Device.Error.Number}");
+                                sCurrentError = ((_Device.Error == null) ? "no connection" : $"{_Device.Error.Number}");
                                 _log.Error("Error Occured: " + sCurrentError);
 
                                 if (null != ScannerStatusChanged)

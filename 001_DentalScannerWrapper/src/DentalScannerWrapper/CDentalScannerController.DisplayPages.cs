@@ -571,7 +571,7 @@ namespace DentalScannerWrapper
                 Rectangle recSection = this.DemoModeSection;
                 recSection.X = 0;
                 recSection.Width = this.DisplaySize.Width;
-                Bitmap backgroundBmp = (Bitmap)this._scannerScreenBody.Clone(recSection, PixelFormat.Format16bppRgb565);
+                Bitmap backgroundBmp = this._scannerScreenBody.Clone(recSection, PixelFormat.Format16bppRgb565);
                 Bitmap img = new Bitmap(backgroundBmp);
                 backgroundBmp.Dispose();
                 Graphics g = Graphics.FromImage(img);
@@ -612,7 +612,7 @@ namespace DentalScannerWrapper
                 Rectangle recSection = this.ScrollbarSection;
                 recSection.X = 0;
                 recSection.Width = this.DisplaySize.Width;
-                Bitmap backgroundBmp = (Bitmap)backGround.Clone(recSection, PixelFormat.Format16bppRgb565);
+                Bitmap backgroundBmp = backGround.Clone(recSection, PixelFormat.Format16bppRgb565);
                 Bitmap img = new Bitmap(backgroundBmp);
                 backgroundBmp.Dispose();
                 Graphics g = Graphics.FromImage(img);

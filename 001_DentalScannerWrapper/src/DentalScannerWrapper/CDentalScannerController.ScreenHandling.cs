@@ -349,10 +349,9 @@ namespace DentalScannerWrapper
             // starting at row 105. `DisplayPropertyValue` draws into this band.
             PropertyDataSection = new System.Drawing.Rectangle(300, 105, 180, 62);
             DemoModeSection = new System.Drawing.Rectangle(0, 130, 480, 22);
-            int size = 7;
 
             // Holds the seven info-screen text entries.
-            _InfoScreenData = new String[size];
+            _InfoScreenData = new String[7];
         }
 
         /// <summary>
@@ -457,7 +456,7 @@ namespace DentalScannerWrapper
 
                         try
                         {
-                            source = (Bitmap) temp.Clone(new Rectangle(0, 0, temp.Width, temp.Height),
+                            source = temp.Clone(new Rectangle(0, 0, temp.Width, temp.Height),
                                 PixelFormat.Format16bppRgb565);
                         }
                         catch (Exception exception)
@@ -659,8 +658,7 @@ namespace DentalScannerWrapper
             {
                 _log.Fatal("An exception occured in LoadImage (" + page + ")" + e.Message);
                 DotNetPluginReady = true;
-                Size size = DisplaySize;
-                return new Bitmap(size.Width, DisplaySize.Height);
+                return new Bitmap(DisplaySize.Width, DisplaySize.Height);
             }
         }
 

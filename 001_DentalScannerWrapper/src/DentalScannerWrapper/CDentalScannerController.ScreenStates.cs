@@ -42,7 +42,7 @@ namespace DentalScannerWrapper
             Bitmap image = BitmapFromFile(_FileNameBitmap);
             // The clone rectangle spans the whole source image, so only the pixel format changes
             // (to Format16bppRgb565), not the size.
-            Bitmap thumb = new Bitmap((Image)image.Clone(new Rectangle(0, 0, image.Width, image.Height), PixelFormat.Format16bppRgb565));
+            Bitmap thumb = new Bitmap(image.Clone(new Rectangle(0, 0, image.Width, image.Height), PixelFormat.Format16bppRgb565));
             stateInfo = "Show test image " + _FileNameBitmap;
 
 

@@ -280,8 +280,7 @@ namespace DentalScannerWrapper
             get
             {
                 var enc = new System.Text.UTF8Encoding();
-                var cc = enc.GetString(ScannerUserArray, 0, 2);
-                return cc;
+                return enc.GetString(ScannerUserArray, 0, 2);
             }
             private set
             {
@@ -310,8 +309,7 @@ namespace DentalScannerWrapper
             {
                 // An all-zero user area reads back as Scan. A byte above 2 still casts without
                 // error, giving an undefined Workflow value.
-                var wf = (Workflow)ScannerUserArray[3];
-                return wf;
+                return (Workflow)ScannerUserArray[3];
             }
             private set
             {
@@ -332,8 +330,7 @@ namespace DentalScannerWrapper
             {
                 var enc = new System.Text.UTF8Encoding();
                 // GetString(array, 5, 9) reads indexes 5 through 13 inclusive.
-                var pv = enc.GetString(ScannerUserArray, 5, 9);
-                return pv;
+                return enc.GetString(ScannerUserArray, 5, 9);
             }
             private set
             {

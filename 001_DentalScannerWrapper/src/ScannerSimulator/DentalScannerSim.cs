@@ -568,8 +568,7 @@ namespace ScannerSimulator
         {
             // Writes an empty file, so PatientData then reads back an empty array rather than the
             // one-byte error value.
-            Byte[] _PatientData = new Byte[0];
-            PatientData = _PatientData;
+            PatientData = new Byte[0];
         }
 
         public Byte[] PatientData

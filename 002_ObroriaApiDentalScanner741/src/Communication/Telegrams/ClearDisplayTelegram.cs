@@ -37,9 +37,9 @@ namespace Obroria.Api.DentalScanner741.Communication.Telegrams
 		{
 			base.SerializeCore(data);
 			
-			Enqueue(data, (byte)R);
-			Enqueue(data, (byte)G);
-			Enqueue(data, (byte)B);
+			Enqueue(data, R);
+			Enqueue(data, G);
+			Enqueue(data, B);
 		}
 
 		protected override void DeserializeCore(Queue<byte> data)

@@ -109,9 +109,9 @@ namespace Obroria.Api.DentalScanner741.Communication.Telegrams
 
             this.Enqueue(data, (ushort)this.Size.Width);
             this.Enqueue(data, (ushort)this.Size.Height);
-            this.Enqueue(data, (byte)this.Resolution);
+            this.Enqueue(data, this.Resolution);
             this.Enqueue(data, (byte)this.ImagePlateSize);
-            this.Enqueue(data, (byte)this.IpType);
+            this.Enqueue(data, this.IpType);
             this.Enqueue(data, this.Valid);
 
             foreach (var patientByte in this.PatientData)

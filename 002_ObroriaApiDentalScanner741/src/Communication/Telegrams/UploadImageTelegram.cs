@@ -86,7 +86,7 @@ namespace Obroria.Api.DentalScanner741.Communication.Telegrams
 
 			foreach (byte b in ImageData)
 			{
-				Enqueue(tmpQueue, (byte)(b));  // x byte
+				Enqueue(tmpQueue, b);  // x byte
 			}
             {
                 var checksumAlgorithm = new Crc16Ccitt(InitialCrcValue.NonZero1);
@@ -118,7 +118,7 @@ namespace Obroria.Api.DentalScanner741.Communication.Telegrams
 
 			foreach (byte b in ImageData)
 			{
-				Enqueue(data, (byte)(b));  // x byte
+				Enqueue(data, b);  // x byte
 			}
 		}
 	}
