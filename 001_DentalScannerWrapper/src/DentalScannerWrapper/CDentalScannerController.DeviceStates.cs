@@ -114,7 +114,6 @@ namespace DentalScannerWrapper
                                 }
                                 if (!(sCurrentError.Equals("no connection")))
                                 {
-                                    // XA-2231 SDVSX-8724
                                     _log.Debug("Add Task _Device.UnloadImagePlate()");
                                     // Error numbers are split into three ranges. From 2000 up to
                                     // 6999, for example 2500, unload, retract and plugin release
