@@ -145,19 +145,16 @@ namespace Obroria
         #region Convert from Bytes using the ByteOrder
 
         /// <summary>
-        /// Returns a two-byte signed integer converted from two bytes at a specified
-        /// position in a byte array, in the system byte order.
+        /// Returns a Boolean value converted from one byte at a specified
+        /// position in a byte array.
         /// </summary>
-        /// <returns>A two-byte signed integer formed by two bytes beginning at startIndex.</returns>
-        /// <exception cref="System.ArgumentException">startIndex is greater than or equal to the length of value minus 1,
-        /// and is less than or equal to the length of value minus 1.</exception>
+        /// <returns>true if the byte at startIndex is nonzero; otherwise, false.</returns>
         /// <exception cref="System.ArgumentNullException">value is null.</exception>
         /// <exception cref="System.ArgumentOutOfRangeException">startIndex is less than zero or greater than the length of value minus 1.</exception>
-        public short ToBoolean(byte[] value, int startIndex)
+        public bool ToBoolean(byte[] value, int startIndex)
         {
-            // This method is named ToBoolean but reads a short in system order and ignores
-            // ByteOrder.
-            return BitConverter.ToInt16(value, startIndex);
+            // A single byte has no order, as in GetBytes(bool).
+            return BitConverter.ToBoolean(value, startIndex);
         }
 
         /// <summary>

@@ -192,8 +192,8 @@ namespace Obroria
 
         public override void Finish()
         {
-            // Reset must have run first, because the worker is created there.
-            _progressWorker.Cancel();
+            // The worker is created by Reset, so there is none to cancel before the first Reset.
+            _progressWorker?.Cancel();
             base.Finish();
         }
 

@@ -57,7 +57,14 @@ namespace Obroria.Tests
 			Assert.Equal("hello", codecs.Decode(path).Text);
 			File.WriteAllText(path, "other");
 			Assert.Null(codecs.Decode(path));
-			File.Delete(path);
+			// decoders that don't identify the file leave it closed, whether its extension chose them or not
+			Assert.Null(codecs.GetDecoder(path));
+			File.Open(path, FileMode.Open, FileAccess.Write, FileShare.None).Dispose();
+			var named = Path.ChangeExtension(path, ".txd");
+			File.Move(path, named);
+			Assert.Null(codecs.GetDecoder(named));
+			File.Open(named, FileMode.Open, FileAccess.Write, FileShare.None).Dispose();
+			File.Delete(named);
 		}
 
 		[Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
@@ -48,6 +49,13 @@ namespace Obroria.Tests
 	{
 		public CanceledCommand() : base("Canceled", UndoBehavior.Normal, false) { }
 		protected override bool DoCore() { return false; }
+		protected override void UndoCore() { }
+	}
+
+	public class ProgressCommand : Command
+	{
+		public ProgressCommand() : base("Progress", UndoBehavior.Normal, false) { ReportsProgress = true; }
+		protected override bool DoCore() { ProgressPercentage = 0.5; return true; }
 		protected override void UndoCore() { }
 	}
 
@@ -117,11 +125,39 @@ namespace Obroria.Tests
 			var p = new CommandProcessor();
 			var command = Append("slow");
 			command.WaitForCancel = true;
+			var completed = new ManualResetEvent(false);
+			var longOperations = 0;
+			p.CommandCompleted += (s, e) => completed.Set();
+			p.LongOperationStarted += (s, e) => longOperations++;
+			p.LongOperationCompleted += (s, e) => longOperations--;
 			p.DoAsync(command);
 			p.Cancel(command);
 			Assert.True(command.IsCanceled);
 			Assert.Equal("slow", Text);
 			Assert.Equal(1, p.DoneCount);
+
+			// a cancel that comes when the command has already completed does nothing
+			Assert.True(completed.WaitOne(5000));
+			p.Cancel(command);
+			Assert.Equal(0, longOperations);
+		}
+
+		[Fact]
+		public void ACommandRunAgainAsynchronouslyReportsItsProgressOnce()
+		{
+			var p = new CommandProcessor();
+			var command = new ProgressCommand();
+			var completed = new AutoResetEvent(false);
+			var reports = new List<double>();
+			p.CommandCompleted += (s, e) => completed.Set();
+			p.CommandProgressChanged += (s, e) => { lock (reports) reports.Add(e.ProgressPercentage); };
+			for (int run = 0; run < 2; run++)
+			{
+				p.DoAsync(command, true);
+				Assert.True(completed.WaitOne(5000));
+			}
+			Thread.Sleep(200);
+			lock (reports) Assert.Equal(new[] { 0.5, 0.5, 100, 100 }, reports.OrderBy(r => r));
 		}
 
 		[Fact]

@@ -28,6 +28,7 @@ namespace Obroria.Tests
 			var converter = new BitConverter2(order);
 			Assert.Equal(intBytes, BitConverter.ToString(converter.GetBytes(0x01020304)));
 			Assert.Equal(0x01020304, converter.ToInt32(bytes, 0));
+			Assert.True(converter.ToBoolean(converter.GetBytes(true), 0));
 			Assert.Equal(-1.0, converter.ToDouble(bytes, 4));
 			Assert.Equal(0xABCD, Collections.Buffer.GetUInt16(bytes, 12, order));
 

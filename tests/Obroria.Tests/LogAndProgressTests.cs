@@ -90,6 +90,9 @@ namespace Obroria.Tests
 		public void AutomaticProgressCountsUpByClockUntilFinish()
 		{
 			var provider = new AutomaticIncreaseProgressProvider(200);
+			// a provider finished before it was started is simply finished
+			provider.Finish();
+			Assert.True(provider.IsFinished);
 			provider.Reset();
 			Thread.Sleep(100);
 			Assert.InRange(provider.Progress, 1, 99);

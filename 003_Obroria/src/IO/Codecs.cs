@@ -141,6 +141,7 @@ namespace Obroria.IO
 				var dec = codec.CreateDecoder(filename);
 				if (dec.Identify())
 					return dec;
+				dec.Dispose();
 			}
 			foreach (Codec<T> iCodec in Decoders)
 			{
@@ -151,6 +152,7 @@ namespace Obroria.IO
 					var dec = iCodec.CreateDecoder(filename);
 					if (dec.Identify())
 						return dec;
+					dec.Dispose();
 				}
 			}
 			return null;

@@ -689,6 +689,7 @@ namespace Obroria.Patterns
             var worker = (Worker)sender;
             // The completion handler reads the command back from Tag.
             worker.Tag = command;
+            EventHandler progressChanged = delegate { worker.ReportProgress((int)(command.ProgressPercentage * 100), command); };
             try
             {
                 // This runs on the worker thread, so the thread events are raised there.
@@ -698,13 +699,15 @@ namespace Obroria.Patterns
                 {
                     // ProgressPercentage is a fraction. It is scaled here to a whole percent for
                     // the worker and divided back in AsyncCommandProgressChanged. Example: 0.456
-                    // becomes 45 and arrives as 0.45.
-                    command.ProgressChanged += (delegate { worker.ReportProgress((int)(command.ProgressPercentage * 100), command); });
+                    // becomes 45 and arrives as 0.45. The handler is removed when the work ends,
+                    // so a later run of the command does not report to this finished worker.
+                    command.ProgressChanged += progressChanged;
                 }
                 command.Do();
             }
             finally
             {
+                command.ProgressChanged -= progressChanged;
                 OnCommandThreadClosing(Thread.CurrentThread, command);
             }
         }
@@ -877,9 +880,9 @@ namespace Obroria.Patterns
             {
                 command.Cancel();
                 // Only commands started by DoAsync and not yet completed are in the table. Any
-                // other command makes the lookup throw KeyNotFoundException.
-                worker = _runningWorkers[command];
-                worker.Cancel();
+                // other command has no worker to cancel.
+                if (_runningWorkers.TryGetValue(command, out worker))
+                    worker.Cancel();
             }
             OnLongOperationCompleted();
         }
