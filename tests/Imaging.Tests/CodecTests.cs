@@ -75,6 +75,36 @@ namespace Imaging.Tests
 		}
 
 		[Fact]
+		public void ReadsATiffWithANumericPrivateTag()
+		{
+			string path = Path.Combine(Path.GetTempPath(), "imaging-tests-" + Guid.NewGuid() + ".tif");
+			try
+			{
+				using (var tiff = LibTiff.Tiff.Open(path, "w"))
+				{
+					tiff.SetField(LibTiff.TiffTag.IMAGEWIDTH, 2);
+					tiff.SetField(LibTiff.TiffTag.IMAGELENGTH, 1);
+					tiff.SetField(LibTiff.TiffTag.BITSPERSAMPLE, 8);
+					tiff.SetField(LibTiff.TiffTag.SAMPLESPERPIXEL, 1);
+					tiff.SetField(LibTiff.TiffTag.PHOTOMETRIC, LibTiff.Photometric.MINISBLACK);
+					tiff.SetField(LibTiff.TiffTag.ICCPROFILE, 4, new byte[] { 1, 2, 3, 4 });
+					tiff.WriteScanline(new byte[] { 5, 6 }, 0);
+				}
+
+				using (var decoder = new TiffDecoder(path))
+				{
+					Assert.True(decoder.Identify());
+					Assert.Equal(2, ((TiffInfo)decoder.DecodeImageInfo(0)).Width);
+					Assert.Equal(6, ((IGrayscaleImage)decoder.DecodeImage(0)).GetPixel(1, 0));
+				}
+			}
+			finally
+			{
+				File.Delete(path);
+			}
+		}
+
+		[Fact]
 		public void IdentifyAnswersFalseForOtherData()
 		{
 			using (var decoder = new TiffDecoder(new MemoryStream(Encoding.ASCII.GetBytes("not a tiff file"))))

@@ -1,4 +1,6 @@
+using System.ComponentModel;
 using System.Drawing;
+using System.Reflection;
 using System.Windows.Forms;
 using Obroria.Imaging;
 using Obroria.Imaging.Forms;
@@ -65,6 +67,23 @@ namespace Imaging.Tests
 				histogramControl.Mode = HistogramMode.Line;
 				using (Bitmap lines = Paint(histogramControl, 160, 60))
 					Assert.Equal(background, lines.GetPixel(100, 60 - 32));
+			}
+		}
+
+		[Fact]
+		public void HistogramControlRaisesMouseMoveAndKeepsAnUnfittedHeightInTheDesigner()
+		{
+			var image = new GrayscaleImage8Bps(4, 4);
+			using (var histogramControl = new HistogramControl { Histograms = new[] { image.GetHistogram(16) }, AllowSelection = true })
+			{
+				int moves = 0;
+				histogramControl.MouseMove += (s, e) => moves++;
+				typeof(Control).GetMethod("OnMouseMove", BindingFlags.NonPublic | BindingFlags.Instance)
+					.Invoke(histogramControl, new object[] { new MouseEventArgs(MouseButtons.None, 0, 10, 10, 0) });
+				Assert.Equal(1, moves);
+
+				histogramControl.VerticalFitting = false;
+				Assert.True(TypeDescriptor.GetProperties(histogramControl)["VerticalFitting"].ShouldSerializeValue(histogramControl));
 			}
 		}
 	}

@@ -261,7 +261,7 @@ namespace Obroria.Imaging.Forms
         /// <summary>
         /// Gets or sets whether the gistograms are scaled automatically to the available height.
         /// </summary>
-        [DefaultValue(false)]
+        [DefaultValue(true)]
         public bool VerticalFitting
         {
             get { return _verticalFitting; }
@@ -782,6 +782,7 @@ namespace Obroria.Imaging.Forms
                     SelectionStop = e.X;
                 }
             }
+            base.OnMouseMove(e);
         }
 
         /// <summary>

@@ -255,7 +255,7 @@ namespace Obroria.Imaging.IO
                             throw new NotSupportedException();
                         break;
                     default:
-                        if ((int)tag > 0x7FFF)
+                        if ((int)tag > 0x7FFF && type == TiffFieldType.Ascii)
                             info.AddPrivateTag((int)tag, ReadString(type, count));
                         else
                             Reader.ReadBytes(4);

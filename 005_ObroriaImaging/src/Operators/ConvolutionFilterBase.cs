@@ -84,9 +84,8 @@ namespace Obroria.Imaging.Operators
 
             this.Scale = scale;
             this.Kernel = kernel;
-            // The Kernel setter turns auto scaling back on. The Scale setter leaves it alone when
-            // the value equals the current fixed scale, which is 1 by default. So auto scaling has
-            // to be cleared here, after the kernel is assigned.
+            // The Kernel setter turns auto scaling back on, so auto scaling has to be cleared
+            // here, after the kernel is assigned.
             this.AutoScale = false;
             this.Offset = offset;
         }
@@ -150,8 +149,8 @@ namespace Obroria.Imaging.Operators
                 if ( _fixedScale != value )
                 {
                     _fixedScale = value;
-                    _autoScale = false;
                 }
+                _autoScale = false;
             }
         }
 
