@@ -566,6 +566,7 @@ namespace Obroria.Api.DentalScanner741
             this._device.ProcessPercentChanged += this.OnProcessPercentChanged;
             this._device.ImagePlateTypeChanged += this.OnImagePlateTypeChanged;
             this._device.ImageAvailAfterEarseChanged += this.OnImageAvailAfterEraseChanged;
+            this._device.ImageAvailChanged += this.OnImageAvailChanged;
 
             // Kept after all the subscriptions above, so any event the device raises while
             // initializing is already forwarded to this wrapper's handlers.

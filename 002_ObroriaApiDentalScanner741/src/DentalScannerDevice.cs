@@ -48,6 +48,9 @@ namespace Obroria.Api.DentalScanner741
         /// <summary> Event raised when the property ImageAvailAfterEarse changes. </summary>
         public event EventHandler ImageAvailAfterEarseChanged;
 
+        /// <summary> Event raised when the property ImageAvail changes. </summary>
+        public event EventHandler ImageAvailChanged;
+
         private ushort _keystate;
         private int _imagePlateType;
         private int _processPercent;
@@ -159,7 +162,7 @@ namespace Obroria.Api.DentalScanner741
                 if (_imageAvail != value)
                 {
                     // A new image restarts the pick-up cycle: no read pending and nothing read
-                    // yet. No event is raised for this property.
+                    // yet.
                     if (value == 1)
                     {
                         _getImagePending = false;
@@ -167,8 +170,15 @@ namespace Obroria.Api.DentalScanner741
                     }
 
                     _imageAvail = value;
+                    this.OnImageAvailChanged();
                 }
             }
+        }
+
+        /// <summary> Called when the value ImageAvail changes. </summary>
+        protected virtual void OnImageAvailChanged()
+        {
+            EventsHelper.RaiseAsync(ImageAvailChanged, this, EventArgs.Empty);
         }
 
         /// <summary> Called when the value ImagePlateType changes. </summary>
@@ -284,7 +294,7 @@ namespace Obroria.Api.DentalScanner741
                 var scannerInfo = GetPollingInfo();
                 if (!this.CheckLock(scannerInfo))
                 {
-                    throw new DeviceCapturedFromAnotherComputer(string.Format("The scanner is connected to the following IP: {1}", PcIp, scannerInfo.HostIp));
+                    throw new DeviceCapturedFromAnotherComputer(string.Format("The scanner is connected to the following IP: {1}", PcIp, scannerInfo?.HostIp));
                 }
 
                 this.SetAlivePollingTime(AlivePollingTime);
@@ -954,11 +964,12 @@ namespace Obroria.Api.DentalScanner741
         {
             greenLines.LogMessage("---GetImage -GET IMAGE STARTET ImageAvail=" + this.ImageAvail + " ImageAvail="+this.ImageAvail);
 
-            // While set, ErasePhysicallyWaitforinteraction does not report HaveAImage. The
-            // ImageAvail setter also clears it when a new image becomes available.
-            this._getImagePending = true;
-
             var targetImageFilename = GetTargetImageFilenameOrThrow(targetLocationandFilename);
+
+            // While set, ErasePhysicallyWaitforinteraction does not report HaveAImage. A failed
+            // read clears it again; the ImageAvail setter also clears it when a new image becomes
+            // available.
+            this._getImagePending = true;
 
             try
             {
@@ -973,6 +984,7 @@ namespace Obroria.Api.DentalScanner741
             catch (Exception ex)
             {
                 SiAuto.Si.GetSession("DentalScannerDrivers").LogException(ex);
+                this._getImagePending = false;
                 // Every failure, including FlatFieldInconsistencyException, reaches the caller as
                 // ImageReadException with the original as inner exception.
                 throw new ImageReadException(ex.Message, ex);
@@ -1357,10 +1369,9 @@ namespace Obroria.Api.DentalScanner741
         }
         private void UpdateErrorStateProperty(int source, int reason)
         {
-            // && binds tighter than ||, so a stored error is replaced only when none is set or
-            // when both reason and source differ. With Number 5 and Source 2 stored, a report of
-            // reason 6 from source 2 keeps the stored error.
-            if (Error == null || reason != Error.Number && source != Error.Source)
+            // A stored error is replaced when none is set or when the reason or the source differs.
+            // With Number 5 and Source 2 stored, a report of reason 6 from source 2 replaces it.
+            if (Error == null || reason != Error.Number || source != Error.Source)
             {
                 Error = new ErrorInfo { Number = reason, Source = source };
             }

@@ -103,6 +103,7 @@ namespace Api.Tests
             scanner.ErrorChanged += (s, e) => events.Enqueue("Error");
             scanner.ResolutionChanged += (s, e) => events.Enqueue("Resolution");
             scanner.ImagePlateTypeChanged += (s, e) => events.Enqueue("PlateType");
+            scanner.ImageAvailChanged += (s, e) => events.Enqueue("ImageAvail");
             scanner.SetAlivePollingTime(50);
 
             _device.Send("key 4");
@@ -120,7 +121,10 @@ namespace Api.Tests
 
             Assert.Equal(33, scanner.Error.Number);
             Assert.Equal(5, scanner.Error.Source);
-            WaitFor(() => events.Distinct().Count() == 6, "the six events");
+            // a new reason from the same source replaces the stored error
+            _device.Send("error 5 34");
+            WaitFor(() => scanner.Error.Number == 34, "the new reason");
+            WaitFor(() => events.Distinct().Count() == 7, "the seven events");
             Assert.Equal(1235, scanner.PollInfo.ScanCount);
         }
 
@@ -152,6 +156,9 @@ namespace Api.Tests
             WaitForState(scanner, ScannerState.ReadyForScanning);
             Assert.True(scanner.Scan());
             WaitForState(scanner, ScannerState.ScanCompleted);
+            // a read into a folder that does not exist fails, and the image still waits
+            Assert.ThrowsAny<ArgumentException>(() => scanner.GetImage(Path.Combine(_dir, "missing", "scan.tif")));
+            WaitForState(scanner, ScannerState.HaveAImage);
             scanner.GetImage(Path.Combine(_dir, "scan.tif"));
 
             int width, height;
@@ -382,6 +389,40 @@ namespace Api.Tests
 
             Assert.Equal(7002, scanner.Error.Number);
             Assert.True(watch.ElapsedMilliseconds < 10000);
+        }
+
+        [Fact]
+        public void ConnectingWhereTheAliveQueryIsNotAnsweredIsRefusedAsCaptured()
+        {
+            var listener = new System.Net.Sockets.TcpListener(Loopback, 0);
+            listener.Start();
+            var closer = new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        listener.AcceptTcpClient().Close();
+                    }
+                }
+                catch (System.Net.Sockets.SocketException)
+                {
+                }
+            });
+            closer.Start();
+            try
+            {
+                var scanner = NewScanner();
+
+                Assert.False(scanner.InitializeAndSelect(Loopback, Mask, ((IPEndPoint)listener.LocalEndpoint).Port, _dir));
+
+                Assert.Equal(7004, scanner.Error.Number);
+            }
+            finally
+            {
+                listener.Stop();
+                closer.Join();
+            }
         }
     }
 }

@@ -147,8 +147,8 @@ namespace Api.Tests
             }
         }
 
-        /// <summary>Answers one TcpApi request with <paramref name="parts"/>, 200 ms apart; resets the connection when <paramref name="reset"/>.</summary>
-        private static byte[] FirmwareExchange(bool reset, out bool result, params string[] parts)
+        /// <summary>Answers one TcpApi request of <paramref name="type"/> and <paramref name="subtype"/> with <paramref name="parts"/>, 200 ms apart; resets the connection when <paramref name="reset"/>.</summary>
+        private static byte[] Exchange(byte type, byte subtype, bool reset, out bool result, params string[] parts)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -173,7 +173,7 @@ namespace Api.Tests
                 }
             });
             var api = new TcpApi(new IPEndPoint(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port));
-            result = api.SendReceiveTelegramm(9, 1, new List<byte> { 0xAA });
+            result = api.SendReceiveTelegramm(type, subtype, new List<byte> { 0xAA });
             server.Wait(5000);
             listener.Stop();
             return api.MessageData;
@@ -183,7 +183,7 @@ namespace Api.Tests
         public void TcpApiReadsAnAnswerWhoseHeaderArrivesInTwoParts()
         {
             bool result;
-            var answer = FirmwareExchange(false, out result, "09 01 00 00", "00 00 00 01 00");
+            var answer = Exchange(9, 1, false, out result, "09 01 00 00", "00 00 00 01 00");
 
             Assert.True(result);
             Assert.Equal("09 01 00 00 00 00 00 01 00", Hex.String(answer));
@@ -193,10 +193,21 @@ namespace Api.Tests
         public void TcpApiReportsAnAnswerCutOffByAReset()
         {
             bool result;
-            var answer = FirmwareExchange(true, out result, "09 01 00 00 00 00 00 0A 00 00 00");
+            var answer = Exchange(9, 1, true, out result, "09 01 00 00 00 00 00 0A 00 00 00");
 
             Assert.False(result);
             Assert.Empty(answer);
+        }
+
+        [Fact]
+        public void TcpApiChecksTheRawDataAfterTheImageBlock()
+        {
+            bool result;
+            // 0x1400 words of image block, then the values 1 and 2 and their sum 3
+            var answer = Exchange(5, 4, false, out result, "05 04 00 00 00 00 28 06 " + string.Join(" ", Enumerable.Repeat("00", 0x2800)) + " 01 00 02 00 03 00");
+
+            Assert.True(result);
+            Assert.Equal(0x2800 + 14, answer.Length);
         }
     }
 }

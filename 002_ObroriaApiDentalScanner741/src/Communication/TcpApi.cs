@@ -219,7 +219,7 @@ namespace Obroria.Api.DentalScanner741.Communication
                                     var val = new ushort[(subarray.Length - 2) / 2];
                                     for (var i = 0; i < val.Length; i++)
                                     {
-                                        val[i] = (ushort)(MessageData[8 + (i * 2)] + (MessageData[8 + (i * 2) + 1] << 8));
+                                        val[i] = (ushort)(subarray[i * 2] + (subarray[(i * 2) + 1] << 8));
                                     }
 
                                     logOutput += $"Data: {String.Join(",",val)}";
