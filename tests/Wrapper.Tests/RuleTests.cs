@@ -56,6 +56,13 @@ namespace Wrapper.Tests
             UseDevice(device);
             Assert.Equal("?\0", CDentalScannerController.ScannerLanguageAbbr);
             Assert.Equal(new string('\0', 9), CDentalScannerController.PluginVersion);
+
+            // a read that fails is repeated by the next one
+            UseDevice(device);
+            CDentalScannerController._Device = null;
+            Assert.Null(CDentalScannerController.ScannerUserArray);
+            CDentalScannerController._Device = device.Scanner;
+            Assert.Equal("?\0", CDentalScannerController.ScannerLanguageAbbr);
         }
 
         [Fact]

@@ -491,8 +491,8 @@ namespace DentalScannerWrapper
                 {
                     try
                     {
-                        // The flag is set before the device read, so a read that throws is not
-                        // repeated. Later gets return whatever the cache held, which may be null.
+                        // The flag is set before the device read; a read that throws clears it
+                        // again, so the next get repeats the read.
                         _haveScannerUserArray = true;
                         _log.Debug("ScannerUserArray = _Device.UserArea");
                         _ScannerUserArray = _Device.UserArea;
@@ -538,6 +538,7 @@ namespace DentalScannerWrapper
                     }
                     catch (Exception e)
                     {
+                        _haveScannerUserArray = false;
                         _log.Error("Exception in ScannerUserArray.Get: " + e.Message);
                     }
                 }
