@@ -671,9 +671,8 @@ namespace Obroria.Api.DentalScanner741
         {
             get
             {
-                // True whenever the last poll reported any locking host IP. It does not compare
-                // that IP with this PC's.
-                return ConnectedPcIpAddress != null;
+                // True when the last poll reported one of this PC's addresses as the locking host.
+                return ConnectedPcIpAddress != null && Dns.GetHostAddresses(Dns.GetHostName()).Contains(ConnectedPcIpAddress);
             }
         }
 
@@ -1312,8 +1311,7 @@ namespace Obroria.Api.DentalScanner741
                     // query gives an empty string, not null.
                     this.ConnectedPcName = this.ConnectedPcIpAddress != null ? GetHostName() : null;
 
-                    // Follows IsConnected, which is true whenever the scanner reports any locking
-                    // host.
+                    // Follows IsConnected, which is true while this PC holds the lock.
                     this.Driver.LockedConnection = this.IsConnected;
                 }
 

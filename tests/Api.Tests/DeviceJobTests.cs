@@ -380,6 +380,23 @@ namespace Api.Tests
         }
 
         [Fact]
+        public void SelectingAScannerThatAnotherComputerLockedIsRefused()
+        {
+            var scanner = Connect();
+            Assert.True(scanner.ReleaseDevice());
+
+            // the stand-in takes 127.0.0.2 for another computer
+            using (var other = new System.Net.Sockets.TcpClient(new IPEndPoint(IPAddress.Parse("127.0.0.2"), 0)))
+            {
+                other.Connect(Loopback, _device.Port);
+                other.GetStream().Write(new byte[] { 1, 252, 0, 1, 0, 0, 0, 0 }, 0, 8);
+                WaitFor(() => _device.Has("1/252 lock: bound to 127.0.0.2"), "the other computer's lock");
+            }
+
+            Assert.False(scanner.SelectDevice());
+        }
+
+        [Fact]
         public void ConnectingWhereNoDeviceAnswersFailsWithTheApisError()
         {
             var scanner = NewScanner();

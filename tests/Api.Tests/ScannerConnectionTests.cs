@@ -36,7 +36,7 @@ namespace Api.Tests
             Directory.Delete(_dir, true);
         }
 
-        /// <summary>Answers as a scanner with serial 42 that is locked by 127.0.0.1 after 1/252.</summary>
+        /// <summary>Answers as a scanner with serial 42 that is locked by this computer after 1/252.</summary>
         private byte[] Respond(byte[] request)
         {
             switch (request[0] << 8 | request[1])
@@ -45,7 +45,7 @@ namespace Api.Tests
                 case 0x01FC:
                 case 0x01FD:
                     _locked = request[1] == 0xFC || (_locked && request[1] == 0);
-                    return Hex.Bytes("01 00 00 0" + (_locked ? "1 7F 00 00 01" : "0 00 00 00 00") + " 00 00 00 00 00 " + (_locked ? "15" : "0B")
+                    return Hex.Bytes("01 00 00 0" + (_locked ? "1 " + Hex.String(Dns.GetHostAddresses(Dns.GetHostName()).Last().GetAddressBytes()) : "0 00 00 00 00") + " 00 00 00 00 00 " + (_locked ? "15" : "0B")
                         + " 00 00 00 00 00 01 00 00 00 00 00 00 00 00 00 16 00 00 00 00 00 00 00 00");
                 case 0x0101:
                     return Hex.Bytes("01 01 00 2A 00 07 00 01 00 00 00 00 00 05 01 02 03 04 05 06 07 08 00 FF 4E 00 31 00");
